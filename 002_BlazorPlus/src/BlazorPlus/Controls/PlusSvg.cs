@@ -1,0 +1,10 @@
+namespace BlazorPlus
+{
+    public class PlusSvg : PlusControl
+    {
+        public PlusSvg()
+               : base("svg")
+        {
+        }
+    }
+}

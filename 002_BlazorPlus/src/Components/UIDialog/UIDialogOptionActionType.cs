@@ -1,0 +1,9 @@
+namespace BlazorPlus
+{
+	public enum UIDialogOptionActionType
+	{
+		None,
+		Escape,
+		Submit,
+	}
+}

@@ -1,0 +1,38 @@
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Web;
+using Microsoft.Extensions.DependencyInjection;
+
+using System;
+
+namespace BlazorPlus
+{
+	public class UIDialogPromptBase : ComponentBase
+	{
+		UIDialogOption option;
+		public UIDialogOption Option
+		{
+			get
+			{
+				return option;
+			}
+			set
+			{
+				option = value;
+			}
+		}
+		internal void UpdateParameters()
+		{
+			this.OnSetOption();
+			base.StateHasChanged();
+		}
+		protected virtual void OnSetOption()
+		{
+		}
+
+		internal Action<string> closeHandler;
+		public void CloseDialog(string result)
+		{
+			closeHandler( result );
+		}
+	}
+}

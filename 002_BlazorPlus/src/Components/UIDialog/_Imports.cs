@@ -1,0 +1,11 @@
+using Microsoft.AspNetCore.Components.Rendering;
+using Microsoft.AspNetCore.Components.Web;
+
+
+namespace BlazorPlus.DefaultImpl
+{
+	public class _Imports
+	{
+		protected void Execute() { }
+	}
+}
