@@ -111,6 +111,9 @@ class BlazorRouteMatch
         }
     }
 
+    // mode handed to BlazorPlus_PushBackHandler; none: Back closes a routed dialog like any other
+    internal string BrowserbackMode => null;
+
     class UrlInfo
     {
         internal String Url;

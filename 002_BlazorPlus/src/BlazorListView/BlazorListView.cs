@@ -318,7 +318,7 @@ doscroll();
                     if (!item.IsVisible) continue;
                     builder.OpenElement(seq + 1, "tr");
                     builder.SetKey(item);
-                    var itemClick = item.GetClickCallback(this);
+                    var itemClick = item.FireClickEvent(this);
                     if (itemClick.HasDelegate)
                         builder.AddAttribute(seq + 2, "onclick", itemClick);
                     if (item.Attributes != null)

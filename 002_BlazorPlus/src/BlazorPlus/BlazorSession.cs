@@ -379,7 +379,7 @@ namespace BlazorPlus
 			{
 				if(!IsDisposed)
 				{
-					ak.nn(this);
+					BrowserMemoryItems.ProcessAttach(this);
 					m_registered = true;
 				}
 			}
@@ -461,7 +461,7 @@ namespace BlazorPlus
 					if(line.StartsWith("require:"))
 					{
 						string required = line.Substring(line.IndexOf(':') + 1).Trim();
-						required = g.ee(absolutePath, required);
+						required = InternalHelper.CombinePath(absolutePath, required);
 						InstallScriptCore(required, stack);
 					}
 				}
@@ -640,7 +640,7 @@ namespace BlazorPlus
 				IsDisposed = true;
 				if(m_registered)
 				{
-					ak.no(this);
+					BrowserMemoryItems.ProcessDetach(this);
 				}
 			}
 			lock(s_sessionMap) s_sessionMap.Remove(SessionId);
@@ -1188,22 +1188,22 @@ namespace BlazorPlus
 
 		public void ReloadDialog()
 		{
-			BlazorDialog.fp = true;
+			BlazorDialog.ReloadedByOpenedOrReload = true;
 			ShowDialogWithLayout(NavigationManager.ToBaseRelativePath(NavigationManager.Uri), null, null, null);
 		}
 		public void ReloadDialog(string routeurl)
 		{
-			BlazorDialog.fp = true;
+			BlazorDialog.ReloadedByOpenedOrReload = true;
 			ShowDialogWithLayout(routeurl, null, null, null);
 		}
 		public void ReloadDialog(Action<object, BlazorDialog> handleCreated, Action<BlazorDialog> handleDlgInit = null)
 		{
-			BlazorDialog.fp = true;
+			BlazorDialog.ReloadedByOpenedOrReload = true;
 			ShowDialogWithLayout(NavigationManager.ToBaseRelativePath(NavigationManager.Uri), null, handleCreated, handleDlgInit);
 		}
 		public void ReloadDialog(string routeurl, Action<object, BlazorDialog> handleCreated, Action<BlazorDialog> handleDlgInit = null)
 		{
-			BlazorDialog.fp = true;
+			BlazorDialog.ReloadedByOpenedOrReload = true;
 			ShowDialogWithLayout(routeurl, null, handleCreated, handleDlgInit);
 		}
 
@@ -1289,14 +1289,14 @@ namespace BlazorPlus
 					try
 					{
 						var diaalert = (UIDialogAlertBase)obj;
-						diaalert.OnReturn = () =>
+						diaalert.closeHandler = () =>
 						{
 							cts.Cancel();
 							dlg.Close();
 							SharedContainer.Remove(dlg);
 						};
 						diaalert.Option = option;
-						diaalert.OnShowingForAlert();
+						diaalert.UpdateParameters();
 					}
 					catch(Exception _)
 					{
@@ -1351,7 +1351,7 @@ namespace BlazorPlus
 					try
 					{
 						var diaconfirm = (UIDialogConfirmBase)obj;
-						diaconfirm.OnReturn = retval =>
+						diaconfirm.closeHandler = retval =>
 						{
 							result = retval;
 							cts.Cancel();
@@ -1359,7 +1359,7 @@ namespace BlazorPlus
 							SharedContainer.Remove(dlg);
 						};
 						diaconfirm.Option = option;
-						diaconfirm.OnShowingForConfirm();
+						diaconfirm.UpdateParameters();
 					}
 					catch(Exception _)
 					{
@@ -1415,7 +1415,7 @@ namespace BlazorPlus
 					try
 					{
 						var diaprompt = (UIDialogPromptBase)obj;
-						diaprompt.OnReturn = retval =>
+						diaprompt.closeHandler = retval =>
 						{
 							result = retval;
 							cts.Cancel();
@@ -1423,7 +1423,7 @@ namespace BlazorPlus
 							SharedContainer.Remove(dlg);
 						};
 						diaprompt.Option = option;
-						diaprompt.OnShowingForPrompt();
+						diaprompt.UpdateParameters();
 					}
 					catch(Exception _)
 					{
@@ -1697,12 +1697,12 @@ namespace BlazorPlus
 
 		protected internal virtual async Task SetBrowserStringItemAsync(string key, string value)
 		{
-			Browser.amt.nr(key, value);
+			Browser.InternalItems.SetBrowserSessionScriptCacheItem(key, value);
 		}
 
 		protected internal virtual async Task<string> GetBrowserStringItemAsync(string key)
 		{
-			return Browser.amt.ns(key);
+			return Browser.InternalItems.GetBrowserSessionScriptCacheItem(key);
 		}
 		#endregion
 
@@ -1844,7 +1844,7 @@ namespace BlazorPlus
 		/// <param name="ident"></param>
 		/// <param name="action"></param>
 		/// <param name="args"></param>
-		internal void ra(long ident, string action, object[] args)
+		internal void ra(long ident, string action, params object[] args)
 		{
 			lock(m_syncQueue)
 			{

@@ -107,7 +107,7 @@ namespace BlazorPlus
         {
             component.initAction = () =>
             {
-                Eval("var wrapper=arguments[0];" +
+                this.Eval("var wrapper=arguments[0];" +
                     "this.innerText='';" +
                      "while(wrapper.firstChild)" +
                       "this.appendChild(wrapper.firstChild);",

@@ -44,7 +44,7 @@ namespace BlazorPlus
             {
                 throw new Exception("BlazorListViewTableHead require BlazorListView");
             }
-            ListView.tableparts.Add(this);
+            ListView.ListViewComponents.Add(this);
         }
     }
     /// <summary>
@@ -85,7 +85,7 @@ namespace BlazorPlus
             {
                 throw new Exception("BlazorListViewTableBody require BlazorListView");
             }
-            ListView.tableparts.Add(this);
+            ListView.ListViewComponents.Add(this);
         }
     }
     /// <summary>
@@ -130,7 +130,7 @@ namespace BlazorPlus
             {
                 throw new Exception("BlazorListViewTableFoot require BlazorListView");
             }
-            ListView.tableparts.Add(this);
+            ListView.ListViewComponents.Add(this);
         }
     }
 

@@ -48,7 +48,7 @@ namespace BlazorPlus.Runtime
 					var arg = Arguments[i];
 					if ( arg is JsonElement )
 					{
-						Arguments[i] = JsonObjectParser.JsonDeserialize( (JsonElement)arg );
+						Arguments[i] = JsonValueHelper.ToObject( (JsonElement)arg );
 					}
 				}
 			}

@@ -32,7 +32,7 @@ namespace BlazorPlus
         internal BlazorBrowser(BlazorSession owner)
         {
             this.Session = owner;
-            this.UniqueID = owner.browserunifiedid;
+            this.UniqueID = owner.pa;
         }
 
         /// <summary>
@@ -42,7 +42,7 @@ namespace BlazorPlus
         {
             get
             {
-                return this.Session.clientJavaScriptHasTouchEvent == "yes";
+                return this.Session.pb == "yes";
             }
         }
 
@@ -53,7 +53,7 @@ namespace BlazorPlus
         {
             get
             {
-                return this.Session.clientlocationhashargument;
+                return this.Session.oz;
             }
         }
 
@@ -64,7 +64,7 @@ namespace BlazorPlus
         {
             get
             {
-                if (int.TryParse(this.Session.clientJavaScriptTimezoneOffset, out int offset))
+                if (int.TryParse(this.Session.pc, out int offset))
                 {
                     return offset;
                 }
@@ -102,7 +102,7 @@ namespace BlazorPlus
         /// <returns>已导入的脚本文件列表</returns>
         public IReadOnlyList<string> GetImportedScripts()
         {
-            return Session.importedscripts == null ? (IReadOnlyList<string>)Array.Empty<string>() : Session.importedscripts;
+            return Session.ov == null ? (IReadOnlyList<string>)Array.Empty<string>() : Session.ov;
         }
         /// <summary>
         /// 获取缓存内的JS脚本ID
@@ -110,7 +110,7 @@ namespace BlazorPlus
         /// <returns></returns>
         public IReadOnlyCollection<string> GetCachedScripts()
         {
-            return Session.cachedscripts == null ? (IReadOnlyCollection<string>)Array.Empty<string>() : Session.cachedscripts.Keys;
+            return Session.ow == null ? (IReadOnlyCollection<string>)Array.Empty<string>() : Session.ow.Keys;
         }
 
         /// <summary>
@@ -224,7 +224,7 @@ namespace BlazorPlus
                         int cnt = 0;
                         foreach (var one in allsessions)
                         {
-                            if (one.browserunifiedid == this.UniqueID) cnt++;
+                            if (one.pa == this.UniqueID) cnt++;
                         }
                         return cnt;
                     }

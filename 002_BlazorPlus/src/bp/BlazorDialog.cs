@@ -7,7 +7,6 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.JSInterop;
 using Microsoft.AspNetCore.Components.Routing;
-using BlazorPlus.Partials;
 
 namespace BlazorPlus
 {
@@ -114,7 +113,7 @@ namespace BlazorPlus
 		//	BuildRenderTree
 		//============================================================
 		Type	componentType;
-		RouteData routeData;
+		BlazorRouteMatch routeData;
 		Type	layoutType;
 
 		protected override void BuildRenderTree( RenderTreeBuilder builder )
@@ -127,9 +126,9 @@ namespace BlazorPlus
 			builder.AddAttribute(1, "id", ElementId);
 
 			var layoutType=this.layoutType;
-			if ( layoutType==null && routeData?.RouteType != null )
+			if ( layoutType==null && routeData?.ComponentType != null )
 			{
-				object[] attrs=routeData.RouteType.GetCustomAttributes( typeof(LayoutAttribute), true );
+				object[] attrs=routeData.ComponentType.GetCustomAttributes( typeof(LayoutAttribute), true );
 				if ( attrs != null && attrs.Length>0 )
 				{
 					LayoutAttribute	attr = (LayoutAttribute)attrs[0];
@@ -153,7 +152,7 @@ namespace BlazorPlus
 			}
 			if ( routeData!=null )
 			{
-				Type	ctype=routeData.RouteType;
+				Type	ctype=routeData.ComponentType;
 				if (ctype!=null)
 					classes.Add("BlazorDialog-"+ctype.Name);
 			}
@@ -435,7 +434,7 @@ namespace BlazorPlus
 				componentObject = null;
 			}
 			this.componentType = typeof(ComponentWrap);
-			this.routeData = RouteData.ParseUrl(routeurl);
+			this.routeData = BlazorRouteMatch.Create(routeurl);
 			this.layoutType = layoutType;
 			if (handleCreated==null)
 				this.handleCreated = null;

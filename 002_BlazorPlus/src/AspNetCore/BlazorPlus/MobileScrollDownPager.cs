@@ -90,7 +90,7 @@ namespace BlazorPlus
                     builder.AddContent(0, this.CompleteIndicator(this));
                 else if (_pageIndex != 0)
                 {
-                    builder.OpenComponent<InRangeNotifier>(0);
+                    builder.OpenComponent<PlusIntersectionSpot>(0);
                     builder.SetKey(_pageIndex);
                     builder.AddAttribute(1, "VerticalRangeSpan", VerticalRangeSpan);
                     builder.AddAttribute(2, "OnInRange", EventCallback.Factory.Create(new object(), RequestMoreAsync));

@@ -125,7 +125,7 @@ namespace BlazorPlus
             if (ctx.Request.ContentLength != file.FileSize)
                 throw new Exception("Invalid Request.");
             file.Stream = ctx.Request.Body;
-            file._cancelCallback = () => {
+            file.OnAbort = () => {
                 {
                     Session.EvalCode("document.getElementById(arguments[0]).cancel_upload(arguments[1])", ElementId, file.FileId);
                     Session.FlushToClient();
@@ -138,7 +138,7 @@ namespace BlazorPlus
             }
             catch (Exception)
             {
-                file._cancelCallback();
+                file.OnAbort();
                 throw;
             }
         }

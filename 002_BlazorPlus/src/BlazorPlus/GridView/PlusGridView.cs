@@ -304,12 +304,12 @@ namespace BlazorPlus
             add
             {
                 _itemClick += value;
-                Attribute("grid-icl", "1");
+                this.Attribute("grid-icl", "1");
             }
             remove
             {
                 _itemClick -= value;
-                Attribute("grid-icl", _itemClick == null ? null : "1");
+                this.Attribute("grid-icl", _itemClick == null ? null : "1");
             }
         }
         private EventHandler<PlusGridEventArgs> _itemDoubleClick;
@@ -321,12 +321,12 @@ namespace BlazorPlus
             add
             {
                 _itemDoubleClick += value;
-                Attribute("grid-idc", "1");
+                this.Attribute("grid-idc", "1");
             }
             remove
             {
                 _itemDoubleClick -= value;
-                Attribute("grid-idc", _itemDoubleClick == null ? null : "1");
+                this.Attribute("grid-idc", _itemDoubleClick == null ? null : "1");
             }
         }
 

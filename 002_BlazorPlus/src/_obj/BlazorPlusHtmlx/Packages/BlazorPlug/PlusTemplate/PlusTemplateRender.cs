@@ -57,7 +57,7 @@ namespace BlazorPlus.Runtime
                     if (o is System.Data.DataRow r)
                         o = r[nm];
                     else
-                        o = cz.abp(o, nm);
+                        o = ReflectionExtensions.InvokeMember(o, nm);
                 }
                 vals[i] = o;
             }
