@@ -119,7 +119,7 @@ namespace AppointmentBooking
                 builder.AddAttribute(91, "FilteringMode", DataGridFilteringMode.Contains);
                 builder.AddAttribute(92, "NullText", "No slot for this date / Hết lịch hôm nay");
                 builder.AddAttribute(93, "ReadOnly", true);
-                builder.AddAttribute(94, "ChildContent", TimeslotColumns);
+                builder.AddAttribute(94, "ChildContent", (RenderFragment)TimeslotColumns);
                 builder.CloseComponent();
             }
             else
@@ -133,7 +133,7 @@ namespace AppointmentBooking
                 builder.AddAttribute(111, "Value", BookedSlot);
                 builder.AddAttribute(112, "ValueChanged", EventCallback.Factory.Create<AppointmentVM.Timeslot>(this, value => BookedSlot = value));
                 builder.AddAttribute(113, "ValueExpression", (Expression<Func<AppointmentVM.Timeslot>>)(() => BookedSlot));
-                builder.AddAttribute(114, "ChildContent", TimeslotColumns);
+                builder.AddAttribute(114, "ChildContent", (RenderFragment)TimeslotColumns);
                 builder.CloseComponent();
             }
             builder.CloseElement();

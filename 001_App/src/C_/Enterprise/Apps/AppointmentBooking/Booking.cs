@@ -141,10 +141,10 @@ namespace AppointmentBooking
                     filters_App.Add("LocationId", unitid);
                     filters_App.Add("VisitorId", buyerid);
                     filters_App.Add("Status", "<>Cancel");
-                    JALRATO.BO.CRM.APTMInfoList theAptmList = await JALRATO.BO.CRM.APTMInfoList.GetInfoListAsync(filters_App);
+                    JALRATO.BO.RE.APTMInfoList theAptmList = await JALRATO.BO.RE.APTMInfoList.GetInfoListAsync(filters_App);
                     if (theAptmList.Count != 0)
                     {
-                        JALRATO.BO.CRM.APTMInfo _aptm = theAptmList.LastOrDefault();
+                        JALRATO.BO.RE.APTMInfo _aptm = theAptmList.LastOrDefault();
                         if ((_aptm.ResourceId == "") && ((_aptm.Status == "") || (_aptm.Status == "Appointment")))
                         {
 
@@ -197,10 +197,10 @@ namespace AppointmentBooking
             filters_App.Add("LocationId", unitid);
             filters_App.Add("VisitorId", buyerid);
             filters_App.Add("Status", "<>Cancel");
-            JALRATO.BO.CRM.APTMInfoList theAptm = await JALRATO.BO.CRM.APTMInfoList.GetInfoListAsync(filters_App);
+            JALRATO.BO.RE.APTMInfoList theAptm = await JALRATO.BO.RE.APTMInfoList.GetInfoListAsync(filters_App);
             if (theAptm.Count != 0)
             {
-                JALRATO.BO.CRM.APTMInfo _aptm = theAptm.LastOrDefault();
+                JALRATO.BO.RE.APTMInfo _aptm = theAptm.LastOrDefault();
                 if ((_aptm.ResourceId != "") && (_aptm.Assistant == "") && (_aptm.Status != "Done"))
                 {
                     toastService.ShowWarning("Appointment cannot be changed, because there is already a reception staff./ (Không thể thay đổi lịch hẹn, vì đã có nhân viên tiếp nhận.)");
@@ -277,7 +277,7 @@ namespace AppointmentBooking
                     vm.Waiting($"Đang kiểm tra lịch hẹn còn trống mới nhất tại ngày {BookedDate:yyyy-MM-dd} {BookedSlot.BookedTime}.");
                     await Task.Delay(50);
                     // Load appointments already booked in this slot
-                    JALRATO.BO.CRM.APTMInfoList theAptm_Slot = await JALRATO.BO.CRM.APTMInfoList.GetInfoListAsync(filters);
+                    JALRATO.BO.RE.APTMInfoList theAptm_Slot = await JALRATO.BO.RE.APTMInfoList.GetInfoListAsync(filters);
                     System.Collections.Generic.List<AppointmentVM.Timeslot> timeslots = new System.Collections.Generic.List<AppointmentVM.Timeslot>();
                     if (theAptm_Slot.Count != 0)
                     {
