@@ -923,7 +923,7 @@ namespace JALRATO.BO.RE
                 DTB = criteria.DB;
                 using (var cm = cn.CreateSQLCommand())
                 {
-                    cm.CommandText = "DELETE FROM pbs_RE_FBK_" + DTB + " WHERE LINE_NO = '" + criteria.LineNo + "' ";
+                    cm.CommandText = "DELETE FROM pbs_RE_FBK_" + DTB + " WHERE LINE_NO = '" + criteria.LineNo + "';";
                     cm.CommandText += "DELETE FROM pbs_RE_FBKD_" + DTB + " WHERE FBK_ID= " + criteria.LineNo;
                     cm.ExecuteNonQuery();
                 }

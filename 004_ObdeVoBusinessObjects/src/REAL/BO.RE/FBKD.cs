@@ -807,7 +807,7 @@ namespace JALRATO.BO.RE
             using (var cm = cn.CreateSQLCommand())
             {
                 cm.CommandType = CommandType.Text;
-                cm.CommandText = $"DELETE pbs_RE_FBKD_{DTB} WHERE LINE_NO = {LineNo.ToInteger()}";
+                cm.CommandText = $"DELETE FROM pbs_RE_FBKD_{DTB} WHERE LINE_NO = {LineNo.ToInteger()}";
                 cm.ExecuteNonQuery();
             }
         }

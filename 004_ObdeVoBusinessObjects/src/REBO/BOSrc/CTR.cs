@@ -1042,7 +1042,7 @@ namespace JALRATO.BO.RE
             {
                 using (var cm = cn.CreateSQLCommand())
                 {
-                    cm.CommandText = "DELETE FROM pbs_CONTRACT WHERE DTB=@DTB AND CONTRACT_ID = @CONTRACT_ID " + Environment.NewLine;
+                    cm.CommandText = "DELETE FROM pbs_CONTRACT WHERE DTB=@DTB AND CONTRACT_ID = @CONTRACT_ID;" + Environment.NewLine;
                     cm.CommandText += "DELETE FROM pbs_CONTRACT_PAYMENT_PLAN WHERE DTB=@DTB AND CONTRACT_ID= @CONTRACT_ID";
                     cm.Parameters.AddWithValue("@DTB", criteria.DB ?? string.Empty);
                     cm.Parameters.AddWithValue("@CONTRACT_ID", criteria.ContractId ?? string.Empty);

@@ -532,7 +532,7 @@ namespace JALRATO.BO.CRM
                 using (IDbCommand cm = cn.CreateSQLCommand(CommandType.Text))
                 {
                     cm.CommandText = "DELETE FROM pbs_CRM_NEWS_" + DTB + " WHERE LINE_NO = " + criteria.LineNo;
-                    cm.CommandText = cm.CommandText + "DELETE FROM pbs_CRM_MEDIA_" + DTB + " WHERE PARENT_ID= " + criteria.LineNo;
+                    cm.CommandText = cm.CommandText + ";DELETE FROM pbs_CRM_MEDIA_" + DTB + " WHERE PARENT_ID= " + criteria.LineNo;
                     cm.ExecuteNonQuery();
                 }
             }

@@ -22,7 +22,7 @@ namespace JALRATO.BO.RE
             {
                 using (IDbCommand Cm = cn.CreateSQLCommand(CommandType.Text))
                 {
-                    Cm.CommandText = @"DELETE FROM pbs_RE_RENTCTR_" + criteria.DB + @" WHERE CONTRACT_ID = @CONTRACT_ID ";
+                    Cm.CommandText = @"DELETE FROM pbs_RE_RENTCTR_" + criteria.DB + @" WHERE CONTRACT_ID = @CONTRACT_ID;";
 					Cm.CommandText += @"DELETE FROM pbs_LKU_DV_" + criteria.DB + @" WHERE CODE = @CONTRACT_ID AND CATEGORY ='RENT_PRICE'";
                     Cm.Parameters.AddWithValue("@CONTRACT_ID", criteria.ContractId ?? string.Empty);
 

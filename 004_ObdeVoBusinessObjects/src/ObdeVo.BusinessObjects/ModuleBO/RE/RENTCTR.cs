@@ -600,7 +600,7 @@ namespace JALRATO.BO.RE
             if (string.IsNullOrEmpty(pContractId))
                 return false;
 
-            string Sql = @"SELECT COUNT(*) FROM pbs_RE_RENTCTR_XXX WHERE DTB='" + Ctx.EntityInfo.GetMasterEntityCode(typeof(RENTCTR)) + @"' AND CONTRACT_ID = '" + pContractId.Replace("'", "''") + "'";
+            string Sql = @"SELECT COUNT(*) FROM pbs_RE_RENTCTR_" + Ctx.EntityInfo.GetMasterEntityCode(typeof(RENTCTR)) + @" WHERE CONTRACT_ID = '" + pContractId.Replace("'", "''") + "'";
 
             if (Ctx.AppConfig.UseAPIDataPortal(typeof(RENTCTR)))
             {

@@ -656,7 +656,7 @@ namespace JALRATO.BO.RE
                 using (IDbCommand cm = cn.CreateSQLCommand())
                 {
                     cm.CommandText = "DELETE FROM pbs_RE_HOCHKLIST_" + criteria.DB +
-                        " WHERE REC_TYPE = 'H' AND LINE_NO = '" + criteria.LineNo + "' " + Environment.NewLine;
+                        " WHERE REC_TYPE = 'H' AND LINE_NO = '" + criteria.LineNo + "';" + Environment.NewLine;
                     cm.CommandText += "DELETE FROM pbs_RE_HOCHKLIST_" + criteria.DB +
                         " WHERE REC_TYPE = 'D' AND HEADER_NO = " + criteria.LineNo;
                     cm.ExecuteNonQuery();

@@ -1233,7 +1233,7 @@ namespace JALRATO.BO.RE
             {
                 using (var cm = cn.CreateSQLCommand(CommandType.Text))
                 {
-                    cm.CommandText = "DELETE FROM pbs_REM_PROPERTY WHERE DTB='" + SqlText(criteria.DB) + "' AND PROPERTY_ID = '" + SqlText(criteria.PropertyId) + "' " + Environment.NewLine;
+                    cm.CommandText = "DELETE FROM pbs_REM_PROPERTY WHERE DTB='" + SqlText(criteria.DB) + "' AND PROPERTY_ID = '" + SqlText(criteria.PropertyId) + "';" + Environment.NewLine;
                     cm.CommandText += "DELETE FROM pbs_REM_PROPERTY_ROOMS WHERE DTB='" + SqlText(criteria.DB) + "' AND PROPERTY_ID= '" + SqlText(criteria.PropertyId) + "'";
                     cm.ExecuteNonQuery();
                 }
@@ -1352,7 +1352,7 @@ namespace JALRATO.BO.RE
             {
                 using (var cm = cn.CreateSQLCommand(CommandType.Text))
                 {
-                    cm.CommandText = "DELETE FROM pbs_REM_PROPERTY WHERE DTB='" + SqlText(criteria.DB) + "' AND PROPERTY_ID = '" + SqlText(criteria.PropertyId) + "' " + Environment.NewLine;
+                    cm.CommandText = "DELETE FROM pbs_REM_PROPERTY WHERE DTB='" + SqlText(criteria.DB) + "' AND PROPERTY_ID = '" + SqlText(criteria.PropertyId) + "';" + Environment.NewLine;
                     cm.ExecuteNonQuery();
                     cm.CommandText += "DELETE FROM pbs_REM_PROPERTY_ROOMS WHERE DTB='" + SqlText(criteria.DB) + "' AND PROPERTY_ID= '" + SqlText(criteria.PropertyId) + "'";
                     cm.ExecuteNonQuery();
