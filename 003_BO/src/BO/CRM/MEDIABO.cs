@@ -30,7 +30,7 @@ namespace JALRATO.BO.CRM
     [Serializable()]
     [DB(TableName = "pbs_CRM_MEDIA_XXX")]
     [PhoebusCommand (Desc = "Media Link")]
-    public class MEDIA : EBO<MEDIA>, IEditable
+    public class MEDIA : EBO<MEDIA>, IEditable, IInfo, IDocLink
     {
         /// <summary>  The API Command path </summary>		
         public const string APICommand = "pbs_bo_crm_media";

@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 using Csla;
 using Csla.Data;
 using JALRATO.API;
-using JALRATO.Ctx;
+using static JALRATO.Ctx;
 using JALRATO.CORE;
 using JALRATO.CORE.Annotation;
 using JALRATO.Database;
@@ -235,7 +235,7 @@ namespace JALRATO.BO.CRM
         }
         private static CustomerGroup Fetch(Dictionary<string,object?> pDic){
 		    var bo = DataPortal.Create<CustomerGroup>(); 
-		    DataMapper.Map(pDic, bo, true); 
+		    Csla.Data.DataMapper.Map(pDic, bo, true); 
 		    return bo;
         }
         private static async Task<CustomerGroup> APIDataPortalPostAsync(Csla.Core.BusinessBase pBO)

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using Csla;
-using JALRATO.Ctx;
+using static JALRATO.Ctx;
 using Csla.Data;
 
 using System.Threading.Tasks;

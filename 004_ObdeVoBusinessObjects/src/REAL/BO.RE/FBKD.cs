@@ -4,7 +4,7 @@ using JALRATO.API;
 using JALRATO.BO.Serializer;
 using JALRATO.CORE;
 using JALRATO.CORE.Annotation;
-using JALRATO.Ctx;
+using static JALRATO.Ctx;
 using JALRATO.Database;
 using JALRATO.BO.Rules;
 using JALRATO.Helper;

@@ -5,7 +5,7 @@ using Csla;
 using Csla.Rules;
 using Csla.Rules.CommonRules;
 using Csla.Data;
-using JALRATO.Ctx;
+using static JALRATO.Ctx;
 using JALRATO.Interfaces;
 using System.Collections.Generic;
 using System.Linq;

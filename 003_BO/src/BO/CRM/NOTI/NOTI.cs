@@ -2,7 +2,7 @@ namespace JALRATO.BO.CRM
 {
 
     using System.Threading.Tasks;
-    using JALRATO.Ctx;
+    using static JALRATO.Ctx;
     using System;
     using System.ComponentModel;
     using System.Data;

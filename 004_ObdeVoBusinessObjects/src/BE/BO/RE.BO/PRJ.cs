@@ -413,11 +413,11 @@ namespace JALRATO.BO.RE
         private static PRJ Fetch(Dictionary<string, object> pDic)
         {
             PRJ cm = DataPortal.Create<PRJ>();
-            DataMapper.Map(pDic, cm, true);
+            Csla.Data.DataMapper.Map(pDic, cm, true);
             return cm;
         }
 
-        private static async Task<PRJ> APIDataPortalPostAsync(BusinessBase pBO)
+        private static async Task<PRJ> APIDataPortalPostAsync(Csla.Core.BusinessBase pBO)
         {
             APIBOReader lAPIObject = await RESTDataPortal.SaveAsync(APICommand, pBO);
             if (lAPIObject != null && lAPIObject.Data != null)

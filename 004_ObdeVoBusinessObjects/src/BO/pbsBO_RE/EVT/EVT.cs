@@ -771,7 +771,7 @@ namespace JALRATO.BO.RE
         private static EVT Fetch(Dictionary<string, object> pDic)
         {
             EVT cm = Csla.DataPortal.Create<EVT>();
-            DataMapper.Map(pDic, cm, true);
+            Csla.Data.DataMapper.Map(pDic, cm, true);
             return cm;
         }
 

@@ -13,7 +13,7 @@ using JALRATO.BO.Rules;
 using JALRATO.BO.Serializer;
 using JALRATO.CORE;
 using JALRATO.CORE.Annotation;
-using JALRATO.Ctx;
+using static JALRATO.Ctx;
 using JALRATO.Database;
 using JALRATO.Helper;
 using JALRATO.Helper.Exceptions;

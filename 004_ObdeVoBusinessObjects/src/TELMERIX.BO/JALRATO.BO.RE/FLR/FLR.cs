@@ -451,7 +451,7 @@ namespace JALRATO.BO.RE
         private static FLR Fetch(Dictionary<string, object> pTelmerix)
         {
             FLR obj = DataPortal.Create<FLR>();
-            DataMapper.Map(pTelmerix, obj, true);
+            Csla.Data.DataMapper.Map(pTelmerix, obj, true);
             return obj;
         }
 

@@ -9,7 +9,7 @@ using JALRATO.Interfaces;
 using Csla;
 using Csla.Rules.CommonRules;
 using Csla.Data;
-using JALRATO.Ctx;
+using static JALRATO.Ctx;
 using JALRATO.SmartData;
 using JALRATO.Services.UI;
 using JALRATO.API;

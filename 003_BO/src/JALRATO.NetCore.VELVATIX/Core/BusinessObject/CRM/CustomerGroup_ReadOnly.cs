@@ -5,7 +5,7 @@ using System.Xml.Linq;
 using JALRATO.Helper.Extension;
 using Csla;
 using Csla.Data;
-using JALRATO.Ctx;
+using static JALRATO.Ctx;
 using JALRATO.API;
 using JALRATO.Database;
 using JALRATO.Interfaces;

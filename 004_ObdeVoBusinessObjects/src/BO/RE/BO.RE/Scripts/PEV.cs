@@ -614,7 +614,7 @@ namespace JALRATO.BO.RE
     static PEV Fetch(Dictionary<string, object> pDic) 
     {
       var obj = DataPortal.Create<PEV>();
-      DataMapper.Map(pDic, obj);
+      Csla.Data.DataMapper.Map(pDic, obj);
       return obj;
     }
 

@@ -6,7 +6,7 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Data.SqlTypes;
 using JALRATO.API;
-using JALRATO.Ctx;
+using static JALRATO.Ctx;
 using JALRATO.Database;
 using JALRATO.Helper;
 using JALRATO.Helper.Exceptions;
@@ -67,7 +67,7 @@ namespace JALRATO.BO.RE
             set { SetProperty(DagProperty, value); }
         }
 
-        [DataObjectField(true, false)]
+        [System.ComponentModel.DataObjectField(true, false)]
         [CellInfo("JALRATO.BO.RE.PRO", CellDataType.String, GroupName = "Short info")]
         [Rule(Required = true)]
         public string PropertyId
