@@ -25,7 +25,7 @@ namespace JALRATO.SmartData
 
         public override string ToString() => Text;
 
-        public static implicit operator SmartInt32(int pValue) => new SmartInt32(pValue);
+        public static explicit operator SmartInt32(int pValue) => new SmartInt32(pValue);
         public static implicit operator SmartInt32(string pText) => new SmartInt32(pText);
         public static explicit operator int(SmartInt32 pValue) => pValue._value;
         public static explicit operator string(SmartInt32 pValue) => pValue.Text;
