@@ -56,7 +56,7 @@ namespace BlazorPlus
 
         public PlusCanvas Restore()
         {
-            addact(new object[] { "Re" });
+            addact(new object[] { "Rs" });
             return this;
         }
 
@@ -95,7 +95,7 @@ namespace BlazorPlus
         /// </summary>
         public PlusCanvas Filter(string filter)
         {    // property. filter : css filter. 
-            addact(new object[] { "Fi", filter });
+            addact(new object[] { "Fil", filter });
             return this;
         }
 
@@ -318,7 +318,7 @@ namespace BlazorPlus
 
         public PlusCanvas Transform(double a, double b, double c, double d, double e, double f)
         {
-            addact(new object[] { "Tr", a, b, c, d, e, f });
+            addact(new object[] { "Tf", a, b, c, d, e, f });
             return this;
         }
 
@@ -339,7 +339,7 @@ namespace BlazorPlus
 
         public PlusCanvas StrokeText(string text, double x, double y)
         {
-            addact(new object[] { "ST", text, x, y });
+            addact(new object[] { "STx", text, x, y });
             return this;
         }
 

@@ -208,7 +208,7 @@ namespace BlazorPlus
 
         void this_dispose()
         {
-            container_keepComponentRenderer.Remove(component);
+            if (component != null) container_keepComponentRenderer.Remove(component);
         }
 
     }

@@ -121,7 +121,7 @@ namespace BlazorPlus
         /// </summary>
         /// <param name="columnname"></param>
         /// <returns></returns>
-        public void GetChecked(string columnname, bool value)
+        public void SetChecked(string columnname, bool value)
         {
             var col = _owner.Columns[columnname];
             if (col == null || col.ColumnFlag != "checkbox")
@@ -153,6 +153,7 @@ namespace BlazorPlus
                 {
                     _cells._list.Remove(gc);
                     RemoveChild(gc);
+                    break;
                 }
             }
             if (_detailCell != null)

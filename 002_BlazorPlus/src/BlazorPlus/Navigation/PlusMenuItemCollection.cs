@@ -45,6 +45,6 @@ namespace BlazorPlus
         public string? Title { get; set; }
         [JsonPropertyName("SubItems")]
 
-        internal PlusMenuItem[]? SubItems { get; set; }
+        public PlusMenuItem[]? SubItems { get; set; }
     }
 }

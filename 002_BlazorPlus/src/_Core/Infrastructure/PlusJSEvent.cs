@@ -14,23 +14,23 @@ namespace BlazorPlus
         public int button { get; set; }
         public int which { get; set; }
 
-        public int x { get; set; }
-        public int y { get; set; }
+        public double x { get; set; }
+        public double y { get; set; }
 
-        public int clientX { get; set; }
-        public int clientY { get; set; }
+        public double clientX { get; set; }
+        public double clientY { get; set; }
 
-        public int layerX { get; set; }
-        public int layerY { get; set; }
+        public double layerX { get; set; }
+        public double layerY { get; set; }
 
-        public int offsetX { get; set; }
-        public int offsetY { get; set; }
+        public double offsetX { get; set; }
+        public double offsetY { get; set; }
 
-        public int pageX { get; set; }
-        public int pageY { get; set; }
+        public double pageX { get; set; }
+        public double pageY { get; set; }
 
-        public int screenX { get; set; }
-        public int screenY { get; set; }
+        public double screenX { get; set; }
+        public double screenY { get; set; }
 
         // Element Dimensions
         public int offsetWidth { get; set; }
