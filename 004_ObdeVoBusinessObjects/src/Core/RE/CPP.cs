@@ -9,7 +9,6 @@ using Csla.Data;
 using JALRATO.API;
 using JALRATO.CORE;
 using JALRATO.CORE.Annotation;
-using JALRATO.CORE.ConfigSection;
 using JALRATO.Database;
 using JALRATO.Helper;
 using JALRATO.Helper.Extension;

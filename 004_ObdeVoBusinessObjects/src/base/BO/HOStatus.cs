@@ -15,7 +15,6 @@ using Csla.Threading;
 using JALRATO.CORE.Annotation;
 using static JALRATO.Ctx;
 using static JALRATO.Helper.Voca;
-using JALRATO.BO.Security;
 using Microsoft.Data.Sqlite;
 using JALRATO.BO.RE;
 using JALRATO.CORE;

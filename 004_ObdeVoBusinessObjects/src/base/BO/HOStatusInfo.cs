@@ -13,7 +13,6 @@ using Csla.Threading;
 using JALRATO.CORE.Annotation;
 using static JALRATO.Ctx;
 using static JALRATO.Helper.Voca;
-using JALRATO.BO.Security;
 
 namespace JALRATO.BO.RE
 {

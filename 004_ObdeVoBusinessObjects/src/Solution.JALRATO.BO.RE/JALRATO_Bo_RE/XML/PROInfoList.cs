@@ -8,12 +8,10 @@ using JALRATO.CORE;
 using JALRATO.Database;
 using JALRATO.API;
 using static JALRATO.Ctx;
-using JALRATO.BO.UP;
 using JALRATO.Helper.Transform;
 using Csla;
 using Csla.Data;
 using Csla.Serialization;
-using JALRATO.API.Extension;
 namespace JALRATO.BO.RE
 {
 

@@ -7,13 +7,10 @@ using JALRATO.Helper.Extension;
 using JALRATO.Helper.Exceptions;
 using Csla.Rules;
 using Csla.Rules.CommonRules;
-using JALRATO.BO.UP;
-using JALRATO.BO.UP.Extension;
 using Csla;
 using Csla.Serialization;
 using System.Collections.Generic;
 using JALRATO.Interfaces;
-using JALRATO.Extension;
 using static JALRATO.Ctx;
 namespace JALRATO.BO.RE
 {

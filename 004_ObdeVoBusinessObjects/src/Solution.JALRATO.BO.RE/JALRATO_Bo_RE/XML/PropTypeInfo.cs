@@ -3,10 +3,8 @@ using System.Linq;
 using JALRATO.Helper;
 using JALRATO.CORE;
 using JALRATO.Interfaces;
-using JALRATO.Extension;
 using Csla;
 using Csla.Serialization;
-using JALRATO.BO.UP;
  
 namespace JALRATO.BO.RE
 {

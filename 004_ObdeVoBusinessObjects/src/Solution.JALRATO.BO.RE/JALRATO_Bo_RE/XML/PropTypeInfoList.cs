@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using JALRATO.Helper;
 using JALRATO.CORE;
-using JALRATO.BO.UP;
 using Csla;
 using Csla.Serialization;
-using JALRATO.API.Extension;
 using System.Linq;
 using static JALRATO.Ctx;
 
