@@ -19,8 +19,6 @@ using JALRATO.CORE.Annotation;
 using static JALRATO.Ctx;
 using JALRATO.Services.UI;
 using JALRATO.API;
-using JALRATO.Auth.Context;
-using JALRATO.Auth.Roles;
 using JALRATO.Database;
 using JALRATO.Interfaces;
 using JALRATO.BO.Serializer;

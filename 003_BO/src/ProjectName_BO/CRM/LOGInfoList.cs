@@ -12,7 +12,6 @@ using JALRATO.Interfaces;
 using JALRATO.API;
 using JALRATO.QD;
 using JALRATO.CORE;
-using JALRATO.CORE.Info;
 using JALRATO.Database;
 
 namespace JALRATO.BO.CRM

@@ -16,7 +16,6 @@ using JALRATO.CORE.Annotation;
 using static JALRATO.Ctx;
 using JALRATO.Interfaces;
 using JALRATO.BO.Serializer;
-using JALRATO.Auth.Roles;
 using JALRATO.SmartData;
 using JALRATO.BO.Rules;
 

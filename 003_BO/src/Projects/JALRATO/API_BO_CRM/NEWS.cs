@@ -14,7 +14,6 @@ using JALRATO.API;
 using JALRATO.BO.Serializer;
 using JALRATO.Services.UI;
 using JALRATO.Services;
-using JALRATO.Helper.Globalization;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
 using System.Threading.Tasks;
