@@ -38,7 +38,7 @@ class BlazorRouteMatch
                     bind.IsParam = true;
                     p1 = p1.Trim('{', '}');
                     string[] pp1 = p1.Split(new char[] { '=' });
-                    bind.ParamName = pp1[0];
+                    bind.ParamName = pp1[0].Split(':')[0];
                     if (pp1.Length > 1)
                         bind.DefaultVal = pp1[1];
                 }
@@ -178,7 +178,8 @@ class BlazorRouteMatch
                 var paramval=urlinfo.Segments[i];
                 if(pms==null)
                     pms=new Dictionary<string,object>();
-                pms[bind1.ParamName]=paramval;
+                var prop=match.ComponentType.GetProperty(bind1.ParamName,BindingFlags.Public|BindingFlags.Instance|BindingFlags.IgnoreCase);
+                pms[bind1.ParamName]=prop==null||prop.PropertyType==typeof(string)?paramval:Convert.ChangeType(paramval,Nullable.GetUnderlyingType(prop.PropertyType)??prop.PropertyType,System.Globalization.CultureInfo.InvariantCulture);
             }
             if(pms!=null)
                 builder.AddMultipleAttributes(1,pms);

@@ -356,8 +356,14 @@ doscroll();
                         {
                             int seq = (groupIndex + i) * 10;
                             var item = group[i];
+                            if (!item.IsVisible) continue;
                             builder.OpenElement(seq + 1, "tr");
                             builder.SetKey(item);
+                            var itemClick = item.FireClickEvent(this);
+                            if (itemClick.HasDelegate)
+                                builder.AddAttribute(seq + 2, "onclick", itemClick);
+                            if (item.Attributes != null)
+                                builder.AddMultipleAttributes(seq + 2, item.Attributes);
                             builder.OpenComponent<BlazorListView_RenderTableRow>(seq + 3);
                             builder.AddAttribute(seq + 4, "ListView", this);
                             builder.AddAttribute(seq + 5, "ListItem", item);

@@ -818,7 +818,15 @@ namespace BlazorPlus
 			Exception err = null;
 			SynchronizationContext.Post(a =>
 			{
-				action().ContinueWith(b => cts.Cancel());
+				try
+				{
+					action().ContinueWith(b => { err = b.Exception?.InnerException; cts.Cancel(); });
+				}
+				catch(Exception _)
+				{
+					err = _;
+					cts.Cancel();
+				}
 			}, null);
 			try
 			{

@@ -242,6 +242,7 @@ namespace BlazorPlus
 
 							builder.OpenElement(seq + 51, "td"); // right td
 							builder.AddAttribute(seq + 52, "class", "bptreeview-right");
+							builder.OpenElement(seq + 53, "table");
 
 							builder.OpenComponent<RenderNodes>(seq + 61);
 							builder.AddAttribute(seq + 62, "TreeView", TreeView);
@@ -249,6 +250,7 @@ namespace BlazorPlus
 							builder.AddAttribute(seq + 64, "Level", Level+1);
 							builder.AddAttribute(seq + 65, "UIVersion", UIVersion);
 							builder.CloseComponent();
+							builder.CloseElement();
 							builder.CloseElement();
 							builder.CloseElement();
 						}

@@ -26,7 +26,7 @@ namespace BlazorPlus
 		}
 		internal BlazorUploaderFile(string s)
 		{
-			string[] ss = s.Split(':');
+			string[] ss = s.Split(':', 4);
 			FileId = int.Parse(ss[0]);
 			FileSize = long.Parse(ss[1]);
 			FileMime = ss[2];

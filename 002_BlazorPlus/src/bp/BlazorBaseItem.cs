@@ -82,8 +82,8 @@ namespace BlazorPlus
 		}
 		public bool IsChecked
 		{
-			get	{ return this[ExtraKey_IsChecked]==null; }
-			set	{ this[ExtraKey_IsChecked] = value ? (object)null : ""; }
+			get	{ return this[ExtraKey_IsChecked]!=null; }
+			set	{ this[ExtraKey_IsChecked] = value ? "" : (object)null; }
 		}
 		public bool IsVisible
 		{
