@@ -95,7 +95,7 @@ namespace JALRATO.BO.RE
             obj.EmplCode = info.Code;
             obj.Name = info.Descriptn;
             obj.ExtDescription = info.Descriptn1;
-            obj.Suspend = info.LookupAlt; // Status in CRM mapping to LookupAlt on column
+            obj.Suspend = info.Status; // Status in CRM mapping to LookupAlt on column
             return obj;
         }
 
