@@ -1,10 +1,13 @@
 using System;
+using System.Data;
 using System.IO;
 using System.Threading.Tasks;
 using Csla;
 using JALRATO;
 using JALRATO.BO.CRM.TimeTable;
 using JALRATO.BO.RE;
+using JALRATO.Database;
+using JALRATO.Helper.Extension;
 using JALRATO.Interfaces;
 using Microsoft.Data.Sqlite;
 using AppointmentBooking.VM;
@@ -44,7 +47,9 @@ namespace AppointmentBooking
                 table.EffectiveDate = "2020-01-01";
                 for (var from = DateTime.Today.AddHours(8); from < DateTime.Today.AddHours(17); from = from.AddMinutes(90))
                 {
-                    table.TimeSlots.Add(DataPortal.Create<TimeSlot>("T", from, from.AddMinutes(90).ToString()));
+                    var slot = DataPortal.Create<TimeSlot>("T", from, from.AddMinutes(90).ToString());
+                    slot.No = table.TimeSlots.Count + 1;
+                    table.TimeSlots.Add(slot);
                 }
                 await table.SaveBOAsync();
             }
@@ -54,7 +59,16 @@ namespace AppointmentBooking
             unit.AnalP2 = "Tower A";
             await unit.SaveBOAsync();
 
-            // the buyer: CUS has no save of its own
+            // the buyer (CUS has no save of its own)
+            using (var cn = ConnectionFactory.GetDBConnection())
+            using (var cm = cn.CreateSQLCommand(CommandType.Text))
+            {
+                cm.SetDBCommand(CommandType.Text, "INSERT INTO pbs_CRM_CUS_" + Ctx.EntityInfo.CurrentBECode + " (CUS_CODE, NAME, EMAIL) VALUES (@CUS_CODE, @NAME, @EMAIL)");
+                cm.Parameters.AddWithValue("@CUS_CODE", BuyerId);
+                cm.Parameters.AddWithValue("@NAME", "Le Thi Lan");
+                cm.Parameters.AddWithValue("@EMAIL", "lan.le@example.com");
+                cm.ExecuteNonQuery();
+            }
         }
     }
 }

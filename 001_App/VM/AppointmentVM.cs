@@ -64,16 +64,16 @@ namespace AppointmentBooking.VM
             var freeSlots = new Dictionary<DateTime, List<Timeslot>>();
             for (var day = new DateTime(pDate.Year, pDate.Month, 1); day.Month == pDate.Month; day = day.AddDays(1))
             {
-                var offered = new List<(DateTime From, DateTime To)>();
+                var offered = new List<(TimeSpan From, TimeSpan To)>();
                 foreach (var emp in staff)
                 {
                     var table = await TIMETBLInfoList.GetTimeTableAsync(emp.EmplCode, day.ToSunDate().ToString());
-                    offered.AddRange(table.TimeSlots.Select(s => (s.FromTime, s.ToTime)));
+                    offered.AddRange(table.TimeSlots.Select(s => (TimeSpan.Parse(s.FromTime), TimeSpan.Parse(s.ToTime))));
                 }
                 freeSlots[day] = offered.GroupBy(s => s).OrderBy(g => g.Key.From)
-                    .Select(g => (Slot: g.Key, Room: g.Count() - booked.Count(a => ToDateTime(a.ApDate) == day && SameTime(a.FromTime, g.Key.From))))
+                    .Select(g => (Slot: g.Key, Room: g.Count() - booked.Count(a => ToDateTime(a.ApDate) == day && TimeSpan.Parse(a.FromTime) == g.Key.From)))
                     .Where(s => s.Room > 0)
-                    .Select(s => new Timeslot { BookedTime = $"{s.Slot.From:H:mm} - {s.Slot.To:H:mm}", Description = $"({s.Room} slot available)" })
+                    .Select(s => new Timeslot { BookedTime = $"{s.Slot.From:h\\:mm} - {s.Slot.To:h\\:mm}", Description = $"({s.Room} slot available)" })
                     .ToList();
             }
             _freeSlots = freeSlots;
@@ -100,7 +100,5 @@ namespace AppointmentBooking.VM
         }
 
         private static DateTime ToDateTime(string pDate) => DateTime.ParseExact(new SmartDate(pDate).DBValueInt.ToString(), "yyyyMMdd", null);
-
-        private static bool SameTime(string pTime, DateTime pFrom) => new SmartTime(pTime).DBValue == pFrom.Hour * 100 + pFrom.Minute;
     }
 }

@@ -132,9 +132,9 @@ namespace AppointmentBooking
                     vm.Waiting($"Tìm các slot còn trống trong tháng {BookedDate:MM/yyyy} ...");
                     await Task.Delay(50);
                     await vm.LoadBookingSummaryAsync(bookedDate);
-                    while (vm.GetFreeTimeSlotsAt(bookedDate).Count == 0)
+                    while (vm.GetFreeTimeSlotsAt(bookedDate).Count == 0 && bookedDate < DateTime.Today.AddDays(8).AddMonths(1))
                     {
-                        bookedDate = bookedDate.AddDays(1);
+                        bookedDate = bookedDate.AddDays(1); if (bookedDate.Day == 1) await vm.LoadBookingSummaryAsync(bookedDate);
                     }
 
                     var filters_App = new System.Collections.Generic.Dictionary<string, string>();
