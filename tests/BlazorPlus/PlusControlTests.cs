@@ -15,7 +15,7 @@ namespace Enterprise.Tests.BlazorPlus
     // the PlusControl runtime without a browser: what the server queues for BlazorPlus_ProcessSyncItems, and what the browser reports through InvokeList
     public class PlusControlTests : BlazorPlusContext
     {
-        T Run<T>(Func<T> f) => Renderer.Dispatcher.InvokeAsync(f).Result;
+        T Run<T>(Func<T> f) => Session == null ? default : Renderer.Dispatcher.InvokeAsync(f).Result;	// the circuit's session first
 
         // every [action, args] sent to the browser so far
         List<(string Action, object[] Args)> Synced()
@@ -208,6 +208,20 @@ namespace Enterprise.Tests.BlazorPlus
                 cut.WaitForAssertion(() => Assert.Contains(page == 1 ? "[2][3]" : "end", cut.Markup));
             }
             Assert.DoesNotContain("loading", cut.Markup);
+        }
+
+        [Fact]
+        public void PagerFetchesTheFirstPageOnceWhenTheParentRendersDuringTheFetch()
+        {
+            var fetched = new System.Threading.Tasks.TaskCompletionSource();
+            var calls = 0;
+            RenderFragment<MobileScrollDownPager<int>> ind = _ => b => b.AddContent(0, "-");
+            var cut = Render<MobileScrollDownPager<int>>(p => p.Add(x => x.ItemTemplate, i => b => b.AddContent(0, $"[{i}]")).Add(x => x.LoadingIndicator, ind)
+                .Add(x => x.CompleteIndicator, ind).Add(x => x.OnFetchItemsAsync, async a => { calls++; await fetched.Task; a.Items = new[] { 7 }; }));
+            cut.Render(p => p.Add(x => x.PageSize, 1));
+            Renderer.Dispatcher.InvokeAsync(fetched.SetResult).Wait();
+            cut.WaitForAssertion(() => Assert.StartsWith("<div>[7]<div", cut.Markup));
+            Assert.Equal(1, calls);
         }
     }
 }

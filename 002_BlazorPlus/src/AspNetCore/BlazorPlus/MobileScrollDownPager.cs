@@ -116,7 +116,7 @@ namespace BlazorPlus
 
         protected override async Task OnParametersSetAsync()
         {
-            if (_pageIndex == 0 && !_isCompleted && OnFetchItemsAsync != null)
+            if (_pageIndex == 0 && !_isCompleted && !_requestingItems && OnFetchItemsAsync != null)
             {
                 await RequestMoreAsync();
             }
