@@ -5,7 +5,7 @@ namespace JALRATO.SmartData
 {
     /// <summary>
     /// A date that may be empty. Its database form is the int yyyyMMdd ("Sun date", 0 = empty),
-    /// its text form yyyy-MM-dd ("" = empty).
+    /// its text form yyyy-MM-dd ("" = empty). "T" reads as today, "0" (the empty database value) as empty.
     /// </summary>
     [Serializable]
     public class SmartDate
@@ -55,6 +55,10 @@ namespace JALRATO.SmartData
             if (string.IsNullOrWhiteSpace(pText))
                 return DateTime.MinValue;
             pText = pText.Trim();
+            if (pText == "T")
+                return DateTime.Today;
+            if (pText == "0")
+                return DateTime.MinValue;
             if (DateTime.TryParseExact(pText, _formats, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime d))
                 return d;
             return DateTime.Parse(pText, CultureInfo.InvariantCulture).Date;

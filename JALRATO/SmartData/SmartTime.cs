@@ -3,7 +3,7 @@ using System.Globalization;
 
 namespace JALRATO.SmartData
 {
-    /// <summary>A time of day. Database form: the int HHmm (0 = empty); text form H:mm ("" = empty).</summary>
+    /// <summary>A time of day. Database form: the int HHmm (0 = empty); text form H:mm ("" = empty); "N" reads as now.</summary>
     [Serializable]
     public struct SmartTime
     {
@@ -33,6 +33,8 @@ namespace JALRATO.SmartData
             if (string.IsNullOrWhiteSpace(pText))
                 return 0;
             pText = pText.Trim();
+            if (pText == "N")
+                return DateTime.Now.Hour * 100 + DateTime.Now.Minute;
             string[] parts = pText.Split(':', '.', 'h');
             if (parts.Length == 2 && int.TryParse(parts[0], out int h) && int.TryParse(parts[1], out int m))
                 return h * 100 + m;

@@ -29,6 +29,7 @@ namespace JALRATO.BO.CRM
             {
                 var child = MEDIA.GetChildMEDIA(dr, true);
                 child.DTB = pParent.DTB;
+                child.CheckRules();
                 list.Add(child);
             }
             return list;
@@ -58,8 +59,11 @@ namespace JALRATO.BO.CRM
             foreach (var child in this)
             {
                 child.DTB = pParent.DTB;
-                child.ParentId = pParent.LineNo;
-                if (child.IsNew) child.Insert(cn);
+                if (child.IsNew)
+                {
+                    child.ParentId = pParent.LineNo;
+                    child.Insert(cn);
+                }
                 else child.Update(cn);
             }
         }

@@ -623,7 +623,7 @@ namespace JALRATO.BO.CRM
         {
             var child = DataPortal.CreateChild<MEDIA>();
             child.FetchObject(dr);
-            child.MarkAsChild();
+            child.MarkAsChild(); child.MarkOld();
             return child;
         }
 

@@ -279,7 +279,7 @@ namespace JALRATO.BO.CRM
         {
             using (var cn = ConnectionFactory.GetDBConnection())
             {
-                ExecuteFetch(cn, criteria);
+                DTB = criteria.DB; ExecuteFetch(cn, criteria);
             }
         }
 	    private void ExecuteFetch(IDbConnection cn, Criteria criteria)

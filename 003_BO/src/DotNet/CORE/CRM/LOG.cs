@@ -676,7 +676,7 @@ namespace JALRATO.BO.CRM {
                 LoadPropertyConvert<SmartDate, int>(LogDateProperty, dr.GetInt32("LOG_DATE"));
                 LoadPropertyConvert<SmartTime, int>(LogTimeProperty, dr.GetInt32("LOG_TIME"));
                 LoadProperty(LogObjectProperty, dr.GetString("LOG_OBJECT").TrimEnd());
-                LoadProperty(LogMessageProperty, dr.GetString("LOG_MESSAGE").TrimEnd());
+                LoadProperty(LogMessageProperty, dr.GetString("LOG_MESSAGE").TrimEnd()); LoadProperty(DescriptnProperty, dr.GetString("DESCRIPTION").TrimEnd());
                 LoadProperty(PriorityProperty, dr.GetString("PRIORITY").TrimEnd());
                 LoadPropertyConvert<SmartInt32, int>(BphNoProperty, dr.GetInt32("BPH_NO"));
                 LoadPropertyConvert<SmartInt32, int>(FormDataIdProperty, dr.GetInt32("FORM_DATA_ID"));
