@@ -159,12 +159,13 @@ namespace Enterprise.Tests.Bo003
         [Fact]
         public async Task Unfiltered_log_list_is_cached_until_a_log_is_saved()
         {
-            var before = (await LOGInfoList.GetInfoListAsync(null)).Count;
-            SQLCommander.RunInsertUpdate("INSERT INTO pbs_CRM_LOG_DEMO (LOG_TYPE, LOG_MESSAGE) VALUES ('SQL', 'behind the cache')", "");
-            Assert.Equal(before, (await LOGInfoList.GetInfoListAsync(null)).Count);
             var log = await LOG.NewLOGAsync("");
             log.LogMessage = "Saved";
             await log.SaveBOAsync();
+            var before = (await LOGInfoList.GetInfoListAsync(null)).Count;
+            SQLCommander.RunInsertUpdate("INSERT INTO pbs_CRM_LOG_DEMO (LOG_TYPE, LOG_MESSAGE) VALUES ('SQL', 'behind the cache')", "");
+            Assert.Equal(before, (await LOGInfoList.GetInfoListAsync(null)).Count);
+            await (await log.CopyBOAsync("")).SaveBOAsync();
             Assert.Equal(before + 2, (await LOGInfoList.GetInfoListAsync(null)).Count);
         }
 
