@@ -748,8 +748,6 @@ namespace JALRATO.BO.RE
 
         private void DataPortal_Delete(Criteria criteria)
         {
-            if (IsNew) { return; }
-
             using (IDbConnection cn = ConnectionFactory.GetDBConnection())
             {
                 using (IDbCommand cm = cn.CreateSQLCommand())
@@ -813,6 +811,7 @@ namespace JALRATO.BO.RE
             CPP childCPP = DataPortal.Create<CPP>();
             childCPP.FetchObject(dr);
             childCPP.MarkAsChild();
+            childCPP.MarkOld();
             return childCPP;
         }
 

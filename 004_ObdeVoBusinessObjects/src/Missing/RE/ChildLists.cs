@@ -39,7 +39,8 @@ namespace JALRATO.BO.RE
         public static CPPs GetChildCPPs(SafeDataReader dr, CTR pParent)
         {
             var list = new CPPs();
-            while (dr.Read()) list.Add(CPP.GetChildCPP(dr, false));
+            // CPP reads its own row: an empty line (no line number) means the rows are done
+            for (var c = CPP.GetChildCPP(dr, false); c.LineNo != 0; c = CPP.GetChildCPP(dr, false)) list.Add(c);
             return list;
         }
 

@@ -568,6 +568,7 @@ namespace JALRATO.BO.RE
             using (IDbConnection cn = ConnectionFactory.GetDBConnection())
             {
                 ExecuteInsert(cn);
+                this.CheckItems.Update(cn, this);
             }
 
         }

@@ -509,6 +509,7 @@ namespace JALRATO.BO.RE
                             Notes = xml.GetString(nameof(Notes).GuessFieldName()).TrimEnd();
                             Suspend = xml.GetString(nameof(Suspend).GuessFieldName()).TrimEnd();
                             Duration = xml.GetString(nameof(Duration).GuessFieldName()).TrimEnd();
+                            foreach (var e in xml.Elements("ci")) { var ci = CheckItem.GetCheckItem(e); ci.MarkAsOld(); CheckItems.Add(ci); }
                         }
                         catch (Exception)
                         {
@@ -551,6 +552,7 @@ namespace JALRATO.BO.RE
             xml.AddWithValue(nameof(Notes).GuessFieldName(), ReadProperty(NotesProperty).TrimEnd());
             xml.AddWithValue(nameof(Suspend).GuessFieldName(), ReadProperty(SuspendProperty).TrimEnd());
             xml.AddWithValue(nameof(Duration).GuessFieldName(), ReadProperty(DurationProperty).SafeTextValue());
+            foreach (var ci in CheckItems) xml.Add(new System.Xml.Linq.XElement("ci", new System.Xml.Linq.XAttribute(nameof(ci.LineNo), ci.LineNo), new System.Xml.Linq.XAttribute(nameof(ci.Sorting), ci.Sorting), new System.Xml.Linq.XAttribute(nameof(ci.Group), ci.Group), new System.Xml.Linq.XAttribute(nameof(ci.Description), ci.Description), new System.Xml.Linq.XAttribute(nameof(ci.PersonInCharge), ci.PersonInCharge), new System.Xml.Linq.XAttribute(nameof(ci.Contractor), ci.Contractor)));
             cm.Parameters.AddWithValue("@PBS_DB", DTB);
             cm.Parameters.AddWithValue("@PBS_TB", PBS_TB);
             cm.Parameters.AddWithValue("@KEY_FIELDS", ToString());
