@@ -40,6 +40,21 @@ namespace Enterprise.Tests.Bo004
         }
 
         [Fact]
+        public async Task Unfiltered_info_list_is_cached_until_the_object_saves()
+        {
+            BLKInfoList.InvalidateCache();
+            int count = (await BLKInfoList.GetInfoListAsync(null)).Count;
+            JALRATO.Database.SQLCommander.RunInsertUpdate("INSERT INTO pbs_RE_BLOCK_DEMO (BLOCK_CODE) VALUES ('RAW')", "");
+            Assert.Equal(count, (await BLKInfoList.GetInfoListAsync(null)).Count);
+            Assert.Equal("RAW", (await BLKInfoList.GetInfoListAsync(new() { ["BlockCode"] = "RAW" })).Single()["BLOCK_CODE"]);
+
+            var blk = await BLK.NewBLKAsync("B7");
+            blk.Description = "Block 7";
+            await blk.SaveBOAsync();
+            Assert.Equal(count + 2, (await BLKInfoList.GetInfoListAsync(null)).Count);
+        }
+
+        [Fact]
         public async Task A_required_field_blocks_the_save()
         {
             var flr = await FLR.NewFLRAsync("F9");

@@ -25,6 +25,7 @@ namespace Enterprise.Tests.Bo004
             TIMETBLInfoList.InvalidateCache();
             APTMInfoList.InvalidateCache();
             LOOKUPInfoList.InvalidateCategoryCache(Settings.Category);
+            LOOKUPInfoList.InvalidateCategoryCache(FormatedTextInfoList.Category);
         }
 
         private static async Task<HandOverPerson> SaveStaffAsync(string pCode, string pName, string pSuspend = "")
@@ -58,6 +59,15 @@ namespace Enterprise.Tests.Bo004
             ap.CustomerId = "C1";
             ap.Email = pEmail;
             return (APTM)await ap.SaveBOAsync();
+        }
+
+        private static async Task SaveLookupAsync(string pCategory, string pCode, string pText, string pText1 = "")
+        {
+            var criteria = new Dictionary<string, string> { ["LookupCategory"] = pCategory, ["Code"] = pCode };
+            var lkp = (LOOKUP)await JALRATO.CORE.BOFactory.CreateBOIfNotExistsAsync("JALRATO.BO.LOOKUP", criteria);
+            lkp.Descriptn = pText;
+            lkp.Descriptn1 = pText1;
+            if (lkp.IsDirty) await lkp.SaveBOAsync();
         }
 
         [Fact]
@@ -115,9 +125,7 @@ namespace Enterprise.Tests.Bo004
         public async Task Appointment_is_booked_listed_by_filter_and_noticed()
         {
             TextLogger.LogFile = Path.GetTempFileName();
-            var on = await LOOKUP.NewLOOKUPAsync(Settings.Category, nameof(Settings.SendAppointmentNotification));
-            on.Descriptn = "Y";
-            await on.SaveBOAsync();
+            await SaveLookupAsync(Settings.Category, nameof(Settings.SendAppointmentNotification), "Y");
 
             var ap = await SaveAppointmentAsync("", "2026-12-17", "8:00", "9:30", "U7", "buyer@example.com");
             Assert.Contains("buyer@example.com", File.ReadAllText(TextLogger.LogFile));
@@ -133,6 +141,19 @@ namespace Enterprise.Tests.Bo004
 
             await APTM.DeleteAPTMAsync(ap.LineNo);
             Assert.False(await APTM.ExistsAsync(ap.LineNo));
+        }
+
+        [Fact]
+        public async Task Appointment_notice_takes_its_template()
+        {
+            TextLogger.LogFile = Path.GetTempFileName();
+            await SaveLookupAsync(Settings.Category, nameof(Settings.SendAppointmentNotification), "Y");
+            await SaveLookupAsync(FormatedTextInfoList.Category, "APTM_NOTICE", "Hand-over of {PropertyId}", "Dear {Recipient}, see you at {FromTime}");
+
+            await SaveAppointmentAsync("", "2026-12-21", "14:00", "15:30", "U8", "c8@example.com");
+            string log = File.ReadAllText(TextLogger.LogFile);
+            Assert.Contains("Hand-over of U8", log);
+            Assert.Contains("Dear c8@example.com, see you at 14:00", log);
         }
 
         [Fact]
