@@ -1,19 +1,23 @@
+using System.Threading.Tasks;
 using BlazorPlus;
 using Bunit;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace Enterprise.Tests.BlazorPlus
 {
-    // a bUnit context with the circuit's BlazorSession made on the renderer's thread, as a host's first component does
+    // a bUnit context whose circuit has its BlazorSession, made on the renderer's thread as a host's first component does
     public abstract class BlazorPlusContext : BunitContext
     {
-        protected readonly BlazorSession Session;
+        BlazorSession session;
 
         protected BlazorPlusContext()
         {
             JSInterop.Mode = JSRuntimeMode.Loose;
             Services.AddScoped<BlazorSession>();
-            Session = Renderer.Dispatcher.InvokeAsync(() => Services.GetRequiredService<BlazorSession>()).Result;
         }
+
+        protected BlazorSession Session => session ??= Renderer.Dispatcher.InvokeAsync(() => Services.GetRequiredService<BlazorSession>()).Result;
+
+        protected Task OnRenderer(System.Action action) => Renderer.Dispatcher.InvokeAsync(action);
     }
 }

@@ -9,6 +9,7 @@ namespace Enterprise.Tests.BlazorPlus
         [Fact]
         public void RendersItemsAndColumns()
         {
+            _ = Session;
             var a = new BlazorListViewItem { Text = "r1c0" }; a.AddCell("r1c1");
             var b = new BlazorListViewItem { Text = "r2c0" }; b.AddCell("r2c1");
             var cut = Render<BlazorListView>(p => p.Add(x => x.Items, new[] { a, b }).AddChildContent<BlazorListViewColumn>(c => c.Add(x => x.HeaderText, "H0"))
