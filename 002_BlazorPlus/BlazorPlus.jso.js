@@ -136,9 +136,10 @@
 		if (el && init) init(el, obj);
 	};
 
+	// a disposed element's back handlers are dropped without going back (the page may be navigating away)
 	win.BlazorPlus_Dispose = function (id, count) {
 		delete objects[id];
-		win.BlazorPlus_PopBack(id);
+		backStack = backStack.filter(function (h) { return h.id != id; });
 	};
 
 	// Back: a history entry for each handler; going back calls the top handler's [JSInvokable] method
