@@ -20,8 +20,8 @@ namespace Enterprise.Tests.BlazorPlus
         // every [action, args] sent to the browser so far
         List<(string Action, object[] Args)> Synced()
         {
-            Run(() => { Session.FlushToClient(); return 0; });
-            var calls = JSInterop.Invocations.SelectMany(i => i.Identifier == "BlazorPlus_VoidInvokeArray"
+            var invocations = Run(() => { Session.FlushToClient(); return JSInterop.Invocations.ToList(); });	// read on the renderer's thread, where the calls are added
+            var calls = invocations.SelectMany(i => i.Identifier == "BlazorPlus_VoidInvokeArray"
                 ? ((List<object[]>)i.Arguments[0]).Select(c => ((string)c[0], (object[])c[1])) : new[] { (i.Identifier, i.Arguments.ToArray()) });
             return calls.Where(c => c.Item1 == "BlazorPlus_ProcessSyncItems")
                 .SelectMany(c => ((object[][])c.Item2[1]).Select(x => ((string)x[0], (object[])x[1]))).ToList();
