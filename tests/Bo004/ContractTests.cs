@@ -22,6 +22,8 @@ namespace Enterprise.Tests.Bo004
         {
             var ctr = await CTR.NewCTRAsync("K1");
             ctr.ClientId = "C1";
+            ctr.ContractType = "SALE";
+            ctr.SignedBy = "E1";
             foreach (var amt in new[] { "100", "200" })
             {
                 var cpp = CPP.NewChildCPP(ctr);
@@ -34,6 +36,7 @@ namespace Enterprise.Tests.Bo004
 
             var back = await CTR.GetCTRAsync("K1");
             Assert.Equal(("C1", 2, "Owner"), (back.ClientId, back.PaymentPlan.Count, back.ContractOwners.Single().Name));
+            Assert.Equal(("SALE", "E1", "TESTER"), (back.ContractType, back.SignedBy, back.PaymentPlan[0].UpdatedBy));
             back.PaymentPlan.RemoveAt(0);
             back.PaymentPlan[0].Description = "Last";
             await back.SaveBOAsync();
@@ -72,6 +75,7 @@ namespace Enterprise.Tests.Bo004
 
             var back = await RENTCTR.GetRENTCTRAsync("R1");
             Assert.Equal(("C1", 500m, "2026-01-01"), (back.ClientId, back.Prices.Single().Amount, back.Prices.Single().FromDate));
+            Assert.Equal("TESTER", back.UpdatedBy);
             Assert.True(await RENTCTR.ExistsAsync("R1"));
             await RENTCTR.DeleteRENTCTRAsync("R1");
             Assert.False(await RENTCTR.ExistsAsync("R1"));
@@ -90,6 +94,7 @@ namespace Enterprise.Tests.Bo004
 
             var back = await FBK.GetFBKAsync(fbk.LineNo);
             Assert.Equal(("Leaking tap", "Plumber called"), (back.FeedbackContent, back.Details.Single().Descriptn));
+            Assert.Equal(("TESTER", "TESTER"), (back.UpdatedBy, back.Details.Single().UpdatedBy));
             await FBK.DeleteFBKAsync(fbk.LineNo);
             Assert.False(await FBK.ExistsAsync(fbk.LineNo) || await FBKD.ExistsAsync(d.LineNo));
         }

@@ -28,7 +28,8 @@ namespace Enterprise.Tests.Bo004
             flr.BlockCode = "B1";
             await flr.SaveBOAsync();
 
-            Assert.Equal("Tower", (await PRJ.GetPRJAsync("P1")).Name);
+            Assert.Equal(("Tower", "TESTER"), ((await PRJ.GetPRJAsync("P1")).Name, (await PRJ.GetPRJAsync("P1")).UpdatedBy));
+            Assert.Equal("TESTER", (await FLR.GetFLRAsync("F1")).UpdatedBy);
             Assert.Equal("P1", (await BLK.GetBLKAsync("B1")).ProjectCode);
             Assert.Single(await BLKInfoList.GetInfoListAsync(new() { ["ProjectCode"] = "P1" }));
             Assert.Empty(await FLRInfoList.GetInfoListAsync(new() { ["BlockCode"] = "B2" }));

@@ -74,7 +74,7 @@ namespace Enterprise.Tests.Bo004
         public async Task Hand_over_person_is_kept_as_a_lookup()
         {
             await SaveStaffAsync("E1", "Anna", "Y");
-            await Assert.ThrowsAnyAsync<Exception>(() => HandOverPerson.NewHandOverPersonAsync("E1"));
+            Assert.Contains("already exists", (await Assert.ThrowsAnyAsync<Exception>(() => HandOverPerson.NewHandOverPersonAsync("E1"))).Message);
 
             Assert.Equal("Anna", (await HandOverPerson.GetHandOverPersonAsync("E1")).Name);
             Assert.Single(HandOverPersonInfoList.GetInfoList());

@@ -889,8 +889,8 @@ namespace JALRATO.BO.RE
             cm.Parameters.AddWithValue("@EXT_DESC2", ReadProperty(ExtDesc2Property));
             cm.Parameters.AddWithValue("@EXT_DESC3", ReadProperty(ExtDesc3Property));
             cm.Parameters.AddWithValue("@EXT_DESC4", ReadProperty(ExtDesc4Property));
-            cm.Parameters.AddWithValue("@UPDATED", ReadPropertyConvert(UpdatedProperty));
-            cm.Parameters.AddWithValue("@UPDATED_BY", ReadProperty(UpdatedByProperty));
+            cm.Parameters.AddWithValue("@UPDATED", DateTime.Today.ToSunDate());
+            cm.Parameters.AddWithValue("@UPDATED_BY", Ctx.UserInfo.CurrentUserCode);
         }
 
         /// <summary>

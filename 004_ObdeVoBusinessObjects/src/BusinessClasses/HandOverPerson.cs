@@ -158,7 +158,7 @@ namespace JALRATO.BO.RE
         {
             if (await ExistsAsync(pCode))
             {
-                ExceptionThower.BusinessRuleStop(ResStrConst.HaveNoAccess("HandOverPerson", pCode));
+                ExceptionThower.BusinessRuleStop(ResStrConst.AlreadyExists("HandOverPerson", pCode));
             }
             return await DataPortal.CreateAsync<HandOverPerson>(new Criteria() { DB = GetDTB(), EmplCode = pCode });
         }

@@ -705,7 +705,7 @@ namespace JALRATO.BO.RE
             cm.Parameters.AddWithValue("@ANAL_R7", ReadProperty(AnalR7Property));
             cm.Parameters.AddWithValue("@ANAL_R8", ReadProperty(AnalR8Property));
             cm.Parameters.AddWithValue("@ANAL_R9", ReadProperty(AnalR9Property));
-            cm.Parameters.AddWithValue("@UPDATED_BY", ReadProperty(UpdatedByProperty));
+            cm.Parameters.AddWithValue("@UPDATED_BY", Ctx.UserInfo.CurrentUserCode);
             cm.Parameters.AddWithValue("@UPDATED", DateTime.Today.ToSunDate());
             cm.Parameters.AddWithValue("@PAYMENT_NO", ReadProperty(PaymentNoProperty));
             cm.Parameters.AddWithValue("@PAY_DATE", ReadPropertyConvert<SmartDate, int>(PayDateProperty));

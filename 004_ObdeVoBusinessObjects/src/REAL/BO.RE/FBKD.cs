@@ -757,7 +757,7 @@ namespace JALRATO.BO.RE
             cm.Parameters.AddWithValue("@EXT_VALUE3", ReadPropertyConvert<SmartFloat, decimal>(ExtValue3Property));
             cm.Parameters.AddWithValue("@EXT_VALUE4", ReadPropertyConvert<SmartFloat, decimal>(ExtValue4Property));
             cm.Parameters.AddWithValue("@UPDATED", DateTime.Today.ToSunDate());
-            cm.Parameters.AddWithValue("@UPDATED_BY", ReadProperty(UpdatedByProperty));
+            cm.Parameters.AddWithValue("@UPDATED_BY", Ctx.UserInfo.CurrentUserCode);
         }
         protected override void DataPortal_Update()
         {

@@ -63,7 +63,7 @@ namespace JALRATO.BO.RE
         public string ContractType
         {
             get { return AnalO8; }
-            set { AnalO0 = value; }
+            set { AnalO8 = value; }
         }
 
         public static readonly PropertyInfo<string> ClientIdProperty = RegisterProperty<string>(c => c.ClientId);
@@ -757,8 +757,8 @@ namespace JALRATO.BO.RE
                     }
                     {
                         string signStr = dr.GetString("SIGNED_BY").PadRight(15);
-                        SignedBy = signStr.Substring(0, 10);
-                        Dag = signStr.Substring(10, 5);
+                        SignedBy = signStr.Substring(0, 10).Trim();
+                        Dag = signStr.Substring(10, 5).Trim();
                     }
                     {
                         LoadPropertyConvert<SmartDate, Int32>(ContrDateProperty, dr.GetInt32("CONTR_DATE"));

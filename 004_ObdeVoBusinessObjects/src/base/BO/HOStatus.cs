@@ -137,7 +137,7 @@ namespace JALRATO.BO.RE
         {
             if (await ExistsAsync(pCode))
             {
-                ExceptionThower.BusinessRuleStop(ResStrConst.HaveNoAccess("HOStatus", pCode));
+                ExceptionThower.BusinessRuleStop(ResStrConst.AlreadyExists("HOStatus", pCode));
             }
             return await DataPortal.CreateAsync<HOStatus>(new Criteria() { DB = GetDTB(), Code = pCode });
         }

@@ -590,7 +590,7 @@ namespace JALRATO.BO.RE
             cm.Parameters.AddWithValue("@VALUE_3", this.ReadPropertyConvert<SmartFloat, decimal>(Value3Property));
             cm.Parameters.AddWithValue("@VALUE_4", this.ReadPropertyConvert<SmartFloat, decimal>(Value4Property));
             cm.Parameters.AddWithValue("@VALUE_5", this.ReadPropertyConvert<SmartFloat, decimal>(Value5Property));
-            cm.Parameters.AddWithValue("@UPDATED_BY", this.ReadProperty(UpdatedByProperty));
+            cm.Parameters.AddWithValue("@UPDATED_BY", Ctx.UserInfo.CurrentUserCode);
             cm.Parameters.AddWithValue("@UPDATED", DateTime.Today.ToSunDate());
         }
 

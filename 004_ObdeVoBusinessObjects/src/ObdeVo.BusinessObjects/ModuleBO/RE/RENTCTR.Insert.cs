@@ -103,7 +103,7 @@ namespace JALRATO.BO.RE
 			cm.Parameters.AddWithValue("@EXT_VALUE3", ReadPropertyConvert<SmartFloat, decimal>(ManagementUnitFeeProperty));
 			cm.Parameters.AddWithValue("@EXT_VALUE4", ReadPropertyConvert<SmartFloat, decimal>(RentAreaProperty));
 			cm.Parameters.AddWithValue("@UPDATED", DateTime.Today.ToSunDate());
-			cm.Parameters.AddWithValue("@UPDATED_BY", ReadProperty(UpdatedByProperty));
+			cm.Parameters.AddWithValue("@UPDATED_BY", Ctx.UserInfo.CurrentUserCode);
 
         }
         #endregion

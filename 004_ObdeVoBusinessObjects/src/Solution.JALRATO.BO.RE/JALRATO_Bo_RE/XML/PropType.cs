@@ -124,7 +124,7 @@ namespace JALRATO.BO.RE
         public static async Task<PropType> NewPropTypeAsync(string pCode)
         {
             if (await ExistsAsync(pCode))
-                ExceptionThower.BusinessRuleStop(ResStrConst.HaveNoAccess("PropType", pCode));
+                ExceptionThower.BusinessRuleStop(ResStrConst.AlreadyExists("PropType", pCode));
             return await DataPortal.CreateAsync<PropType>(new Criteria { DB = GetDTB(),Code = pCode });
         }
         public static async Task<PropType> GetPropTypeAsync(string pCode)

@@ -662,7 +662,7 @@ namespace JALRATO.BO.RE
             cm.Parameters.AddWithValue("@VALUE_3", ReadPropertyConvert<SmartFloat, decimal>(Value3Property));
             cm.Parameters.AddWithValue("@VALUE_4", ReadPropertyConvert<SmartFloat, decimal>(Value4Property));
             cm.Parameters.AddWithValue("@VALUE_5", ReadPropertyConvert<SmartFloat, decimal>(Value5Property));
-            cm.Parameters.AddWithValue("@UPDATED_BY", this.ReadProperty(UpdatedByProperty));
+            cm.Parameters.AddWithValue("@UPDATED_BY", Ctx.UserInfo.CurrentUserCode);
             cm.Parameters.AddWithValue("@UPDATED", DateTime.Today.ToSunDate());
         }
 
