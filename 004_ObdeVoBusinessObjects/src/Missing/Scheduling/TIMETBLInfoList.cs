@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Xml.Linq;
@@ -10,6 +9,7 @@ using JALRATO.BO.CRM.TimeTable;
 using JALRATO.Database;
 using JALRATO.Helper.Extension;
 using JALRATO.Services;
+using JALRATO.SmartData;
 
 namespace JALRATO.BO.RE
 {
@@ -68,14 +68,14 @@ namespace JALRATO.BO.RE
         }
 
         /// <summary>
-        /// Time table of a resource on a date (yyyyMMdd): the slots of its TIMETBL row for that exact date,
+        /// Time table of a resource on a date (yyyyMMdd or yyyy-MM-dd): the slots of its TIMETBL row for that exact date,
         /// else of the row for the weekday (MON..SUN), else of the row for the day type (Working Day/Weekend);
         /// among several rows, the one with the latest effective date not after the date.
         /// </summary>
         public static TimeTable GetTimeTable(string pResource, string pDate)
         {
-            var date = DateTime.ParseExact(pDate, "yyyyMMdd", CultureInfo.InvariantCulture);
-            int day = pDate.ToInteger();
+            var date = new SmartDate(pDate).Date;
+            int day = new SmartDate(pDate).DBValueInt;
             string dow = date.DayOfWeek.ToString().Substring(0, 3).ToUpperInvariant();
             string dayType = date.DayOfWeek == DayOfWeek.Saturday || date.DayOfWeek == DayOfWeek.Sunday ? "Weekend" : "Working Day";
 
@@ -84,7 +84,7 @@ namespace JALRATO.BO.RE
                    ?? Latest(rows.Where(r => r.Date == 0 && Has(r.DayOfWeek, dow)))
                    ?? Latest(rows.Where(r => r.Date == 0 && string.IsNullOrEmpty(r.DayOfWeek) && Has(r.DayType, dayType)));
 
-            return new TimeTable(pResource, pDate, row == null ? new List<TimeSlot>() : ReadSlots(row.Slots));
+            return new TimeTable(pResource, day.ToString(), row == null ? new List<TimeSlot>() : ReadSlots(row.Slots));
         }
 
         public static Task<TimeTable> GetTimeTableAsync(string pResource, string pDate)
