@@ -104,6 +104,9 @@ namespace Enterprise.Tests.Bo004
             await local.DeleteInLocalStorageAsync(back.LineNo);
             Assert.Empty((await HOCHK.GetHOCHKFromLocalStorageAsync(back.LineNo)).CheckItems);
 
+            Assert.Equal("Doors", (await HOP.GetHOPAsync("HOP1")).CheckItems.Single(c => c.LineNo == "001").Description);
+            await HOP.DeleteHOPAsync("HOP1");
+            Assert.False(await HOP.ExistsAsync("HOP1"));
             await HOCHK.DeleteHOCHKAsync(back.LineNo);
             Assert.False(await HOCHK.ExistsAsync(back.LineNo) || await HOCHI.ExistsAsync(item.LineNo));
         }
