@@ -42,6 +42,7 @@ namespace Enterprise.Tests.App
             cut.WaitForAssertion(() => Assert.Contains("LE THI LAN", cut.Markup), TimeSpan.FromSeconds(10));
             cut.WaitForAssertion(() => Assert.Contains("APARTMENT A-12.03 (Tower A)", cut.Markup), TimeSpan.FromSeconds(10));
             cut.WaitForAssertion(() => Assert.False(cut.Find(".dx-combobox-text").HasAttribute("disabled")), TimeSpan.FromSeconds(10));
+            cut.WaitForAssertion(() => Assert.True(cut.FindAll(".text-notice p")[2].HasAttribute("hidden")), TimeSpan.FromSeconds(10));	// the first render's loading is done
             return cut;
         }
 
