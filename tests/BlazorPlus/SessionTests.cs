@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text;
-using System.Threading;
 using System.Threading.Tasks;
 using BlazorPlus;
 using Bunit;
@@ -16,11 +15,10 @@ namespace Enterprise.Tests.BlazorPlus
         static string Json(string uid) => "{\"touchui\":\"yes\",\"tzo\":\"-60\",\"argument\":\"tab2\",\"browseruid\":" + (uid == null ? "null" : "\"" + uid + "\"")
             + ",\"scriptmap\":\"{\\\"/a.js\\\":\\\"1\\\"}\",\"cachemap\":\"{}\"}";
 
-        // ready: the scripts the page has are read last; a new UID is handed to the browser (Browser is not touched before)
-        BlazorBrowser Start(string uid, Func<bool> ready)
+        // the session's start has run to its end when AnswerSession returns (Browser is not touched before)
+        BlazorBrowser Start(string uid)
         {
-            JSInterop.Setup<string>("BlazorPlus_Session", _ => true).SetResult(Json(uid));
-            Assert.True(SpinWait.SpinUntil(ready, 5000));
+            AnswerSession(Json(uid));
             return Session.Browser;
         }
 
@@ -29,7 +27,7 @@ namespace Enterprise.Tests.BlazorPlus
         {
             var data = Guid.NewGuid().ToByteArray().Concat(Encoding.ASCII.GetBytes("BPBUIDv1")).Concat(BitConverter.GetBytes(DateTime.Now.AddDays(-1).Ticks)).ToArray();
             var uid = Convert.ToBase64String(data);
-            var browser = Start(uid, () => Session.Browser?.GetImportedScripts().Count == 1);
+            var browser = Start(uid);
             Assert.Equal(uid, browser.UniqueID);
             Assert.True(browser.HasTouchEvent);
             Assert.Equal("tab2", browser.Argument);
@@ -41,7 +39,7 @@ namespace Enterprise.Tests.BlazorPlus
         [Fact]
         public void ABrowserWithoutAValidUidGetsANewOne()
         {
-            var browser = Start("not-a-uid", () => Session != null && JSInterop.Invocations["BlazorPlus_Session_SetBrowserUID"].Any());
+            var browser = Start("not-a-uid");
             Assert.NotEqual("not-a-uid", browser.UniqueID);
             Assert.Equal(browser.UniqueID, JSInterop.Invocations["BlazorPlus_Session_SetBrowserUID"].Single().Arguments[0]);
         }
