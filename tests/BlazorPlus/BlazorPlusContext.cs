@@ -24,6 +24,8 @@ namespace Enterprise.Tests.BlazorPlus
         }
         readonly SessionCall call = new();
 
+        static BlazorPlusContext() => DefaultWaitTimeout = System.TimeSpan.FromSeconds(10);	// the WaitFor... checks, on a CI machine that may be small and busy
+
         protected BlazorPlusContext()
         {
             JSInterop.Mode = JSRuntimeMode.Loose;
