@@ -1,65 +1,17 @@
 using System;
-using System.Collections.Generic;
-using System.Data;
 using System.Threading.Tasks;
 using Csla;
-using Csla.Data;
-using JALRATO.Database;
-using JALRATO.Helper.Extension;
 
 namespace JALRATO.BO.CRM
 {
-    /// <summary>Customer concerns chosen by a filter (property name -> value, with an optional &lt;&gt;, &gt;=, &lt;=, &gt; or &lt; in front, as QD reads it).</summary>
+    /// <summary>Customer concerns chosen by a filter; with no filter all of them, cached until a <see cref="CRN"/> is saved.</summary>
     [Serializable]
-    public class CRNInfoList : ReadOnlyListBase<CRNInfoList, CRN>
+    public class CRNInfoList : QueryInfoList<CRNInfoList, CRN>
     {
-        [NonSerialized] private static CRNInfoList _list;
-        private static string _DTB = string.Empty;
-
         [RunLocal]
         [Create]
         private void Create() { }
 
-        /// <summary>The concerns matching the filters; with no filter all of them, cached until a <see cref="CRN"/> is saved.</summary>
-        public static async Task<CRNInfoList> GetInfoListAsync(Dictionary<string, string> pFilters)
-        {
-            if (pFilters != null && pFilters.Count > 0) return await FetchInfoListAsync(pFilters);
-            var dtb = Ctx.EntityInfo.GetMasterEntityCode(typeof(CRN));
-            if (_list == null || _DTB != dtb)
-            {
-                _DTB = dtb;
-                _list = await FetchInfoListAsync(null);
-            }
-            return _list;
-        }
-
-        internal static void InvalidateCache()
-        {
-            _list = null;
-        }
-
-        private static async Task<CRNInfoList> FetchInfoListAsync(Dictionary<string, string> pFilters)
-        {
-            var qd = JALRATO.QD.QD.GetSystemQD("CRN_QUERY");
-            qd.AnalQ0 = "CRN";
-            if (pFilters != null) qd.InsertUpdateFilterDictionary(pFilters);
-            qd.XL_DTB = Ctx.EntityInfo.GetMasterEntityCode(typeof(CRN));
-            qd.AddSelectedField("LINE_NO");
-            var lineNos = new List<string>();
-            using (var cn = ConnectionFactory.GetDBConnection(true))
-            using (var cm = cn.CreateSQLCommand(CommandType.Text))
-            {
-                cm.SetDBCommand(CommandType.Text, qd.BuildSQL());
-                using (var dr = new SafeDataReader(cm.ExecuteReader()))
-                    while (dr.Read()) lineNos.Add(dr.GetInt32("LINE_NO").ToString());
-            }
-            var list = DataPortal.Create<CRNInfoList>();
-            list.RaiseListChangedEvents = false;
-            list.IsReadOnly = false;
-            foreach (var lineNo in lineNos) list.Add(await CRN.GetCRNAsync(lineNo));
-            list.IsReadOnly = true;
-            list.RaiseListChangedEvents = true;
-            return list;
-        }
+        protected override Task<CRN> GetItemAsync(string pLineNo) => CRN.GetCRNAsync(pLineNo);
     }
 }
