@@ -86,15 +86,22 @@ namespace Enterprise.Tests.Bo004
         {
             var fbk = await FBK.NewFBKAsync("");
             fbk.FeedbackContent = "Leaking tap";
-            var d = FBKD.NewChildFBKD("");
-            d.PerformanceDate = "2026-12-01";
-            d.Descriptn = "Plumber called";
-            fbk.Details.Add(d);
+            foreach (var (day, what) in new[] { ("2026-12-01", "Plumber called"), ("2026-12-02", "Tap replaced") })
+            {
+                var line = FBKD.NewChildFBKD("");
+                line.PerformanceDate = day;
+                line.Descriptn = what;
+                fbk.Details.Add(line);
+            }
             fbk = (FBK)await fbk.SaveBOAsync();
+            var d = fbk.Details.First();
 
             var back = await FBK.GetFBKAsync(fbk.LineNo);
-            Assert.Equal(("Leaking tap", "Plumber called"), (back.FeedbackContent, back.Details.Single().Descriptn));
-            Assert.Equal(("TESTER", "TESTER"), (back.UpdatedBy, back.Details.Single().UpdatedBy));
+            Assert.Equal(("Leaking tap", "Plumber called,Tap replaced"), (back.FeedbackContent, string.Join(",", back.Details.Select(l => l.Descriptn))));
+            Assert.Equal(("TESTER", "TESTER"), (back.UpdatedBy, back.Details.First().UpdatedBy));
+            back.Notes = "Closed";
+            await back.SaveBOAsync();
+            Assert.Equal(("Closed", 2), ((await FBK.GetFBKAsync(fbk.LineNo)).Notes, back.Details.Count));
             await FBK.DeleteFBKAsync(fbk.LineNo);
             Assert.False(await FBK.ExistsAsync(fbk.LineNo) || await FBKD.ExistsAsync(d.LineNo));
         }

@@ -96,6 +96,8 @@ namespace Enterprise.Tests.Bo004
             var item = back.CheckItems.First();
             await item.ResetStatusAsync("Done");
             Assert.Equal("Done", (await HOCHI.GetHOCHIAsync(item.LineNo)).Status);
+            var print = await ((ISupportDocumentDataSet)back).GetDataSetAsync();
+            Assert.Equal(2, print.Tables["HOCHK"].Rows[0].GetChildRows("CheckListNo").Length);
 
             ISupportLocalStorage local = back;
             await local.CopyToLocalStorageAsync();

@@ -99,7 +99,11 @@ namespace Enterprise.Tests.Bo004
             cancelled.Notes = "Cancelled";
             await cancelled.SaveBOAsync();
 
-            Assert.Equal(3, (await TIMETBL.GetTIMETBLAsync(weekday.LineNo)).TimeSlots.Count);
+            var fetched = await TIMETBL.GetTIMETBLAsync(weekday.LineNo);
+            Assert.Equal(3, fetched.TimeSlots.Count);
+            fetched.Description = "Office hours";
+            await fetched.SaveBOAsync();
+            Assert.Equal(("Office hours", 3), ((await TIMETBL.GetTIMETBLAsync(weekday.LineNo)).Description, fetched.TimeSlots.Count));
             ISchedulingResource res = HandOverPersonInfoList.GetHandOverPersonInfo("E2");
             string Slots(TimeTable t) => string.Join(" ", t.TimeSlots.Select(s => s.ToString()));
             Assert.Equal("13:00 - 14:00", Slots(res.GetTimeTableAt("2026-12-14")));

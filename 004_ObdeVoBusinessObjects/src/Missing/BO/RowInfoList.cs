@@ -29,7 +29,7 @@ namespace JALRATO.BO
 
     /// <summary>
     /// Read-only list of a business object's rows, through the system query of the object (QD "X_QUERY") and the
-    /// caller's filter dictionary; the unfiltered list is cached until InvalidateCache (which the object calls on save/delete).
+    /// caller's filter dictionary; the unfiltered list is cached until InvalidateCache (which the object calls when it saves).
     /// </summary>
     [Serializable]
     public abstract class RowInfoList<T> : ReadOnlyListBase<T, RowInfo> where T : RowInfoList<T>, new()

@@ -27,6 +27,7 @@ namespace JALRATO.BO.RE
         {
             pItem.DTB = pParent.DTB;
             pItem.HeaderNo = pParent.LineNo;
+            pItem.CheckListNo = pParent.CheckListNo;
         }
     }
 
@@ -66,7 +67,13 @@ namespace JALRATO.BO.RE
         public static FBKDs GetFBKDs(SafeDataReader dr)
         {
             var list = new FBKDs();
-            while (dr.Read()) list.Add(FBKD.GetChildFBKD(dr));
+            while (dr.Read())
+            {
+                // the empty child was made with its rules broken: check them again on the loaded values
+                var line = FBKD.GetChildFBKD(dr);
+                line.CheckRules();
+                list.Add(line);
+            }
             return list;
         }
 

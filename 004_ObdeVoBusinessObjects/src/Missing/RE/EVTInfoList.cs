@@ -62,7 +62,7 @@ namespace JALRATO.BO.RE
         }
     }
 
-    /// <summary>The event types of the company, cached until an EVT is saved or deleted.</summary>
+    /// <summary>The event types of the company, cached until an EVT is saved.</summary>
     [Serializable]
     public class EVTInfoList : ReadOnlyListBase<EVTInfoList, EVTInfo>
     {

@@ -52,7 +52,7 @@ namespace JALRATO.BO.RE
         }
     }
 
-    /// <summary>The hand-over profiles of the company, cached until a HOP is saved or deleted.</summary>
+    /// <summary>The hand-over profiles of the company, cached until a HOP is saved.</summary>
     public class HOPInfoList
     {
         private static Dictionary<string, HOPInfo> _dic;

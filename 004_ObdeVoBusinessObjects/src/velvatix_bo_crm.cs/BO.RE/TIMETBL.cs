@@ -358,7 +358,6 @@ namespace JALRATO.BO.RE
 
         private void AddInsertParameters(System.Data.IDbCommand cm)
         {
-            cm.Parameters.AddWithValue("@LINE_NO", ReadProperty(LineNoProperty));
             cm.Parameters.AddWithValue("@DESCRIPTION", ReadProperty(DescriptionProperty));
             cm.Parameters.AddWithValue("@EFFECTIVE_DATE", ReadPropertyConvert<SmartDate, int>(EffectiveDateProperty));
             cm.Parameters.AddWithValue("@CODE", ReadProperty(HandoverPersonProperty));
