@@ -167,8 +167,11 @@ namespace AppointmentBooking
 
                 vm.BookedDate = BookedDate;
             }
-            catch (Exception)
-            {}
+            catch (Exception exc)
+            {
+                toastService.ShowError(exc.Message);
+                vm.Done();
+            }
         }
 
 
@@ -186,8 +189,11 @@ namespace AppointmentBooking
                     this.vm.Done();
                 }
             }
-            catch (Exception)
-            { }
+            catch (Exception exc)
+            {
+                toastService.ShowError(exc.Message);
+                vm.Done();
+            }
         }
 
         // Open the confirmation page if a reception staff member is already assigned
