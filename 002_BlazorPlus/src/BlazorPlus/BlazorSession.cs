@@ -644,7 +644,10 @@ namespace BlazorPlus
 				}
 			}
 			lock(s_sessionMap) s_sessionMap.Remove(SessionId);
-			lock(s_contextMap) s_contextMap.Remove(MapContext(SynchronizationContext));
+			if(SynchronizationContext != null)
+			{
+				lock(s_contextMap) s_contextMap.Remove(MapContext(SynchronizationContext));
+			}
 			Interlocked.Increment(ref s_disposedCount);
 			try
 			{
