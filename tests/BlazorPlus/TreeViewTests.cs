@@ -24,6 +24,7 @@ namespace Enterprise.Tests.BlazorPlus
             Assert.False(clicked.IsChecked);
             cut.Find("bptreeview-icon").Click();
             Assert.Empty(cut.FindAll("tr.bptreeview-detail"));
+            Assert.Empty(Render<BlazorTreeView>().FindAll("tr.bptreeview-row"));	// no Nodes given: an empty tree
         }
     }
 }

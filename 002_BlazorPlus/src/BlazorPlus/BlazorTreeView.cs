@@ -113,6 +113,7 @@ namespace BlazorPlus
 				if (ParentNode != null) aNodes = ParentNode.Nodes;
 				else if (TreeView != null) aNodes = TreeView.Nodes;
 				else return;
+				if (aNodes == null) return;
 				int seq = 0;
 				foreach (BlazorTreeNode aNode in aNodes)
 				{
