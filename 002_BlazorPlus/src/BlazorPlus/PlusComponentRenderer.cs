@@ -202,7 +202,7 @@ namespace BlazorPlus
 
         ~PlusComponentRenderer()
         {
-            container_keepComponentRenderer.Session.PostToRenderThread(this_dispose);
+            container_keepComponentRenderer?.Session.PostToRenderThread(this_dispose);
         }
 
 
