@@ -134,7 +134,21 @@ class BlazorRouteMatch
             {
                 var bind=c.Binds[i];
                 if(bind.IsParam)
+                {
+                    var prop=c.ComponentType.GetProperty(bind.ParamName,BindingFlags.Public|BindingFlags.Instance|BindingFlags.IgnoreCase);
+                    if(prop!=null&&prop.PropertyType!=typeof(string))
+                    {
+                        try
+                        {
+                            Convert.ChangeType(Segments[i],Nullable.GetUnderlyingType(prop.PropertyType)??prop.PropertyType,System.Globalization.CultureInfo.InvariantCulture);
+                        }
+                        catch(Exception ex) when (ex is FormatException || ex is OverflowException)
+                        {
+                            return false;
+                        }
+                    }
                     continue;
+                }
                 if(!String.Equals(bind.Name,Segments[i],StringComparison.OrdinalIgnoreCase))
                     return false;
             }

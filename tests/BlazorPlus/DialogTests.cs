@@ -66,6 +66,8 @@ namespace Enterprise.Tests.BlazorPlus
             var cut = Container();
             OnRenderer(() => Session.ShowDialog("bp-test/41")).Wait();
             Assert.Equal("part 42", cut.WaitForElement(".BlazorDialog-RoutedPart").TextContent);
+            OnRenderer(() => Session.ShowDialog("bp-test/x")).Wait();
+            cut.WaitForAssertion(() => Assert.Contains("There's no any Component matches this url", cut.Markup));
         }
     }
 }
