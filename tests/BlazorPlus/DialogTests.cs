@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Threading.Tasks;
 using BlazorPlus;
 using Bunit;
@@ -68,6 +69,15 @@ namespace Enterprise.Tests.BlazorPlus
             Assert.Equal("part 42", cut.WaitForElement(".BlazorDialog-RoutedPart").TextContent);
             OnRenderer(() => Session.ShowDialog("bp-test/x")).Wait();
             cut.WaitForAssertion(() => Assert.Contains("There's no any Component matches this url", cut.Markup));
+        }
+
+        [Fact]
+        public void PanelHandsOverEachComponentItShows()
+        {
+            var panel = Render<BlazorPanel>();
+            var shown = new System.Collections.Generic.List<RoutedPart>();
+            for (int i = 0; i < 2; i++) OnRenderer(() => panel.Instance.Show<RoutedPart>(shown.Add)).Wait();
+            Assert.Equal(2, shown.Count(p => p != null));
         }
     }
 }

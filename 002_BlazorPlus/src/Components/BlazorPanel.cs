@@ -64,6 +64,7 @@ namespace BlazorPlus
         private Type contentType;
         private object contentReference;
         private System.Action contentShowed;
+        private object contentKey;
 
         /// <summary>
         /// 设置组件的内容
@@ -89,6 +90,7 @@ namespace BlazorPlus
                 builder.AddMultipleAttributes(1, AdditionAttributes);
             }
             builder.OpenComponent(2, contentType);
+            builder.SetKey(contentKey);
             if (contentType == typeof(PanelContent))
             {
                 builder.AddAttribute(3, "ChildContent", contentContent );
@@ -124,6 +126,7 @@ namespace BlazorPlus
             Component = null;
             contentType = typeof(PanelContent);
             contentContent = ChildContent;
+            contentKey = new object();
             contentShowed = handleCreated;
             StateHasChanged();
         }
@@ -136,6 +139,7 @@ namespace BlazorPlus
             Component = null;
             contentType = typeof(PanelContent);
             contentContent = content;
+            contentKey = new object();
             contentShowed = handleCreated;
             StateHasChanged();
         }
@@ -149,6 +153,7 @@ namespace BlazorPlus
         {
             contentType = type;
             Component = null;
+            contentKey = new object();
             if (handleCreated == null)
             {
                 contentShowed = null;
@@ -169,6 +174,7 @@ namespace BlazorPlus
         {
             contentType = typeof(T);
             Component = null;
+            contentKey = new object();
             if (handleCreated == null)
             {
                 contentShowed = null;
