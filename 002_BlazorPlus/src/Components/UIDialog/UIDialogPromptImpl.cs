@@ -113,6 +113,7 @@ inp.onchange=checkchanging;
 inp.onkeydown=function(e)
 {
 if(e.keyCode!=13)return;
+checkchanging();
 bs.ClientEvent('EnterKey',[]);
 }
 " , inputElement , Value );
