@@ -297,6 +297,7 @@ namespace BlazorPlus
 
 		private void checkLayoutType( Type LayoutType )
 		{
+			closeToken = null;
 			if ( LayoutType!=null && !LayoutType.IsSubclassOf(typeof(LayoutComponentBase)) )
 				throw new ArgumentException(LayoutType.FullName+" does not inherit LayoutComponentBase");
 		}
@@ -457,14 +458,18 @@ namespace BlazorPlus
 			Session.EvalCode(
 				"var d=document.querySelector('#'+arguments[0]);if(d){d.classList.add(arguments[1])}",
 				ElementId, animateCssClass );
-			Session.SetTimeout( delayMS, closeReal );
+			object token = closeToken = new object();
+			Session.SetTimeout( delayMS, ()=>{ if (token==closeToken) closeReal(); } );
 		}
+
+		private object closeToken;
 
 		/// <summary>
 		///  Hide dialog
 		/// </summary>
 		public void Close()
 		{
+			closeToken = null;
 			if (componentObject==null)
 				return;
 			popBackState();
