@@ -614,6 +614,7 @@ namespace JALRATO.BO.CRM
         internal static MEDIA NewChildMEDIA(string pParentId)
         {
             var child = DataPortal.CreateChild<MEDIA>();
+            child.DTB = GetDTB();
             child.ParentId = pParentId;
             child.MarkAsChild();
             return child;
@@ -622,6 +623,7 @@ namespace JALRATO.BO.CRM
         internal static MEDIA GetChildMEDIA(SafeDataReader dr, bool SuppressValidation)
         {
             var child = DataPortal.CreateChild<MEDIA>();
+            child.DTB = GetDTB();
             child.FetchObject(dr);
             child.MarkAsChild(); child.MarkOld();
             return child;
