@@ -107,6 +107,7 @@ namespace Enterprise.Tests.Bo003
             var c2 = (await got.GetInfoListAsync(new() { ["CusCode"] = "C2" })).Cast<CRN>().ToList();
             Assert.Equal(new[] { no, copy.LineNo }, c2.Select(c => c.LineNo));
             Assert.All(c2, c => Assert.Equal("parking", c.Concern02));
+            Assert.Equal(new[] { "CRN#" + no, "CRN#" + copy.LineNo }, c2.Select(c => ((JALRATO.Interfaces.IDocLink)c).GetDocLinkRef()));
             Assert.Equal(3, (await CRNInfoList.GetInfoListAsync(null)).Count);
             await CRN.DeleteCRNAsync(no);
             Assert.False(await CRN.ExistsAsync(no));

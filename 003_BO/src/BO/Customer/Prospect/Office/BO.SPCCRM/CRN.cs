@@ -312,7 +312,7 @@ namespace JALRATO.BO.CRM
 
         public override string ToString() => this.LineNo.TrimEnd();
 
-        string IDocLink.GetDocLinkRef() => $"{((IDocLink)this).GetDocType()}#{this.ProspectId}";
+        string IDocLink.GetDocLinkRef() => $"{((IDocLink)this).GetDocType()}#{this.LineNo}";
 
         string IDocLink.GetDocType() => GetType().ToEditableClassName().Leaf();
 
