@@ -18,6 +18,7 @@ namespace JALRATO.BO.CRM
     {
         [NonSerialized] private static TList _list;
         private static string _DTB = string.Empty;
+        private static readonly object _cacheLock = new object();
 
         protected abstract Task<TItem> GetItemAsync(string pLineNo);
 
@@ -25,12 +26,15 @@ namespace JALRATO.BO.CRM
         {
             if (pFilters != null && pFilters.Count > 0) return await FetchInfoListAsync(pFilters);
             var dtb = Ctx.EntityInfo.GetMasterEntityCode(typeof(TItem));
-            if (_list == null || _DTB != dtb)
+            TList list;
+            string cachedDtb;
+            lock (_cacheLock) { list = _list; cachedDtb = _DTB; }
+            if (list == null || cachedDtb != dtb)
             {
-                _DTB = dtb;
-                _list = await FetchInfoListAsync(null);
+                list = await FetchInfoListAsync(null);
+                lock (_cacheLock) { _DTB = dtb; _list = list; }
             }
-            return _list;
+            return list;
         }
 
         internal static void InvalidateCache()
