@@ -14,6 +14,7 @@ namespace JALRATO.BO.CRM
     {
         [NonSerialized] private static TList _list;
         private static string _DTB = string.Empty;
+        private static readonly object _sync = new object();
 
         /// <summary>The table name without the company code, e.g. "pbs_CRM_MEDIA_".</summary>
         protected abstract string Table { get; }
@@ -23,17 +24,21 @@ namespace JALRATO.BO.CRM
         public static TList GetInfoList()
         {
             var dtb = Ctx.EntityInfo.GetMasterEntityCode(typeof(TItem));
-            if (_list == null || _DTB != dtb)
+            lock (_sync)
             {
-                _DTB = dtb;
-                _list = DataPortal.Fetch<TList>(new Criteria { DB = dtb });
+                if (_list == null || _DTB != dtb)
+                {
+                    _DTB = dtb;
+                    _list = DataPortal.Fetch<TList>(new Criteria { DB = dtb });
+                }
+                return _list;
             }
-            return _list;
         }
 
         internal static void InvalidateCache()
         {
-            _list = null;
+            lock (_sync)
+                _list = null;
         }
 
         private void DataPortal_Fetch(Criteria criteria)
