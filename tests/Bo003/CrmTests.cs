@@ -228,6 +228,9 @@ namespace Enterprise.Tests.Bo003
             Assert.Equal("NONE", CustomerGroupInfoList.GetCustomerGroupInfo("NONE", true).Code);
             await CustomerGroup.DeleteCustomerGroupAsync("VIP");
             Assert.False(await CustomerGroup.ExistsAsync("VIP"));
+            JALRATO.Ctx.EntityInfo.CurrentBECode = "OTHER";	// another company has groups of its own
+            try { Assert.Empty(CustomerGroupInfoList.GetInfoList(null)); Assert.False(CustomerGroupInfoList.ContainsCode("STD")); }
+            finally { JALRATO.Ctx.EntityInfo.CurrentBECode = "DEMO"; }
         }
 
         [Fact]

@@ -110,6 +110,8 @@ namespace JALRATO.BO.CRM
     public class CustomerGroupInfoList : ReadOnlyListBase<CustomerGroupInfoList, CustomerGroupInfo>
     {
         static string _DTB = string.Empty;
+        static string _listDTB = string.Empty;
+        static string _dicDTB = string.Empty;
         static string GetDTB()
         {
             return JALRATO.Ctx.EntityInfo.GetMasterEntityCode(typeof(JALRATO.BO.CRM.CustomerGroup));
@@ -129,9 +131,9 @@ namespace JALRATO.BO.CRM
 
         public static CustomerGroupInfoList GetInfoList(Dictionary<string, string> pFilters)
         {
-            if (_list == null || _DTB != GetDTB())
+            if (_list == null || _listDTB != GetDTB())
             {
-                _DTB = GetDTB();
+                _listDTB = GetDTB();
                 _list = FetchInfoList();
             }
             return FilteredList(_list, pFilters);
@@ -252,18 +254,24 @@ namespace JALRATO.BO.CRM
 
         private static Dictionary<string, CustomerGroupInfo> GetInfoDic()
         {
-            if (_dic == null || (_DTB != JALRATO.Ctx.EntityInfo.GetMasterEntityCode(typeof(JALRATO.BO.CRM.CustomerGroup))))
+            if (_dic == null || (_dicDTB != JALRATO.Ctx.EntityInfo.GetMasterEntityCode(typeof(JALRATO.BO.CRM.CustomerGroup))))
             {
-                _DTB = JALRATO.Ctx.EntityInfo.GetMasterEntityCode(typeof(JALRATO.BO.CRM.CustomerGroup));
+                var dtb = JALRATO.Ctx.EntityInfo.GetMasterEntityCode(typeof(JALRATO.BO.CRM.CustomerGroup));
                 var list = FetchInfoList();
 
-                _dic = new Dictionary<string, CustomerGroupInfo>();
+                var dic = new Dictionary<string, CustomerGroupInfo>();
 
                 foreach (CustomerGroupInfo item in list)
                 {
-                    if (!_dic.ContainsKey(item.ToString()))
-                        _dic.Add(item.ToString(), item);
+                    if (!dic.ContainsKey(item.ToString()))
+                        dic.Add(item.ToString(), item);
                 }
+                lock (_lockObj)
+                {
+                    _dic = dic;
+                    _dicDTB = dtb;
+                }
+                return dic;
             }
             return _dic;
         }
