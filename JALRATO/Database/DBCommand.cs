@@ -36,6 +36,14 @@ namespace JALRATO.Database
         }
     }
 
+    /// <summary>SQLite connection whose open transaction the commands made by CreateSQLCommand join.</summary>
+    public class DBConnection : SqliteConnection
+    {
+        public DBConnection(string pConnectionString) : base(pConnectionString) { }
+
+        public SqliteTransaction CurrentTransaction => Transaction;
+    }
+
     /// <summary>
     /// SQLite binds input parameters only; this parameter also takes ParameterDirection.Output (set by the callers on
     /// @LINE_NO). The insert procedures do not use it: GetReturnIdAsInteger gives the new row id instead.

@@ -23,7 +23,7 @@ namespace JALRATO.Database
 
         internal static IDbConnection Open(string pConnectionString)
         {
-            var cn = new SqliteConnection(pConnectionString);
+            var cn = new DBConnection(pConnectionString);
             cn.Open();
             var company = Ctx.EntityInfo.CurrentBECode;
             lock (_created)

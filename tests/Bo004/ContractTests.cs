@@ -134,5 +134,19 @@ namespace Enterprise.Tests.Bo004
             await PEV.DeletePEVAsync(pev.LineNo.ToString());
             Assert.False(await PEV.ExistsAsync(pev.LineNo.ToString()));
         }
+
+        [Fact]
+        public async Task Property_events_saved_at_once_keep_their_own_lines()
+        {
+            var saves = Enumerable.Range(0, 20).Select(i => Task.Run(async () =>
+            {
+                var pev = await PEV.NewPEVAsync("");
+                pev.EventType = "INSPECT";
+                pev.EventDate = "2026-12-01";
+                pev.Descriptn = "Yearly";
+                return ((PEV)await pev.SaveBOAsync()).LineNo;
+            }));
+            Assert.Equal(20, (await Task.WhenAll(saves)).Distinct().Count());
+        }
     }
 }

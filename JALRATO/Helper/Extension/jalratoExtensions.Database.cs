@@ -10,7 +10,7 @@ namespace JALRATO.Helper.Extension
     {
         public static IDbCommand CreateSQLCommand(this IDbConnection cn, CommandType pType = CommandType.Text)
         {
-            return new DBCommand { Connection = (SqliteConnection)cn, CommandType = pType };
+            return new DBCommand { Connection = (SqliteConnection)cn, Transaction = (cn as DBConnection)?.CurrentTransaction, CommandType = pType };
         }
 
         /// <summary>Sets the command; a stored procedure's text is loaded from pbs_PROCEDURE and run as text.</summary>

@@ -798,9 +798,11 @@ namespace JALRATO.BO.RE
     protected override void DataPortal_Insert()
     {
       using (var ctx = ConnectionFactory.GetDBConnection())
+      using (var tr = ctx.BeginTransaction())
 			{
         GetLineNo(ctx);
         ExecuteInsert(ctx);
+        tr.Commit();
       } // using Connection
     }
 
