@@ -28,6 +28,7 @@ namespace JALRATO.BO.RE
         [NonSerialized]
         private static APTMInfoList _list;
         private static string _DTB = string.Empty;
+        private static readonly object _cacheLock = new object();
 
         [RunLocal]
         [Create]
@@ -39,12 +40,15 @@ namespace JALRATO.BO.RE
             string dtb = Ctx.EntityInfo.GetMasterEntityCode(typeof(APTM));
             if (pFilters == null || pFilters.Count == 0)
             {
-                if (_list == null || _DTB != dtb)
+                lock (_cacheLock)
                 {
-                    _list = Fetch(dtb, null);
-                    _DTB = dtb;
+                    if (_list == null || _DTB != dtb)
+                    {
+                        _list = Fetch(dtb, null);
+                        _DTB = dtb;
+                    }
+                    return Task.FromResult(_list);
                 }
-                return Task.FromResult(_list);
             }
             return Task.FromResult(Fetch(dtb, pFilters));
         }
