@@ -36,6 +36,7 @@ namespace JALRATO.BO.RE
                 {
                     _DTB = EntityInfo.GetMasterEntityCode(typeof(PRO));
                     _list = await FetchInfoListAsync( pFilters);
+                    _dic = null;
                 }
                 return DataFilter.FilterInfoList<PROInfoList>(_list, "Dag",  pFilters);
             }
@@ -49,6 +50,7 @@ namespace JALRATO.BO.RE
                 {
                     _DTB = EntityInfo.GetMasterEntityCode(typeof(PRO));
                     _list = FetchInfoList(pFilters);
+                    _dic = null;
                 }
                 return DataFilter.FilterInfoList<PROInfoList>(_list, "Dag",  pFilters);
             }
@@ -179,21 +181,26 @@ namespace JALRATO.BO.RE
         static Dictionary<string, PROInfo> _dic = null;
         private static Dictionary<string, PROInfo> GetInfoDic()
         {
+            lock (_lockObj)
+            {
             if (_dic == null || _DTB != EntityInfo.GetMasterEntityCode(typeof(PRO)))
             {
                 _DTB = EntityInfo.GetMasterEntityCode(typeof(PRO));
                 var list = FetchInfoList(null);
-                _dic = new Dictionary<string, PROInfo>();
+                var dic = new Dictionary<string, PROInfo>();
 
                 foreach (var info in list)
                 {
-                    if (!_dic.ContainsKey(info.ToString()))
+                    if (!dic.ContainsKey(info.ToString()))
                     {
-                        _dic.Add(info.ToString(), info);
+                        dic.Add(info.ToString(), info);
                     }
                 }
+                _list = list;
+                _dic = dic;
             }
             return _dic;
+            }
         }
         [Serializable()]
         private class Query
