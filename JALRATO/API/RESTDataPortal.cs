@@ -42,7 +42,7 @@ namespace JALRATO.API
             => await ReadAsync<T>(await _http.GetAsync(Url(APICommand, pFilter), pToken), pToken);
 
         public static T Fetch<T>(string APICommand, Dictionary<string, string> pFilter, object pData = null, CancellationToken pToken = default)
-            => FetchAsync<T>(APICommand, pFilter, pData, pToken).GetAwaiter().GetResult();
+            => Task.Run(() => FetchAsync<T>(APICommand, pFilter, pData, pToken)).GetAwaiter().GetResult();
 
         public static async Task<APIBOReader> SaveAsync(string APICommand, Csla.Core.BusinessBase pBO)
             => await ReadAsync<APIBOReader>(await _http.PostAsJsonAsync(Url(APICommand, null), JsonSerialization.GetObjectData(pBO), _json), default);
