@@ -1,3 +1,4 @@
+using System;
 using System.Collections;
 using System.Data;
 using System.Linq;
@@ -21,7 +22,7 @@ namespace JALRATO.Helper.Transform
                 {
                     props = JsonSerialization.DataProperties(item.GetType()).ToArray();
                     foreach (PropertyInfo p in props)
-                        table.Columns.Add(p.Name, p.PropertyType.IsEnum ? typeof(string) : p.PropertyType);
+                        table.Columns.Add(p.Name, p.PropertyType.IsEnum ? typeof(string) : Nullable.GetUnderlyingType(p.PropertyType) ?? p.PropertyType);
                 }
                 table.Rows.Add(props.Select(p => p.PropertyType.IsEnum ? p.GetValue(item).ToString() : p.GetValue(item)).ToArray());
             }
