@@ -101,11 +101,12 @@ namespace JALRATO.BO.RE
         {
             if (_HandOverPersonDic == null || _DTB != Ctx.EntityInfo.GetMasterEntityCode(typeof(HandOverPerson)))
             {
-                _HandOverPersonDic = new Dictionary<string, HandOverPersonInfo>();
+                var dic = new Dictionary<string, HandOverPersonInfo>();
                 foreach (var item in GetInfoList())
                 {
-                    _HandOverPersonDic.Add(item.EmplCode, item);
+                    dic.Add(item.EmplCode, item);
                 }
+                _HandOverPersonDic = dic;
             }
             return _HandOverPersonDic;
         }

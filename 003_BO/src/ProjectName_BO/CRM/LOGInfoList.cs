@@ -28,9 +28,9 @@ namespace JALRATO.BO.CRM
        public static async Task<LOGInfoList?> GetInfoListAsync(Dictionary<string, string>? pFilters) 
        { 
 	       if (pFilters == null || pFilters.Count == 0) {
-		       if (_list == null || _DTB != EntityInfo.GetMasterEntityCode(typeof(LOG)))       {
-			       _DTB = EntityInfo.GetMasterEntityCode(typeof(LOG));
+		       if (_list == null || _listDTB != EntityInfo.GetMasterEntityCode(typeof(LOG)))       {
 			       _list = await FetchInfoListAsync(pFilters); 
+			       _listDTB = EntityInfo.GetMasterEntityCode(typeof(LOG));
 		       }
 		       return _list; 
 	       }
@@ -74,6 +74,8 @@ namespace JALRATO.BO.CRM
        #endregion Factory Methods
 
        private static string _DTB = string.Empty;
+       private static string _listDTB = string.Empty;
+       private static string _dicDTB = string.Empty;
 
        private static async Task<LOGInfoList?> APIDataPortalFetchAsync(Dictionary<string, string>? pFilters)
 	        {
@@ -126,14 +128,17 @@ namespace JALRATO.BO.CRM
 
 	    private static async Task<Dictionary<string, LOGInfo>> GetInfoDicAsync()
 	    {
-		    if (_dic == null || _DTB != EntityInfo.GetMasterEntityCode(typeof(LOG))) {
+		    if (_dic == null || _dicDTB != EntityInfo.GetMasterEntityCode(typeof(LOG))) {
+			    var dtb = EntityInfo.GetMasterEntityCode(typeof(LOG));
 			    var list = await GetInfoListAsync(null);
-			    _dic = new Dictionary<string, LOGInfo>(StringComparer.OrdinalIgnoreCase);
+			    var dic = new Dictionary<string, LOGInfo>(StringComparer.OrdinalIgnoreCase);
 			    foreach (var info in list!) {
-				    if (!_dic.ContainsKey(info.ToString())) {
-					    _dic.Add(info.ToString(), info);
+				    if (!dic.ContainsKey(info.ToString())) {
+					    dic.Add(info.ToString(), info);
 				    }
 			    }
+			    _dic = dic;
+			    _dicDTB = dtb;
 		    }
 		    return _dic;
 	    }

@@ -37,6 +37,7 @@ namespace JALRATO.BO
         [NonSerialized]
         private static T _list;
         private static string _DTB = string.Empty;
+        private static readonly object _cacheLock = new object();
 
         /// <summary>The system query code (QD) of the object</summary>
         protected abstract string QueryCode { get; }
@@ -45,12 +46,15 @@ namespace JALRATO.BO
         {
             string dtb = Ctx.EntityInfo.GetMasterEntityCode(typeof(T));
             if (pFilters != null && pFilters.Count > 0) return Task.FromResult(Fetch(dtb, pFilters));
-            if (_list == null || _DTB != dtb)
+            lock (_cacheLock)
             {
-                _list = Fetch(dtb, null);
-                _DTB = dtb;
+                if (_list == null || _DTB != dtb)
+                {
+                    _list = Fetch(dtb, null);
+                    _DTB = dtb;
+                }
+                return Task.FromResult(_list);
             }
-            return Task.FromResult(_list);
         }
 
         public static void InvalidateCache()

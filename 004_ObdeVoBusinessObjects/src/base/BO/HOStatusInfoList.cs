@@ -97,11 +97,12 @@ namespace JALRATO.BO.RE
             if (_HOStatusDic == null || _DTB != JALRATO.Ctx.EntityInfo.GetMasterEntityCode(typeof(HOStatus)))
             {
                 var list = GetInfoList();
-                _HOStatusDic = new Dictionary<string, HOStatusInfo>();
+                var dic = new Dictionary<string, HOStatusInfo>();
                 foreach (var item in list)
                 {
-                    _HOStatusDic.Add(item.Code, item);
+                    dic.Add(item.Code, item);
                 }
+                _HOStatusDic = dic;
             }
             return _HOStatusDic;
         }

@@ -90,11 +90,12 @@ namespace JALRATO.BO.RE
         {
             if (_PropTypeDic == null || _DTB != EntityInfo.GetMasterEntityCode(typeof(PropType)))
             {
-                _PropTypeDic = new Dictionary<string, PropTypeInfo>();
+                var dic = new Dictionary<string, PropTypeInfo>();
                 foreach (var itm in GetInfoList())
                 {
-                    _PropTypeDic.Add(itm.Code, itm);
+                    dic.Add(itm.Code, itm);
                 }
+                _PropTypeDic = dic;
             }
             return _PropTypeDic;
         }

@@ -133,8 +133,8 @@ namespace JALRATO.BO.CRM
         {
             if (_list == null || _listDTB != GetDTB())
             {
-                _listDTB = GetDTB();
                 _list = FetchInfoList();
+                _listDTB = GetDTB();
             }
             return FilteredList(_list, pFilters);
         }
