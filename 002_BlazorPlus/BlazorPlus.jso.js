@@ -1,6 +1,6 @@
 // BlazorPlus client script: embedded resource BlazorPlus.BlazorPlus.jso.js, served by BlazorSession.ProcessRequestAsync (?action=script).
 // Sections: session and calls | toast and waiting mask | element objects, back button | dialog | uploader | refresh counter | swipe |
-// PlusControl runtime (issue 10).
+// PlusControl runtime.
 (function (win) {
 	"use strict";
 	var doc = win.document;
@@ -306,9 +306,9 @@
 		}
 	};
 
-	//==================== PlusControl runtime (issue 10) ====================
+	//==================== PlusControl runtime ====================
 	// BlazorPlus_ProcessSyncItems(count, [[action, args], ...]) mirrors the server's PlusControl tree.
-	// Every session queues CN for its root control "blazor-plus"; the other actions are issue 10's.
+	// Every session queues CN for its root control "blazor-plus"; the other actions are set by the PlusControl runtime below.
 	var controls = {};	// control id -> element
 	var syncActions = {
 		CN: function (id, tag, className, parentId, elementRef) {
@@ -334,7 +334,7 @@
 	};
 })(window);
 
-//==================== PlusControl runtime (issue 10): controls, events, grid view, popup menu, canvas ====================
+//==================== PlusControl runtime: controls, events, grid view, popup menu, canvas ====================
 // Server -> browser: BlazorPlus_ProcessSyncItems(count, [[action, args], ...]) (this one replaces the CN/CD placeholder above).
 // Browser -> server: InvokeList({RequestIndex, ParamArray: [{Method, Arguments}]}) on the session's DotNetObjectReference,
 // Methods UpdateProperty, UpdateAttribute, ClientEvent, ClientCommand with Arguments [controlId, name, ...].
