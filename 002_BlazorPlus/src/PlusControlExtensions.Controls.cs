@@ -974,14 +974,14 @@ namespace BlazorPlus
         public static TPlusControl Eval<TPlusControl>(this TPlusControl control, string javascript  , params object[] arguments) where TPlusControl : PlusControl
         {
             if (arguments == null || arguments.Length == 0)
-                control.Session.rb("CE", new object[] { control.ControlID, javascript });
+                control.Session.QueueSync("CE", new object[] { control.ControlID, javascript });
             else
             {
                 var args2 = new object[arguments.Length + 2];
                 args2[0] = control.ControlID;
                 args2[1] = javascript;
                 Array.Copy(arguments, 0, args2, 2, arguments.Length);
-                control.Session.rb("CE", args2);
+                control.Session.QueueSync("CE", args2);
             }
             return control;
         }

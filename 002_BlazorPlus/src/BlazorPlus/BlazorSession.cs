@@ -217,16 +217,15 @@ namespace BlazorPlus
 					if(s_wasmSession == null) throw new Exception("Session not initiized.");
 					return s_wasmSession;
 				}
-				var mysc = SynchronizationContext.Current;
-				if(mysc == null) throw new Exception("Require SynchronizationContext");
+				var context = SynchronizationContext.Current;
+				if(context == null) throw new Exception("Require SynchronizationContext");
 				int id;
 				lock(s_contextMap)
 				{
-					if(!s_contextMap.TryGetValue(MapContext(mysc), out id))
+					if(!s_contextMap.TryGetValue(MapContext(context), out id))
 					{
-						if(mysc.GetType().FullName != "Microsoft.AspNetCore.Components.Rendering.RendererSynchronizationContext") throw new Exception("Invalid SynchronizationContext " + mysc.GetType().FullName);
-						string sss = null;
-						throw new Exception("BlazorSession is not injected so the BlazorSession.Current is not available."+sss);
+						if(context.GetType().FullName != "Microsoft.AspNetCore.Components.Rendering.RendererSynchronizationContext") throw new Exception("Invalid SynchronizationContext " + context.GetType().FullName);
+						throw new Exception("BlazorSession is not injected so the BlazorSession.Current is not available.");
 					}
 				}
 				BlazorSession sess = FindSession(id);
@@ -292,23 +291,23 @@ namespace BlazorPlus
 		private DotNetObjectReference<JSInvokeTarget> m_invokeTargetRef;
 		private PlusControl m_rootControl;
 		private static string s_styleCode;
-		internal List<string> ov;
-		internal Dictionary<string, string> ow;
+		internal List<string> m_importedScripts;
+		internal Dictionary<string, string> m_cachedScriptVersions;
 		private string m_webRootPath;
 		private object m_disposeLock = new object();
-		internal string oz;
-		internal string pa;
-		internal string pb;
-		internal string pc;
+		internal string m_argument;
+		internal string m_browserUniqueId;
+		internal string m_touchEvent;
+		internal string m_timezoneOffset;
 		private bool m_registered;
 		private string m_sessionToken = Guid.NewGuid().ToString();
-		internal long pz;
+		internal long m_lastControlId;
 
-		public BlazorSession(IJSRuntime argijs, NavigationManager navmgr)
+		public BlazorSession(IJSRuntime jsRuntime, NavigationManager navigationManager)
 		{
 			SessionId = Interlocked.Increment(ref s_createdCount);
-			JSRuntime = argijs;
-			NavigationManager = navmgr;
+			JSRuntime = jsRuntime;
+			NavigationManager = navigationManager;
 			if(IsWasmMode)
 			{
 				s_wasmSession = this;
@@ -365,15 +364,15 @@ namespace BlazorPlus
 			string json = await JSRuntime.InvokeAsync<string>("BlazorPlus_Session", m_invokeTargetRef, SessionId, StartTime.Ticks.ToString() + "-" + m_sessionToken, storageName, s_styleCode);
 			if(IsDisposed) return;
 			var map = JsonSerializer.Deserialize<Dictionary<string, string>>(json);
-			map.TryGetValue("touchui", out pb);
-			map.TryGetValue("tzo", out pc);
-			map.TryGetValue("argument", out oz);
-			map.TryGetValue("browseruid", out pa);
-			if(pa != null && !IsValidBrowserUniqueID(pa)) pa = null;
-			if(pa == null)
+			map.TryGetValue("touchui", out m_touchEvent);
+			map.TryGetValue("tzo", out m_timezoneOffset);
+			map.TryGetValue("argument", out m_argument);
+			map.TryGetValue("browseruid", out m_browserUniqueId);
+			if(m_browserUniqueId != null && !IsValidBrowserUniqueID(m_browserUniqueId)) m_browserUniqueId = null;
+			if(m_browserUniqueId == null)
 			{
-				pa = GenerateBrowserUniqueID();
-				_ = JSRuntime.InvokeAsync<object>("BlazorPlus_Session_SetBrowserUID", pa);
+				m_browserUniqueId = GenerateBrowserUniqueID();
+				_ = JSRuntime.InvokeAsync<object>("BlazorPlus_Session_SetBrowserUID", m_browserUniqueId);
 			}
 			lock(m_disposeLock)
 			{
@@ -390,8 +389,8 @@ namespace BlazorPlus
 				var scripts = JsonSerializer.Deserialize<Dictionary<string, object>>(scriptmap);
 				foreach(string url in scripts.Keys)
 				{
-					if(ov == null) ov = new List<string>();
-					ov.Add(url);
+					if(m_importedScripts == null) m_importedScripts = new List<string>();
+					m_importedScripts.Add(url);
 				}
 			}
 			if(cachemap != null && cachemap != "{}")
@@ -401,8 +400,8 @@ namespace BlazorPlus
 				{
 					if(item.Value.TryGetProperty("ver", out JsonElement ver))
 					{
-						if(ow == null) ow = new Dictionary<string, string>();
-						ow[item.Key] = ver.GetString();
+						if(m_cachedScriptVersions == null) m_cachedScriptVersions = new Dictionary<string, string>();
+						m_cachedScriptVersions[item.Key] = ver.GetString();
 					}
 				}
 			}
@@ -411,14 +410,14 @@ namespace BlazorPlus
 		public void WaitBrowserReady(Action callback)
 		{
 			if(callback == null) throw new ArgumentNullException(nameof(callback));
-			if(pa != null)
+			if(m_browserUniqueId != null)
 			{
 				SetTimeout(1, callback);
 				return;
 			}
 			SetTimeout(100, () =>
 			{
-				if(pa != null)
+				if(m_browserUniqueId != null)
 				{
 					SetTimeout(1, callback);
 					return;
@@ -449,7 +448,7 @@ namespace BlazorPlus
 			if(string.IsNullOrEmpty(absolutePath)) throw new ArgumentNullException(nameof(absolutePath));
 			if(!absolutePath.StartsWith("/")) throw new ArgumentException("must starts with /");
 			if(!absolutePath.EndsWith(".js")) throw new ArgumentException("must ends with .js");
-			if(ov != null && ov.Contains(absolutePath)) return;
+			if(m_importedScripts != null && m_importedScripts.Contains(absolutePath)) return;
 			string filepath = Path.Combine(WebRootPath, absolutePath.Substring(1));
 			FileInfo fileinfo = new FileInfo(filepath);
 			stack.Enter(filepath);
@@ -468,7 +467,7 @@ namespace BlazorPlus
 			}
 			bool sendCode = true;
 			string version = File.GetLastWriteTime(filepath).Ticks.ToString() + "-" + fileinfo.Length.ToString();
-			if(ow != null && ow.TryGetValue(absolutePath, out string cachedVersion) && cachedVersion == version)
+			if(m_cachedScriptVersions != null && m_cachedScriptVersions.TryGetValue(absolutePath, out string cachedVersion) && cachedVersion == version)
 				sendCode = false;
 			string code = null;
 			if(sendCode) code = File.ReadAllText(filepath);
@@ -477,10 +476,10 @@ namespace BlazorPlus
 			item["ver"] = version;
 			if(code != null) item["code"] = code;
 			JSRuntime.InvokeVoidAsync("BlazorPlus_InstallScripts", item);
-			if(ow == null) ow = new Dictionary<string, string>();
-			ow[absolutePath] = version;
-			if(ov == null) ov = new List<string>();
-			ov.Add(absolutePath);
+			if(m_cachedScriptVersions == null) m_cachedScriptVersions = new Dictionary<string, string>();
+			m_cachedScriptVersions[absolutePath] = version;
+			if(m_importedScripts == null) m_importedScripts = new List<string>();
+			m_importedScripts.Add(absolutePath);
 			stack.Leave(filepath);
 		}
 
@@ -949,14 +948,14 @@ namespace BlazorPlus
 		public void FlushToClient()
 		{
 			List<object[]> arr = null;
-			var a = rc();
+			var syncItems = TakeSyncQueue();
 			lock(this)
 			{
 				arr = m_pendingInvokes;
 				m_pendingInvokes = null;
-				if(a.Length != 0)
+				if(syncItems.Length != 0)
 				{
-					var q = (from item in a select new object[] { item.Action, item.Arguments }).ToArray();
+					var q = (from item in syncItems select new object[] { item.Action, item.Arguments }).ToArray();
 					if(arr == null) arr = new List<object[]>();
 					arr.Add(new object[] { "BlazorPlus_ProcessSyncItems", new object[] { q.Length, q } });
 				}
@@ -1004,15 +1003,13 @@ namespace BlazorPlus
 		public async Task<object> EvalCodeAsync(string code, params object[] args)
 		{
 			FlushToClient();
-			var res = await JSRuntime.InvokeAsync<object>("BlazorPlus_VoidEvalAsync", code, args);
-			return res;
+			return await JSRuntime.InvokeAsync<object>("BlazorPlus_VoidEvalAsync", code, args);
 		}
 
 		public async Task<T> EvalCodeAsync<T>(string code, params object[] args)
 		{
 			FlushToClient();
-			var res = await JSRuntime.InvokeAsync<T>("BlazorPlus_VoidEvalAsync", code, args);
-			return res;
+			return await JSRuntime.InvokeAsync<T>("BlazorPlus_VoidEvalAsync", code, args);
 		}
 		#endregion
 		#region EvalCode
@@ -1085,21 +1082,21 @@ namespace BlazorPlus
 		#region BlazorContainer
 		public BlazorContainer SharedContainer { get; set; } = null;
 
-		internal void qp<T>(Action<T> a) where T : ComponentBase
+		internal void AddToSharedContainer<T>(Action<T> handleCreated) where T : ComponentBase
 		{
 			if(SharedContainer == null) throw new Exception("BlazorPlus-Err002 BlazorContainer is not installed");
-			SharedContainer.Add(a);
+			SharedContainer.Add(handleCreated);
 		}
 
-		internal void qq(Type a, Action<object> b)
+		internal void AddToSharedContainer(Type type, Action<object> handleCreated)
 		{
 			if(SharedContainer == null) throw new Exception("BlazorPlus-Err002 BlazorContainer is not installed");
-			SharedContainer.Add(a, b);
+			SharedContainer.Add(type, handleCreated);
 		}
 
-		internal void qr(Action<BlazorDialog> a)
+		internal void AddDialog(Action<BlazorDialog> handleCreated)
 		{
-			qp(a);
+			AddToSharedContainer(handleCreated);
 		}
 
 		private static void CheckLayoutType(Type a)
@@ -1120,7 +1117,7 @@ namespace BlazorPlus
 		public void ShowDialogWithLayout<T>(Type layoutType, Action<T, BlazorDialog> handleCreated = null, Action<BlazorDialog> handleDlgInit = null) where T : ComponentBase
 		{
 			CheckLayoutType(layoutType);
-			qr(dlg =>
+			AddDialog(dlg =>
 			{
 				dlg.ElementRemoved += (a, b) =>
 				{
@@ -1142,7 +1139,7 @@ namespace BlazorPlus
 		public void ShowDialogWithLayout(Type type, Type layoutType, Action<object, BlazorDialog> handleCreated = null, Action<BlazorDialog> handleDlgInit = null)
 		{
 			CheckLayoutType(layoutType);
-			qr(dlg =>
+			AddDialog(dlg =>
 			{
 				dlg.ElementRemoved += (a, b) =>
 				{
@@ -1163,7 +1160,7 @@ namespace BlazorPlus
 		public void ShowDialogWithLayout(RenderFragment content, Type layoutType, Action<BlazorDialog> handleCreated = null, Action<BlazorDialog> handleDlgInit = null)
 		{
 			CheckLayoutType(layoutType);
-			qr(dlg =>
+			AddDialog(dlg =>
 			{
 				dlg.ElementRemoved += (a, b) =>
 				{
@@ -1183,7 +1180,7 @@ namespace BlazorPlus
 		}
 		public void ShowDialogWithLayout(string routeurl, Type layoutType, Action<object, BlazorDialog> handleCreated = null, Action<BlazorDialog> handleDlgInit = null)
 		{
-			qr(dlg =>
+			AddDialog(dlg =>
 			{
 				dlg.ElementRemoved += (a, b) =>
 				{
@@ -1283,7 +1280,7 @@ namespace BlazorPlus
 			if(!typeof(UIDialogAlertBase).IsAssignableFrom(type)) throw new ArgumentException(type.FullName + " does not inherit UIDialogAlertBase");
 			var cts = new CancellationTokenSource();
 			Exception err = null;
-			qr(dlg =>
+			AddDialog(dlg =>
 			{
 				if(!option.MustClickButton)
 				{
@@ -1345,7 +1342,7 @@ namespace BlazorPlus
 			bool? result = null;
 			var cts = new CancellationTokenSource();
 			Exception err = null;
-			qr(dlg =>
+			AddDialog(dlg =>
 			{
 				if(!option.MustClickButton)
 				{
@@ -1409,7 +1406,7 @@ namespace BlazorPlus
 			string result = null;
 			var cts = new CancellationTokenSource();
 			Exception err = null;
-			qr(dlg =>
+			AddDialog(dlg =>
 			{
 				if(!option.MustClickButton)
 				{
@@ -1646,7 +1643,7 @@ namespace BlazorPlus
 			{
 				if(m_browser == null)
 				{
-					if(pa == null) return null;
+					if(m_browserUniqueId == null) return null;
 					m_browser = new BlazorBrowser(this);
 				}
 				return m_browser;
@@ -1802,13 +1799,13 @@ namespace BlazorPlus
 		#endregion
 
 		#region SendTask
-		internal void qy(PlusControl ctrl, long parent, ElementReference? refnode)
+		internal void RegisterControl(PlusControl ctrl, long parent, ElementReference? refnode)
 		{
 			lock(m_controls)
 			{
 				m_controls[ctrl.ControlID] = new WeakReference(ctrl);
 			}
-			rb(@"CN", ctrl.ControlID, ctrl.TagName, ctrl.ControlClassName(), parent, refnode);
+			QueueSync(@"CN", ctrl.ControlID, ctrl.TagName, ctrl.ControlClassName(), parent, refnode);
 			if(ControlCreating != null)
 			{
 				var ea = new PlusEventArgs();
@@ -1817,13 +1814,13 @@ namespace BlazorPlus
 			}
 		}
 
-		internal void qz(long ctrlid)
+		internal void UnregisterControl(long ctrlid)
 		{
 			lock(m_controls)
 			{
 				if(!m_controls.Remove(ctrlid)) return;
 			}
-			rb(@"CD", ctrlid);
+			QueueSync(@"CD", ctrlid);
 		}
 
 		/// <summary>
@@ -1848,14 +1845,14 @@ namespace BlazorPlus
 		}
 
 		/// <summary>
-		/// 相比rb, ra会清除目标控件之前的同名命令，
+		/// 相比QueueSync, QueueSyncReplacing会清除目标控件之前的同名命令，
 		/// 以防止Server端以近乎无延时的频繁发送同名命令时产生积压命令，
 		/// 以及在Client端造成卡死
 		/// </summary>
 		/// <param name="ident"></param>
 		/// <param name="action"></param>
 		/// <param name="args"></param>
-		internal void ra(long ident, string action, params object[] args)
+		internal void QueueSyncReplacing(long ident, string action, params object[] args)
 		{
 			lock(m_syncQueue)
 			{
@@ -1882,7 +1879,7 @@ namespace BlazorPlus
 			}
 			QueueFlush();
 		}
-		internal void rb(string action, params object[] args)
+		internal void QueueSync(string action, params object[] args)
 		{
 			lock(m_syncQueue)
 			{
@@ -1893,7 +1890,7 @@ namespace BlazorPlus
 			}
 			QueueFlush();
 		}
-		internal PlusInvokeSync[] rc()
+		internal PlusInvokeSync[] TakeSyncQueue()
 		{
 			lock(m_syncQueue)
 			{

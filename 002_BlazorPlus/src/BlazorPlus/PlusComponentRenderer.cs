@@ -127,7 +127,7 @@ namespace BlazorPlus
 
             container_keepComponentRenderer = BlazorSession.Current.SharedContainer;
 
-            BlazorSession.Current.qp<dynamic_component_>((wrapper) =>
+            BlazorSession.Current.AddToSharedContainer<dynamic_component_>((wrapper) =>
             {
                 component = wrapper;
                 component.component_rf = rf;
@@ -168,7 +168,7 @@ namespace BlazorPlus
 
             container_keepComponentRenderer = BlazorSession.Current.SharedContainer;
 
-            BlazorSession.Current.qp<dynamic_component_>((wrapper) =>
+            BlazorSession.Current.AddToSharedContainer<dynamic_component_>((wrapper) =>
             {
                 component = wrapper;
                 component.component_type = componentType;

@@ -58,8 +58,8 @@ namespace BlazorPlus
             }
 
             _tagName = nodename.ToLower();
-            _controlId = ++Session.pz;
-            Session.qy(this, parentid, er);
+            _controlId = ++Session.m_lastControlId;
+            Session.RegisterControl(this, parentid, er);
 
             if (attrs != null)
             {
@@ -73,7 +73,7 @@ namespace BlazorPlus
             {
                 return;
             }
-            Session.qz(ControlID);
+            Session.UnregisterControl(ControlID);
         }
 
         public object? this[object key]
@@ -144,7 +144,7 @@ namespace BlazorPlus
 
                 ClearChildren();
                 _innerText = value;
-                Session.ra(ControlID, "SIT", ControlID, value);
+                Session.QueueSyncReplacing(ControlID, "SIT", ControlID, value);
             }
         }
 
@@ -165,7 +165,7 @@ namespace BlazorPlus
 
                 ClearChildren();
                 _innerHtml = value;
-                Session.ra(ControlID, "SIH", ControlID, value);
+                Session.QueueSyncReplacing(ControlID, "SIH", ControlID, value);
             }
         }
 
@@ -175,7 +175,7 @@ namespace BlazorPlus
             set
             {
                 _cssText = value;
-                Session.ra(ControlID, "SCT", ControlID, value);
+                Session.QueueSyncReplacing(ControlID, "SCT", ControlID, value);
             }
         }
 
@@ -282,7 +282,7 @@ namespace BlazorPlus
             set
             {
                 _optionalCssText = value;
-                Session.ra(ControlID, "SOCT", ControlID, value);
+                Session.QueueSyncReplacing(ControlID, "SOCT", ControlID, value);
             }
         }
 
@@ -387,7 +387,7 @@ namespace BlazorPlus
             set
             {
                 _runtimeCssText = value;
-                Session.ra(ControlID, "SRCT", ControlID, value);
+                Session.QueueSyncReplacing(ControlID, "SRCT", ControlID, value);
             }
         }
 
@@ -533,7 +533,7 @@ namespace BlazorPlus
                 return;
             }
 
-            Session.rb("SA", ControlID, name, val);
+            Session.QueueSync("SA", ControlID, name, val);
         }
 
         private bool StoreAttribute(string a, string? b)
@@ -1124,7 +1124,7 @@ namespace BlazorPlus
                 _children = new List<PlusControl>();
             }
             _children.Add(control);
-            Session.rb("CA", ControlID, control.ControlID);
+            Session.QueueSync("CA", ControlID, control.ControlID);
         }
 
         public void RemoveChild(PlusControl control)
@@ -1132,7 +1132,7 @@ namespace BlazorPlus
             CheckChild(control);
             control.Parent = null;
             _children.Remove(control);
-            Session.rb("CR", ControlID, control.ControlID);
+            Session.QueueSync("CR", ControlID, control.ControlID);
         }
 
         void CheckChild(PlusControl a)
@@ -1189,7 +1189,7 @@ namespace BlazorPlus
             }
             _children.RemoveAt(i);
             _children.Insert(index, control);
-            Session.rb("CI", ControlID, i, index);
+            Session.QueueSync("CI", ControlID, i, index);
         }
 
         public void ClearChildren()
@@ -1219,13 +1219,13 @@ namespace BlazorPlus
 
             if (chg)
             {
-                Session.rb("CCC", ControlID);
+                Session.QueueSync("CCC", ControlID);
             }
         }
 
         public virtual void SetFocus(int delay)
         {
-            Session.rb("CF", ControlID, delay);
+            Session.QueueSync("CF", ControlID, delay);
         }
 
         Dictionary<string, EventHandler<PlusEventArgs>> _eventHandlers;
@@ -1253,7 +1253,7 @@ namespace BlazorPlus
             if (first)
 
             {
-                Session.rb("EA", ControlID, name);
+                Session.QueueSync("EA", ControlID, name);
                 return true;
             }
             return false;
@@ -1275,7 +1275,7 @@ namespace BlazorPlus
             if (evt == null)
             {
                 _eventHandlers.Remove(name);
-                Session.rb("ED", ControlID, name);
+                Session.QueueSync("ED", ControlID, name);
                 return true;
             }
             _eventHandlers[name] = evt;

@@ -32,7 +32,7 @@ namespace BlazorPlus
         internal BlazorBrowser(BlazorSession owner)
         {
             this.Session = owner;
-            this.UniqueID = owner.pa;
+            this.UniqueID = owner.m_browserUniqueId;
         }
 
         /// <summary>
@@ -42,7 +42,7 @@ namespace BlazorPlus
         {
             get
             {
-                return this.Session.pb == "yes";
+                return this.Session.m_touchEvent == "yes";
             }
         }
 
@@ -53,7 +53,7 @@ namespace BlazorPlus
         {
             get
             {
-                return this.Session.oz;
+                return this.Session.m_argument;
             }
         }
 
@@ -64,7 +64,7 @@ namespace BlazorPlus
         {
             get
             {
-                if (int.TryParse(this.Session.pc, out int offset))
+                if (int.TryParse(this.Session.m_timezoneOffset, out int offset))
                 {
                     return offset;
                 }
@@ -102,7 +102,7 @@ namespace BlazorPlus
         /// <returns>已导入的脚本文件列表</returns>
         public IReadOnlyList<string> GetImportedScripts()
         {
-            return Session.ov == null ? (IReadOnlyList<string>)Array.Empty<string>() : Session.ov;
+            return Session.m_importedScripts == null ? (IReadOnlyList<string>)Array.Empty<string>() : Session.m_importedScripts;
         }
         /// <summary>
         /// 获取缓存内的JS脚本ID
@@ -110,7 +110,7 @@ namespace BlazorPlus
         /// <returns></returns>
         public IReadOnlyCollection<string> GetCachedScripts()
         {
-            return Session.ow == null ? (IReadOnlyCollection<string>)Array.Empty<string>() : Session.ow.Keys;
+            return Session.m_cachedScriptVersions == null ? (IReadOnlyCollection<string>)Array.Empty<string>() : Session.m_cachedScriptVersions.Keys;
         }
 
         /// <summary>
@@ -224,7 +224,7 @@ namespace BlazorPlus
                         int cnt = 0;
                         foreach (var one in allsessions)
                         {
-                            if (one.pa == this.UniqueID) cnt++;
+                            if (one.m_browserUniqueId == this.UniqueID) cnt++;
                         }
                         return cnt;
                     }

@@ -40,7 +40,7 @@ namespace BlazorPlus
                 var allsessions = BlazorSession.GetSessions();
                 foreach (var one in allsessions)
                 {
-                    if (one.pa != browseruid) continue;
+                    if (one.m_browserUniqueId != browseruid) continue;
                     browsermemoryitems.blazorsessions[one.SessionId] = one;
                 }
             }
@@ -167,7 +167,7 @@ namespace BlazorPlus
         private static void LifecycleProcess(BlazorSession session, string lifecycle)
         {
             MaintainBrowserSession();
-            var uid = session.pa;
+            var uid = session.m_browserUniqueId;
             BrowserMemoryItems browsermemoryitems;
             lock (BrowserMemoryItems.allBrowserItems)
             {
