@@ -1959,7 +1959,7 @@ namespace BlazorPlus
 						{
 							try
 							{
-								obj.DoUpdateAttriute((string)a.Arguments[1], (string)a.Arguments[2]);
+								obj.DoUpdateAttribute((string)a.Arguments[1], (string)a.Arguments[2]);
 							}
 							catch(Exception x)
 							{

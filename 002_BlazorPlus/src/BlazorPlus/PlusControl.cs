@@ -487,11 +487,11 @@ namespace BlazorPlus
             RuntimeCssText = RuntimeCssText + ";" + name + ":" + value;
         }
 
-        static string[] SplitCssText(string a)
+        static string[] SplitCssText(string cssText)
         {
-            var items = a.Split(';');
+            var items = cssText.Split(';');
 
-            if (!a.Contains(";base64,"))
+            if (!cssText.Contains(";base64,"))
             {
                 return items;
             }
@@ -508,15 +508,15 @@ namespace BlazorPlus
             return arr.ToArray();
         }
 
-        static void SplitCssText(Dictionary<string, string> aa, string a)
+        static void SplitCssText(Dictionary<string, string> values, string cssText)
         {
-            var items = SplitCssText(a);
+            var items = SplitCssText(cssText);
             foreach (var item in items)
             {
                 var pos = item.IndexOf(':');
                 if (pos != -1)
                 {
-                    aa[item.Substring(0, pos)] = item.Substring(pos + 1);
+                    values[item.Substring(0, pos)] = item.Substring(pos + 1);
                 }
             }
         }
@@ -536,26 +536,26 @@ namespace BlazorPlus
             Session.QueueSync("SA", ControlID, name, val);
         }
 
-        private bool StoreAttribute(string a, string? b)
+        private bool StoreAttribute(string name, string? value)
         {
-            a = a.ToLower();
+            name = name.ToLower();
 
             if (_attributes == null)
             {
-                if (b == null)
+                if (value == null)
                 {
                     return false;
                 }
                 _attributes = new List<KeyValuePair<string, string>>(4);
-                _attributes.Add(new KeyValuePair<string, string>(a, b));
+                _attributes.Add(new KeyValuePair<string, string>(name, value));
                 return true;
             }
 
-            if (b == null)
+            if (value == null)
             {
                 for (var i = 0; i < _attributes.Count; i++)
                 {
-                    if (_attributes[i].Key == a)
+                    if (_attributes[i].Key == name)
                     {
                         _attributes.RemoveAt(i);
                         return true;
@@ -566,14 +566,14 @@ namespace BlazorPlus
 
             for (var i = 0; i < _attributes.Count; i++)
             {
-                if (_attributes[i].Key == a)
+                if (_attributes[i].Key == name)
                 {
-                    _attributes[i] = new KeyValuePair<string, string>(a, b);
+                    _attributes[i] = new KeyValuePair<string, string>(name, value);
                     return true;
                 }
             }
 
-            _attributes.Add(new KeyValuePair<string, string>(a, b));
+            _attributes.Add(new KeyValuePair<string, string>(name, value));
             return true;
         }
 
@@ -582,11 +582,11 @@ namespace BlazorPlus
             name = name.ToLower();
             if (_attributes != null)
             {
-                foreach (var a2 in _attributes)
+                foreach (var attribute in _attributes)
                 {
-                    if (a2.Key == name)
+                    if (attribute.Key == name)
                     {
-                        return a2.Value;
+                        return attribute.Value;
                     }
                 }
             }
@@ -606,7 +606,7 @@ namespace BlazorPlus
             }
         }
 
-        internal virtual void DoUpdateAttriute(string name, string? value)
+        internal virtual void DoUpdateAttribute(string name, string? value)
         {
             CheckClientAttribute(name);
 
@@ -741,7 +741,7 @@ namespace BlazorPlus
             StoreAttribute("value", value);
         }
 
-        private void SetSelectValue(string? a)
+        private void SetSelectValue(string? value)
         {
             var cnt = GetChildCount();
             for (var i = 0; i < cnt; i++)
@@ -751,7 +751,7 @@ namespace BlazorPlus
                 {
                     continue;
                 }
-                if (item.Value == a)
+                if (item.Value == value)
                 {
                     item.Attribute_Checked = true;
                     continue;
@@ -762,65 +762,65 @@ namespace BlazorPlus
 
         public string GetServerHTML()
         {
-            var a = new System.IO.StringWriter();
-            WriteHTML(a);
-            return a.ToString();
+            var writer = new System.IO.StringWriter();
+            WriteHTML(writer);
+            return writer.ToString();
         }
 
         public string GetServerInnerHTML()
         {
-            var a = new StringWriter();
-            WriteInnerHTML(a);
-            return a.ToString();
+            var writer = new StringWriter();
+            WriteInnerHTML(writer);
+            return writer.ToString();
         }
 
-        void WriteHTML(StringWriter a)
+        void WriteHTML(StringWriter writer)
         {
             if (TagName == "text-node")
             {
-                WriteInnerHTML(a);
+                WriteInnerHTML(writer);
                 return;
             }
 
-            a.Write("<");
-            a.Write(TagName);
+            writer.Write("<");
+            writer.Write(TagName);
             if (_attributes != null)
             {
                 foreach (var kv in _attributes)
                 {
-                    a.Write(" ");
-                    WebUtility.HtmlEncode(kv.Key, a);
-                    a.Write("=");
-                    a.Write("\"");
-                    WebUtility.HtmlEncode(kv.Value, a);
-                    a.Write("\"");
+                    writer.Write(" ");
+                    WebUtility.HtmlEncode(kv.Key, writer);
+                    writer.Write("=");
+                    writer.Write("\"");
+                    WebUtility.HtmlEncode(kv.Value, writer);
+                    writer.Write("\"");
                 }
             }
-            a.Write(">");
-            WriteInnerHTML(a);
+            writer.Write(">");
+            WriteInnerHTML(writer);
             
-            a.Write("</");
-            a.Write(TagName);
-            a.Write(">");
+            writer.Write("</");
+            writer.Write(TagName);
+            writer.Write(">");
         }
 
-        void WriteInnerHTML(StringWriter a)
+        void WriteInnerHTML(StringWriter writer)
         {
             if (!string.IsNullOrEmpty(_innerText))
             {
-                WebUtility.HtmlEncode(_innerText!, a);
+                WebUtility.HtmlEncode(_innerText!, writer);
             }
 
             if (!string.IsNullOrEmpty(_innerHtml))
             {
-                a.Write(_innerHtml);
+                writer.Write(_innerHtml);
             }
 
             if (_children != null)
             {
                 foreach (var item in _children)
                 {
-                    item.WriteHTML(a);
+                    item.WriteHTML(writer);
                 }
             }
         }
@@ -999,28 +999,28 @@ namespace BlazorPlus
             return builder.ToString();
         }
 
-        int ParseHtml(PlusControl a, string b, int c)
+        int ParseHtml(PlusControl parent, string html, int start)
         {
             do
             {
-                var d = b.IndexOf('<', c);
-                var e = 0;
-                if (d == -1)
+                var tagStart = html.IndexOf('<', start);
+                var textEnd = 0;
+                if (tagStart == -1)
                 {
-                    e = b.Length;
+                    textEnd = html.Length;
                 }
                 else
                 {
-                    e = d;
+                    textEnd = tagStart;
                 }
 
-                if (e > c)
+                if (textEnd > start)
                 {
-                    var f = b.Substring(c, e - c);
+                    var text = html.Substring(start, textEnd - start);
                     var close = true;
-                    if (f.Trim().Length == 0)
+                    if (text.Trim().Length == 0)
                     {
-                        switch (a.TagName.ToUpper())
+                        switch (parent.TagName.ToUpper())
                         {
                             case "TABLE":
                             case "THEAD":
@@ -1036,79 +1036,79 @@ namespace BlazorPlus
 
                     if (close)
                     {
-                        if (a.GetChildCount() == 0)
+                        if (parent.GetChildCount() == 0)
                         {
-                            PlusControlExtensions.InnerHTML(a, TranslateHTML(f));
+                            PlusControlExtensions.InnerHTML(parent, TranslateHTML(text));
                         }
                         else
                         {
-                            PlusControlExtensions.InnerHTML(a.Create("text-node"), TranslateHTML(f));
+                            PlusControlExtensions.InnerHTML(parent.Create("text-node"), TranslateHTML(text));
                         }
                     }
                 }
 
                 
-                if (d == -1)
+                if (tagStart == -1)
                 {
-                    return e;
+                    return textEnd;
                 }
 
-                var g = b.IndexOf('>', d);
-                if (g == -1)
+                var tagEnd = html.IndexOf('>', tagStart);
+                if (tagEnd == -1)
                 {
-                    throw new Exception("Invalid HTML Code " + b.Substring(d));
+                    throw new Exception("Invalid HTML Code " + html.Substring(tagStart));
                 }
-                if (b[d + 1] == '/')
+                if (html[tagStart + 1] == '/')
                 {
                     // end tag
-                    if (b.Substring(d + 2, g - d - 2) != a.TagName)
+                    if (html.Substring(tagStart + 2, tagEnd - tagStart - 2) != parent.TagName)
                     {
-                        throw new Exception("Invalid HTML Code </" + b.Substring(d + 2, g - d - 2) + "> - " + a.TagName);
+                        throw new Exception("Invalid HTML Code </" + html.Substring(tagStart + 2, tagEnd - tagStart - 2) + "> - " + parent.TagName);
                     }
 
-                    return g + 1;
+                    return tagEnd + 1;
                 }
 
-                PlusControl h;
-                if (b[g - 1] == '/')
+                PlusControl child;
+                if (html[tagEnd - 1] == '/')
                 {
                     // short tag
-                    h = a.Create(b.Substring(d + 1, g - d - 2));
-                    c = g + 1;
+                    child = parent.Create(html.Substring(tagStart + 1, tagEnd - tagStart - 2));
+                    start = tagEnd + 1;
                 }
                 else
                 {
                     // tag
-                    h = a.Create(b.Substring(d + 1, g - d - 1));
-                    c = ParseHtml(h, b, g + 1);
+                    child = parent.Create(html.Substring(tagStart + 1, tagEnd - tagStart - 1));
+                    start = ParseHtml(child, html, tagEnd + 1);
                 }
-            }while (c < b.Length);
+            }while (start < html.Length);
 
-            return c;
+            return start;
         }
 
         public void Build(string htmlcode)
         {
-            var a = ParseHtml(this, htmlcode, 0);
-            if (a < htmlcode.Length)
+            var end = ParseHtml(this, htmlcode, 0);
+            if (end < htmlcode.Length)
             {
                 throw new Exception("Invalid HTML Code");
             }
         }
 
-        void AttachChild(PlusControl a)
+        void AttachChild(PlusControl control)
         {
-            if (a.Parent != null)
+            if (control.Parent != null)
             {
-                a.Parent.RemoveChild(a);
+                control.Parent.RemoveChild(control);
             }
 
-            a.Parent = this;
+            control.Parent = this;
             if (_children == null)
             {
                 _children = new List<PlusControl>();
             }
-            _children.Add(a);
+            _children.Add(control);
         }
 
         public void AppendChild(PlusControl control)
@@ -1135,9 +1135,9 @@ namespace BlazorPlus
             Session.QueueSync("CR", ControlID, control.ControlID);
         }
 
-        void CheckChild(PlusControl a)
+        void CheckChild(PlusControl control)
         {
-            if (_children == null || (object)a.Parent != this)
+            if (_children == null || (object)control.Parent != this)
             {
                 throw new Exception("Invalid control parent");
             }
