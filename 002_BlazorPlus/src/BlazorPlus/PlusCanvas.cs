@@ -5,30 +5,30 @@ namespace BlazorPlus
 {
     public class PlusCanvas : PlusControl
     {
-        List<object[]> actlist;
+        List<object[]> pendingCalls;
 
         public PlusCanvas() : base("canvas")
         {
         }
 
-        void addact(object[] a)
+        void AddCall(object[] call)
         {
-            if (actlist == null)
+            if (pendingCalls == null)
             {
-                actlist = new List<object[]>();
+                pendingCalls = new List<object[]>();
             }
-            actlist.Add(a);
+            pendingCalls.Add(call);
         }
 
         public PlusCanvas EvalContext(string code, params object[] args)
         {
             if (args == null || args.Length == 0)
             {
-                addact(new object[] { "ECo", code });
+                AddCall(new object[] { "ECo", code });
             }
             else
             {
-                addact(new object[] { "ECo", code, args });
+                AddCall(new object[] { "ECo", code, args });
             }
             return this;
         }
@@ -37,11 +37,11 @@ namespace BlazorPlus
         {
             if (args == null || args.Length == 0)
             {
-                addact(new object[] { "ECa", code });
+                AddCall(new object[] { "ECa", code });
             }
             else
             {
-                addact(new object[] { "ECa", code, args });
+                AddCall(new object[] { "ECa", code, args });
             }
             return this;
         }
@@ -50,13 +50,13 @@ namespace BlazorPlus
 
         public PlusCanvas Save()
         {
-            addact(new object[] { "Sa" });
+            AddCall(new object[] { "Sa" });
             return this;
         }
 
         public PlusCanvas Restore()
         {
-            addact(new object[] { "Rs" });
+            AddCall(new object[] { "Rs" });
             return this;
         }
 
@@ -65,28 +65,28 @@ namespace BlazorPlus
         /// </summary>
         public PlusCanvas ImageSmoothingEnabled(bool enabled)
         {    // property.
-            addact(new object[] { "ISE", enabled });
+            AddCall(new object[] { "ISE", enabled });
             return this;
         }
 
         public PlusCanvas ImageSmoothingQuality(string quality)
         {    // property.
              // low // medium // high
-            addact(new object[] { "ISQ", quality });
+            AddCall(new object[] { "ISQ", quality });
             return this;
         }
 
 
         public PlusCanvas GlobalAlpha(double alpha)
         {
-            addact(new object[] { "GA", alpha });
+            AddCall(new object[] { "GA", alpha });
             return this;
         }
 
 
         public PlusCanvas GlobalCompositeOperation(string mode)
         {
-            addact(new object[] { "GCO", mode });
+            AddCall(new object[] { "GCO", mode });
             return this;
         }
 
@@ -95,7 +95,7 @@ namespace BlazorPlus
         /// </summary>
         public PlusCanvas Filter(string filter)
         {    // property. filter : css filter. 
-            addact(new object[] { "Fil", filter });
+            AddCall(new object[] { "Fil", filter });
             return this;
         }
 
@@ -105,7 +105,7 @@ namespace BlazorPlus
         public PlusCanvas Direction(string dir)
         {
             // "ltr", "rtl", "inherit"
-            addact(new object[] { "Di", dir });
+            AddCall(new object[] { "Di", dir });
             return this;
         }
 
@@ -115,7 +115,7 @@ namespace BlazorPlus
         /// </summary>
         public PlusCanvas LineWidth(double width)
         {
-            addact(new object[] { "LW", width });
+            AddCall(new object[] { "LW", width });
             return this;
         }
 
@@ -125,7 +125,7 @@ namespace BlazorPlus
         /// </summary>
         public PlusCanvas MiterLimit(double limit)
         {    // property (miter)
-            addact(new object[] { "ML", limit });
+            AddCall(new object[] { "ML", limit });
             return this;
         }
 
@@ -135,7 +135,7 @@ namespace BlazorPlus
         /// </summary>
         public PlusCanvas LineCap(string linecap)
         {   // property (round)
-            addact(new object[] { "LC", linecap });
+            AddCall(new object[] { "LC", linecap });
             return this;
         }
 
@@ -145,21 +145,21 @@ namespace BlazorPlus
         /// </summary>
         public PlusCanvas LineJoin(string linejoin)
         {    // property (bevel)
-            addact(new object[] { "LJ", linejoin });
+            AddCall(new object[] { "LJ", linejoin });
             return this;
         }
 
 
         public PlusCanvas LineDashOffset(double offset)
         {
-            addact(new object[] { "LDO", offset });
+            AddCall(new object[] { "LDO", offset });
             return this;
         }
 
 
         public PlusCanvas SetLineDash(params double[] arr)
         {
-            addact(new object[] { "SLD", arr });
+            AddCall(new object[] { "SLD", arr });
             return this;
         }
 
@@ -169,7 +169,7 @@ namespace BlazorPlus
         /// </summary>
         public PlusCanvas TextAlign(string align)
         {    // property(start,end,left,right,center)
-            addact(new object[] { "TA", align });
+            AddCall(new object[] { "TA", align });
             return this;
         }
 
@@ -178,7 +178,7 @@ namespace BlazorPlus
         /// </summary>
         public PlusCanvas TextBaseline(string baseline)
         {    // property(top,hanging,middle,alphabetic,ideographic,bottom)
-            addact(new object[] { "TBL", baseline });
+            AddCall(new object[] { "TBL", baseline });
             return this;
         }
 
@@ -187,7 +187,7 @@ namespace BlazorPlus
         /// </summary>
         public PlusCanvas Font(string font)
         {   // property
-            addact(new object[] { "Fo", font });
+            AddCall(new object[] { "Fo", font });
             return this;
         }
 
@@ -196,7 +196,7 @@ namespace BlazorPlus
         /// </summary>
         public PlusCanvas FillStyle(string style)
         {   // *** property
-            addact(new object[] { "FS", style });
+            AddCall(new object[] { "FS", style });
             return this;
         }
 
@@ -206,7 +206,7 @@ namespace BlazorPlus
         /// </summary>
         public PlusCanvas ObjectToFillStyle(string objname)
         {   // *** property
-            addact(new object[] { "FS_O", objname });
+            AddCall(new object[] { "FS_O", objname });
             return this;
         }
 
@@ -216,7 +216,7 @@ namespace BlazorPlus
         /// </summary>
         public PlusCanvas StrokeStyle(string style)
         {   // *** property
-            addact(new object[] { "SS", style });
+            AddCall(new object[] { "SS", style });
             return this;
         }
 
@@ -226,7 +226,7 @@ namespace BlazorPlus
         /// </summary>
         public PlusCanvas ObjectToStrokeStyle(string objname)
         {   // *** property
-            addact(new object[] { "SS_O", objname });
+            AddCall(new object[] { "SS_O", objname });
             return this;
         }
 
@@ -236,7 +236,7 @@ namespace BlazorPlus
         /// </summary>
         public PlusCanvas ShadowColor(string color)
         {   // property
-            addact(new object[] { "SC", color });
+            AddCall(new object[] { "SC", color });
             return this;
         }
 
@@ -245,7 +245,7 @@ namespace BlazorPlus
         /// </summary>
         public PlusCanvas ShadowBlur(double blur)
         {    // property
-            addact(new object[] { "SB", blur });
+            AddCall(new object[] { "SB", blur });
             return this;
         }
 
@@ -254,7 +254,7 @@ namespace BlazorPlus
         /// </summary>
         public PlusCanvas ShadowOffsetX(double offset)
         {
-            addact(new object[] { "SOX", offset });
+            AddCall(new object[] { "SOX", offset });
             return this;
         }
 
@@ -264,7 +264,7 @@ namespace BlazorPlus
         /// </summary>
         public PlusCanvas ShadowOffsetY(double offset)
         {
-            addact(new object[] { "SOY", offset });
+            AddCall(new object[] { "SOY", offset });
             return this;
         }
 
@@ -274,58 +274,58 @@ namespace BlazorPlus
 
         public PlusCanvas Fill()
         {
-            addact(new object[] { "Fi" });
+            AddCall(new object[] { "Fi" });
             return this;
         }
 
         public PlusCanvas Stroke()
         {
-            addact(new object[] { "St" });
+            AddCall(new object[] { "St" });
             return this;
         }
 
         public PlusCanvas Clip()
         {
-            addact(new object[] { "Cl" });
+            AddCall(new object[] { "Cl" });
             return this;
         }
 
         public PlusCanvas BeginPath()
         {
-            addact(new object[] { "BP" });
+            AddCall(new object[] { "BP" });
             return this;
         }
 
         public PlusCanvas ClosePath()
         {
-            addact(new object[] { "CP" });
+            AddCall(new object[] { "CP" });
             return this;
         }
 
         public PlusCanvas Scale(double x, double y)
         {
-            addact(new object[] { "Sc", x, y });
+            AddCall(new object[] { "Sc", x, y });
             return this;
         }
 
 
         public PlusCanvas Translate(double x, double y)
         {
-            addact(new object[] { "Tr", x, y });
+            AddCall(new object[] { "Tr", x, y });
             return this;
         }
 
 
         public PlusCanvas Transform(double a, double b, double c, double d, double e, double f)
         {
-            addact(new object[] { "Tf", a, b, c, d, e, f });
+            AddCall(new object[] { "Tf", a, b, c, d, e, f });
             return this;
         }
 
 
         public PlusCanvas SetTransform(double a, double b, double c, double d, double e, double f)
         {
-            addact(new object[] { "ST", a, b, c, d, e, f });
+            AddCall(new object[] { "ST", a, b, c, d, e, f });
             return this;
         }
 
@@ -333,13 +333,13 @@ namespace BlazorPlus
 
         public PlusCanvas FillText(string text, double x, double y)
         {
-            addact(new object[] { "FT", text, x, y });
+            AddCall(new object[] { "FT", text, x, y });
             return this;
         }
 
         public PlusCanvas StrokeText(string text, double x, double y)
         {
-            addact(new object[] { "STx", text, x, y });
+            AddCall(new object[] { "STx", text, x, y });
             return this;
         }
 
@@ -349,7 +349,7 @@ namespace BlazorPlus
         /// </summary>
         public PlusCanvas MoveTo(double x, double y)
         {
-            addact(new object[] { "MT", x, y });
+            AddCall(new object[] { "MT", x, y });
             return this;
         }
 
@@ -358,7 +358,7 @@ namespace BlazorPlus
         /// </summary>
         public PlusCanvas LineTo(double x, double y)
         {
-            addact(new object[] { "LT", x, y });
+            AddCall(new object[] { "LT", x, y });
             return this;
         }
 
@@ -367,41 +367,41 @@ namespace BlazorPlus
         /// </summary>
         public PlusCanvas Rect(double x, double y, double w, double h)
         {
-            addact(new object[] { "Re", x, y, w, h });
+            AddCall(new object[] { "Re", x, y, w, h });
             return this;
         }
 
 
         public PlusCanvas ClearRect(double x, double y, double w, double h)
         {
-            addact(new object[] { "CR", x, y, w, h });
+            AddCall(new object[] { "CR", x, y, w, h });
             return this;
         }
 
 
         public PlusCanvas FillRect(double x, double y, double w, double h)
         {
-            addact(new object[] { "FR", x, y, w, h });
+            AddCall(new object[] { "FR", x, y, w, h });
             return this;
         }
 
 
         public PlusCanvas StrokeRect(double x, double y, double w, double h)
         {
-            addact(new object[] { "SR", x, y, w, h });
+            AddCall(new object[] { "SR", x, y, w, h });
             return this;
         }
 
 
         public PlusCanvas Arc(double x, double y, double r, double angle0, double angle1)
         {
-            addact(new object[] { "Ar", x, y, r, angle0, angle1 });
+            AddCall(new object[] { "Ar", x, y, r, angle0, angle1 });
             return this;
         }
 
         public PlusCanvas ArcTo(double x, double y, double x2, double y2, double r)
         {
-            addact(new object[] { "AT", x, y, x2, y2, r });
+            AddCall(new object[] { "AT", x, y, x2, y2, r });
             return this;
         }
 
@@ -410,14 +410,14 @@ namespace BlazorPlus
         /// </summary>
         public PlusCanvas QuadraticCurveTo(double x, double y, double x2, double y2)
         {
-            addact(new object[] { "QCT", x, y, x2, y2 });
+            AddCall(new object[] { "QCT", x, y, x2, y2 });
             return this;
         }
 
 
         public PlusCanvas BezierCurveTo(double x, double y, double x2, double y2, double x3, double y3)
         {
-            addact(new object[] { "BCT", x, y, x2, y2, x3, y3 });
+            AddCall(new object[] { "BCT", x, y, x2, y2, x3, y3 });
             return this;
         }
 
@@ -425,7 +425,7 @@ namespace BlazorPlus
 
         public PlusCanvas AddColorStop(string objname, double pos, string style)
         {
-            addact(new object[] { "A_CS", objname, pos, style });
+            AddCall(new object[] { "A_CS", objname, pos, style });
             return this;
         }
 
@@ -435,7 +435,7 @@ namespace BlazorPlus
         /// </summary>
         public PlusCanvas CreateLinearGradient(string objname, double x, double y, double w, double h)
         {
-            addact(new object[] { "C_LG", objname, x, y, w, h });
+            AddCall(new object[] { "C_LG", objname, x, y, w, h });
             return this;
         }
 
@@ -444,7 +444,7 @@ namespace BlazorPlus
         /// </summary>
         public PlusCanvas CreateRadialGradient(string objname, double x0, double y0, double r0, double x1, double y1, double r1)
         {
-            addact(new object[] { "C_RG", objname, x0, y0, r0, x1, y1, r1 });
+            AddCall(new object[] { "C_RG", objname, x0, y0, r0, x1, y1, r1 });
             return this;
         }
 
@@ -454,7 +454,7 @@ namespace BlazorPlus
         /// </summary>
         public PlusCanvas CreatePattern(string objname, string imgobjname, string repeat)
         {
-            addact(new object[] { "C_P", objname, imgobjname, repeat });
+            AddCall(new object[] { "C_P", objname, imgobjname, repeat });
             return this;
         }
 
@@ -464,7 +464,7 @@ namespace BlazorPlus
         /// </summary>
         public PlusCanvas CreateObjectByScript(string objname, string scriptCode, params object[] args)
         {
-            addact(new object[] { "C_O_BS", objname, scriptCode, args });
+            AddCall(new object[] { "C_O_BS", objname, scriptCode, args });
             return this;
         }
 
@@ -474,7 +474,7 @@ namespace BlazorPlus
         /// </summary>
         public PlusCanvas DeleteObject(string objname)
         {
-            addact(new object[] { "D_O", objname });
+            AddCall(new object[] { "D_O", objname });
             return this;
         }
 
@@ -484,7 +484,7 @@ namespace BlazorPlus
         /// </summary>
         public PlusCanvas DrawImage(string objname, double x, double y)
         {
-            addact(new object[] { "DI", objname, x, y });
+            AddCall(new object[] { "DI", objname, x, y });
             return this;
         }
 
@@ -493,7 +493,7 @@ namespace BlazorPlus
         /// </summary>
         public PlusCanvas DrawImage(string objname, double x, double y, double w, double h)
         {
-            addact(new object[] { "DI", objname, x, y, w, h });
+            AddCall(new object[] { "DI", objname, x, y, w, h });
             return this;
         }
 
@@ -504,7 +504,7 @@ namespace BlazorPlus
         /// <param name="objname">save to a variable</param>
         public PlusCanvas SaveImageData(string objname, double x, double y, double w, double h)
         {
-            addact(new object[] { "SID", objname, x, y, w, h });
+            AddCall(new object[] { "SID", objname, x, y, w, h });
             return this;
         }
 
@@ -515,7 +515,7 @@ namespace BlazorPlus
         /// <param name="objname">load from a variable</param>
         public PlusCanvas LoadImageData(string objname, double x, double y)
         {
-            addact(new object[] { "LID", objname, x, y });
+            AddCall(new object[] { "LID", objname, x, y });
             return this;
         }
 
@@ -525,15 +525,15 @@ namespace BlazorPlus
 
         public void Flush()
         {
-            if (actlist == null)
+            if (pendingCalls == null)
             {
                 return;
             }
 
-            List<object[]> actlist2 = actlist;
-            actlist = null;
+            List<object[]> calls = pendingCalls;
+            pendingCalls = null;
 
-            this.Eval("Plus_CanvasDraw(this,arguments[0])", actlist2);
+            this.Eval("Plus_CanvasDraw(this,arguments[0])", calls);
         }
     }
 }

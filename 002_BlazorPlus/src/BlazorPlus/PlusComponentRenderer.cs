@@ -12,12 +12,12 @@ namespace BlazorPlus
         /// <summary>
         /// the container that holds the wrapper component.
         /// </summary>
-        BlazorContainer container_keepComponentRenderer;
+        BlazorContainer ownerContainer;
 
         /// <summary>
         /// the wrapper component that renders the hosted component.
         /// </summary>
-        dynamic_component_ component;
+        ComponentWrapper component;
 
         /// <summary>
         /// the hosted component instance
@@ -34,13 +34,13 @@ namespace BlazorPlus
             }
         }
 
-        class dynamic_component_ : ComponentBase
+        class ComponentWrapper : ComponentBase
         {
             public object component;       // set by reference capture
 
             public Type component_type;    // component type to render
 
-            public RenderFragment component_rf; // or a fragment to render
+            public RenderFragment component_fragment; // or a fragment to render
 
             public bool isLoaded;
 
@@ -81,9 +81,9 @@ namespace BlazorPlus
 
                     builder.CloseComponent();
                 }
-                else if (component_rf != null)
+                else if (component_fragment != null)
                 {
-                    builder.AddContent(5, component_rf);
+                    builder.AddContent(5, component_fragment);
                 }
 
                 builder.CloseElement();
@@ -103,7 +103,7 @@ namespace BlazorPlus
         }
 
 
-        void step2()
+        void AttachWrapper()
         {
             component.initAction = () =>
             {
@@ -125,13 +125,13 @@ namespace BlazorPlus
         {
             if (rf == null) throw new ArgumentNullException("rf");
 
-            container_keepComponentRenderer = BlazorSession.Current.SharedContainer;
+            ownerContainer = BlazorSession.Current.SharedContainer;
 
-            BlazorSession.Current.AddToSharedContainer<dynamic_component_>((wrapper) =>
+            BlazorSession.Current.AddToSharedContainer<ComponentWrapper>((wrapper) =>
             {
                 component = wrapper;
-                component.component_rf = rf;
-                step2();
+                component.component_fragment = rf;
+                AttachWrapper();
             });
         }
 
@@ -143,13 +143,13 @@ namespace BlazorPlus
         {
             if (rf == null) throw new ArgumentNullException("rf");
 
-            container_keepComponentRenderer = container;
+            ownerContainer = container;
 
-            container.Add<dynamic_component_>((wrapper) =>
+            container.Add<ComponentWrapper>((wrapper) =>
             {
                 component = wrapper;
-                component.component_rf = rf;
-                step2();
+                component.component_fragment = rf;
+                AttachWrapper();
             });
         }
 
@@ -166,13 +166,13 @@ namespace BlazorPlus
             if (!componentType.IsSubclassOf(typeof(ComponentBase)))
                 throw new ArgumentException("not ComponentBase");
 
-            container_keepComponentRenderer = BlazorSession.Current.SharedContainer;
+            ownerContainer = BlazorSession.Current.SharedContainer;
 
-            BlazorSession.Current.AddToSharedContainer<dynamic_component_>((wrapper) =>
+            BlazorSession.Current.AddToSharedContainer<ComponentWrapper>((wrapper) =>
             {
                 component = wrapper;
                 component.component_type = componentType;
-                step2();
+                AttachWrapper();
             });
         }
 
@@ -189,26 +189,26 @@ namespace BlazorPlus
 
             if (container == null) throw new ArgumentNullException("container");
 
-            container_keepComponentRenderer = container;
+            ownerContainer = container;
 
-            container.Add<dynamic_component_>((wrapper) =>
+            container.Add<ComponentWrapper>((wrapper) =>
             {
                 component = wrapper;
                 component.component_type = componentType;
-                step2();
+                AttachWrapper();
             });
         }
 
 
         ~PlusComponentRenderer()
         {
-            container_keepComponentRenderer?.Session.PostToRenderThread(this_dispose);
+            ownerContainer?.Session.PostToRenderThread(RemoveWrapper);
         }
 
 
-        void this_dispose()
+        void RemoveWrapper()
         {
-            if (component != null) container_keepComponentRenderer.Remove(component);
+            if (component != null) ownerContainer.Remove(component);
         }
 
     }
