@@ -41,13 +41,13 @@ namespace BlazorPlus
 		//============================================================
 		//	CSS class parameters property
 		//============================================================
-		private string orgcssclass;
+		private string cssClass;
 
 		[Parameter]
 		public string CssClass
 		{
-			get{ return orgcssclass; }
-			set{ orgcssclass=value; }
+			get{ return cssClass; }
+			set{ cssClass=value; }
 		}
 
 		public void SetCssClass(string val)
@@ -58,13 +58,13 @@ namespace BlazorPlus
 		//============================================================
 		//	CSS text parameters property
 		//============================================================
-		private string orgcsstext;
+		private string cssText;
 
 		[Parameter]
 		public string CssText
 		{
-			get{ return orgcsstext; }
-			set{ orgcsstext=value; }
+			get{ return cssText; }
+			set{ cssText=value; }
 		}
 
 		public void SetCssText(string val)
@@ -184,20 +184,20 @@ namespace BlazorPlus
 			builder.CloseElement();
 		}
 
-		private void RenderComponent(RenderTreeBuilder a)
+		private void RenderComponent(RenderTreeBuilder builder)
 		{
 			if ( routeData != null )
 			{
-				routeData.Render( a, 0, RenderSetCreated );
+				routeData.Render( builder, 0, RenderSetCreated );
 				return;
 			}
 			if (componentType != null )
 			{
-				a.OpenComponent( 0, componentType );
+				builder.OpenComponent( 0, componentType );
 				if ( componentType==typeof(ComponentWrap) )
-					a.AddAttribute( 1, "ChildContent", componentWrap );
-				a.AddComponentReferenceCapture(2, ComponentSetCreated);
-				a.CloseComponent();
+					builder.AddAttribute( 1, "ChildContent", componentWrap );
+				builder.AddComponentReferenceCapture(2, ComponentSetCreated);
+				builder.CloseComponent();
 			}
 		}
 
@@ -218,10 +218,10 @@ namespace BlazorPlus
 		{
 			if (componentType == null)
 				return;
-			DotNetObjectReference<BlazorDialog>	d = dis_node!=null ? null : DotNetObjectReference.Create(this);
-			if (d!=null)
-				dis_node = Session.QueueDisposable( d );
-			Session.InvokeFunction( "BlazorPlus_Init", ElementId, d );
+			DotNetObjectReference<BlazorDialog>	dotNetRef = dotNetRefNode!=null ? null : DotNetObjectReference.Create(this);
+			if (dotNetRef!=null)
+				dotNetRefNode = Session.QueueDisposable( dotNetRef );
+			Session.InvokeFunction( "BlazorPlus_Init", ElementId, dotNetRef );
 
 			if (!bInited)
 			{
@@ -273,12 +273,12 @@ namespace BlazorPlus
 
 		private Action handleCreated;
 
-		private Action<string> lambdaOfCancelKeyHandler;
+		private Action<string> cancelHandler;
 
 		public Action<string> CancelHandler
 		{
-			get{ return lambdaOfCancelKeyHandler; }
-			set{ lambdaOfCancelKeyHandler = value; }
+			get{ return cancelHandler; }
+			set{ cancelHandler = value; }
 		}
 
 
@@ -478,7 +478,7 @@ namespace BlazorPlus
 			layoutType = null;
 			Component = null;
 			CancelHandler = null;
-			DisposeSession();
+			ReleaseDotNetRef();
 			StateHasChanged();
 			if (ElementRemoved!=null)
 				ElementRemoved( this, EventArgs.Empty );
@@ -500,7 +500,7 @@ namespace BlazorPlus
 			layoutType = null;
 			Component = null;
 			CancelHandler = null;
-			DisposeSession();
+			ReleaseDotNetRef();
 			StateHasChanged();
 			if (ElementRemoved!=null)
 				ElementRemoved( this, EventArgs.Empty );
@@ -513,15 +513,15 @@ namespace BlazorPlus
 		//	Dispose
 		//============================================================
 
-		private DualLinkedNode<IDisposable>	dis_node;
+		private DualLinkedNode<IDisposable>	dotNetRefNode;
 		private int	disposeCount;
-		private void DisposeSession()
+		private void ReleaseDotNetRef()
 		{
-			if (dis_node==null)
+			if (dotNetRefNode==null)
 				return;
-			dis_node.Value.Dispose();
-			Session.RemoveDisposable( dis_node );
-			dis_node  = null;
+			dotNetRefNode.Value.Dispose();
+			Session.RemoveDisposable( dotNetRefNode );
+			dotNetRefNode  = null;
 			Session.InvokeFunction("BlazorPlus_Dispose", ElementId, disposeCount);
 		}
 
@@ -533,7 +533,7 @@ namespace BlazorPlus
 			layoutType = null;
 			Component = null;
 			CancelHandler = null;
-			DisposeSession();
+			ReleaseDotNetRef();
 		}
 
 		//============================================================

@@ -10,14 +10,14 @@ namespace BlazorPlus.Runtime
 	public class PlusTemplateBase<T>
 	{
 		string _fields , _format,_csstext;
-		Func<T , string> _gth;
-		Func<T , string> _ghh;
-		Action<T , PlusControl> _rh;
-		Action<T , PlusControl> _rc;
-		string _rftn;
-		string _rfcc;
-		string _rfct;
-		RenderFragment<T> _grf;
+		Func<T , string> _getTextHandler;
+		Func<T , string> _getHtmlHandler;
+		Action<T , PlusControl> _renderHandler;
+		Action<T , PlusControl> _renderComplete;
+		string _renderFragmentTagName;
+		string _renderFragmentCssClass;
+		string _renderFragmentCssText;
+		RenderFragment<T> _renderFragment;
 
 		PlusTemplateBase<T> _parent;
 
@@ -68,55 +68,55 @@ namespace BlazorPlus.Runtime
 		{
 			get
 			{
-				return _gth ?? _parent?.GetTextHandler;
+				return _getTextHandler ?? _parent?.GetTextHandler;
 			}
 			set
 			{
-				this._gth = value;
+				this._getTextHandler = value;
 			}
 		}
 		public Func<T,string> GetHtmlHandler
 		{
 			get
 			{
-				return _ghh ?? _parent?.GetHtmlHandler;
+				return _getHtmlHandler ?? _parent?.GetHtmlHandler;
 			}
 			set
 			{
-				this._ghh = value;
+				this._getHtmlHandler = value;
 			}
 		}
 		public string RenderFragmentTagName
 		{
 			get
 			{
-				return _rftn ?? _parent?.RenderFragmentTagName;
+				return _renderFragmentTagName ?? _parent?.RenderFragmentTagName;
 			}
 			set
 			{
-				this._rftn = value;
+				this._renderFragmentTagName = value;
 			}
 		}
 		public string RenderFragmentCssClass
 		{
 			get
 			{
-				return _rfcc ?? _parent?.RenderFragmentCssClass;
+				return _renderFragmentCssClass ?? _parent?.RenderFragmentCssClass;
 			}
 			set
 			{
-				this._rfcc = value;
+				this._renderFragmentCssClass = value;
 			}
 		}
 		public string RenderFragmentCssText
 		{
 			get
 			{
-				return _rfct ?? _parent?.RenderFragmentCssText;
+				return _renderFragmentCssText ?? _parent?.RenderFragmentCssText;
 			}
 			set
 			{
-				this._rfct = value;
+				this._renderFragmentCssText = value;
 			}
 		}
 
@@ -124,22 +124,22 @@ namespace BlazorPlus.Runtime
 		{
 			get
 			{
-				return _grf ?? _parent?.RenderFragment;
+				return _renderFragment ?? _parent?.RenderFragment;
 			}
 			set
 			{
-				this._grf = value;
+				this._renderFragment = value;
 			}
 		}
 		public Action<T,PlusControl> RenderHandler
 		{
 			get
 			{
-				return _rh ?? _parent?.RenderHandler;
+				return _renderHandler ?? _parent?.RenderHandler;
 			}
 			set
 			{
-				this._rh = value;
+				this._renderHandler = value;
 			}
 		}
 
@@ -147,11 +147,11 @@ namespace BlazorPlus.Runtime
 		{
 			get
 			{
-				return _rc ?? _parent?.RenderComplete;
+				return _renderComplete ?? _parent?.RenderComplete;
 			}
 			set
 			{
-				this._rc = value;
+				this._renderComplete = value;
 			}
 		}
 	}
