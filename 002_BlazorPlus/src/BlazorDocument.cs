@@ -20,13 +20,13 @@ class PlusIntersectionSpot:ComponentBase
         builder.OpenComponent<BlazorDomTree>(0);
         builder.AddAttribute(1,"TagName","div");
         builder.AddAttribute(2,"CssText","height:2px");
-        builder.AddAttribute(3,"OnRootReady",EventCallback.Factory.Create<BlazorDomTree>(this,Frag1));
+        builder.AddAttribute(3,"OnRootReady",EventCallback.Factory.Create<BlazorDomTree>(this,WatchInRange));
         builder.CloseComponent();
     }
     protected override bool ShouldRender() => false;
 
 
-    void Frag1(BlazorDomTree tree)
+    void WatchInRange(BlazorDomTree tree)
     {
         tree.Root.ClientCommand+=Root_ClientCommand;
         tree.Root.Eval(@"

@@ -24,9 +24,9 @@ namespace BlazorPlus
 
         static long s_indexerProvider = 0;
 
-        readonly string _cssId = "BlazorUploader_" + Interlocked.Increment(ref s_indexerProvider).ToString();
+        readonly string _elementId = "BlazorUploader_" + Interlocked.Increment(ref s_indexerProvider).ToString();
 
-        public string ElementId => _cssId;
+        public string ElementId => _elementId;
 
         internal string _callbackToken = System.Guid.NewGuid().ToString();
         #endregion
@@ -46,15 +46,15 @@ namespace BlazorPlus
 
         #region 交互
 
-        DualLinkedNode<IDisposable> _disposeKey = null;
+        DualLinkedNode<IDisposable> _dotNetRefNode = null;
 
         protected override void OnAfterRender(bool firstRender)
         {
-            DotNetObjectReference<BlazorUploader> r = _disposeKey == null ? DotNetObjectReference.Create<BlazorUploader>(this) : null;
-            if(r!= null)
-                _disposeKey = Session.QueueDisposable(r);
+            DotNetObjectReference<BlazorUploader> dotNetRef = _dotNetRefNode == null ? DotNetObjectReference.Create<BlazorUploader>(this) : null;
+            if(dotNetRef!= null)
+                _dotNetRefNode = Session.QueueDisposable(dotNetRef);
 
-            Session.InvokeFunction("BlazorPlus_Init", this.ElementId,  r, _callbackToken);
+            Session.InvokeFunction("BlazorPlus_Init", this.ElementId,  dotNetRef, _callbackToken);
         }
 
         [JSInvokable]
@@ -149,11 +149,11 @@ namespace BlazorPlus
 
         void Dispose()
         {
-            if (_disposeKey == null) return;
+            if (_dotNetRefNode == null) return;
 
-            _disposeKey.Value.Dispose();
-            Session.RemoveDisposable(_disposeKey);
-            _disposeKey = null;
+            _dotNetRefNode.Value.Dispose();
+            Session.RemoveDisposable(_dotNetRefNode);
+            _dotNetRefNode = null;
 
             Session.InvokeFunction("BlazorPlus_Dispose", ElementId, _disposeCount);
             Session.RemoveElementHandler(ElementId);

@@ -15,7 +15,7 @@ namespace BlazorPlus.Helpers
     public class RefreshCounter:ComponentBase, IDisposable
     {
         static long _autoIncId = 0;
-        string wCounterId=$"RefreshCounter_{Interlocked.Increment(ref _autoIncId)}";
+        string elementId=$"RefreshCounter_{Interlocked.Increment(ref _autoIncId)}";
 
         private BlazorSession _Session;
         [Inject]
@@ -40,7 +40,7 @@ namespace BlazorPlus.Helpers
         {
             _counter++;
             builder.OpenElement(0, "span");
-            builder.AddAttribute(1, "id", wCounterId);
+            builder.AddAttribute(1, "id", elementId);
             builder.AddAttribute(2, "data-argument", Convert.ToString(Argument));
             builder.AddAttribute(3, "data-psc", _refresh);
             builder.AddAttribute(4, "style", GetBackgroundStyle());
@@ -57,13 +57,13 @@ namespace BlazorPlus.Helpers
         }
         void IDisposable.Dispose()
         {
-            _dispose++;
-            if (Disposable != null)
+            _disposeCount++;
+            if (dotNetRefNode != null)
             {
-                Disposable.Value.Dispose();
-                Session.RemoveDisposable(Disposable);
-                Disposable=null;
-                Session.InvokeFunction("BlazorPlus_Dispose",wCounterId,_dispose);
+                dotNetRefNode.Value.Dispose();
+                Session.RemoveDisposable(dotNetRefNode);
+                dotNetRefNode=null;
+                Session.InvokeFunction("BlazorPlus_Dispose",elementId,_disposeCount);
             }
         }
 
@@ -73,12 +73,12 @@ namespace BlazorPlus.Helpers
             DotNetObjectReference<RefreshCounter> dotnet = firstRender?DotNetObjectReference.Create(this):null;
             if (dotnet != null)
             {
-                Disposable=Session.QueueDisposable(dotnet);
+                dotNetRefNode=Session.QueueDisposable(dotnet);
             }
-            Session.InvokeFunction("BlazorPlus_Init",wCounterId,dotnet);
+            Session.InvokeFunction("BlazorPlus_Init",elementId,dotnet);
         }
-        DualLinkedNode<IDisposable> Disposable;
-        int _dispose;
+        DualLinkedNode<IDisposable> dotNetRefNode;
+        int _disposeCount;
         bool _refreshing = false;
 
         string GetBackgroundStyle()
@@ -101,22 +101,22 @@ namespace BlazorPlus.Helpers
 
             Argument=arg;
             StateHasChanged();
-            Session.InvokeFunction("BlazorPlus_PushBackHandler",  wCounterId,"_RefreshCounter_BackHandlerAsync","hello");
+            Session.InvokeFunction("BlazorPlus_PushBackHandler",  elementId,"_RefreshCounter_BackHandlerAsync","hello");
         }
 
         [JSInvokable]
         public string _RefreshCounter_BackHandler(string param,string mode)
         {
 #pragma warning disable 4014
-            InvokeAsync(act_back);
+            InvokeAsync(PopBackLaterAsync);
 #pragma warning restore 4014
             return "DEBUG:"+param;
         }
 
-        async Task act_back()
+        async Task PopBackLaterAsync()
         {
             await Task.Delay(1500);
-            await Session.JSRuntime.InvokeVoidAsync("BlazorPlus_PopBack",wCounterId);
+            await Session.JSRuntime.InvokeVoidAsync("BlazorPlus_PopBack",elementId);
             _refreshing=false;
             StateHasChanged();
         }
@@ -125,7 +125,7 @@ namespace BlazorPlus.Helpers
         public async Task<string> _RefreshCounter_BackHandlerAsync(string param,string mode)
         {
             await Task.Delay(100);
-            await Session.JSRuntime.InvokeVoidAsync("BlazorPlus_PopBack",wCounterId);
+            await Session.JSRuntime.InvokeVoidAsync("BlazorPlus_PopBack",elementId);
             _refreshing=false;
             StateHasChanged();
             return "DEBUG:"+param;
