@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ri = Microsoft.AspNetCore.Components.ElementReference;
 using Microsoft.JSInterop;
 using static Microsoft.JSInterop.JSRuntime;
 using Microsoft.AspNetCore.Components;

@@ -9,7 +9,7 @@ using System.Reflection;
 
 class BlazorRouteMatch
 {
-    static List<RouteMatchCandidat> insCandidats = new List<RouteMatchCandidat>();
+    static List<RouteMatchCandidate> s_candidates = new List<RouteMatchCandidate>();
     class RouteMatchUrlSegmentBind
     {
         public String Name;
@@ -18,7 +18,7 @@ class BlazorRouteMatch
         public String DefaultVal;
     }
 
-    class RouteMatchCandidat
+    class RouteMatchCandidate
     {
         public Type ComponentType;
         public RouteAttribute RouterAttr;
@@ -65,11 +65,11 @@ class BlazorRouteMatch
                 var rattrs = tp.GetCustomAttributes<RouteAttribute>();
                 foreach (var r in rattrs)
                 {
-                    RouteMatchCandidat cand = new RouteMatchCandidat();
+                    RouteMatchCandidate cand = new RouteMatchCandidate();
                     cand.ComponentType=tp;
                     cand.RouterAttr=r;
                     cand.Prepare();
-                    insCandidats.Add(cand);
+                    s_candidates.Add(cand);
                 }
             }
         }
@@ -86,7 +86,7 @@ class BlazorRouteMatch
         MatchUrl=url;
         _urlInfo=new UrlInfo(url);
 
-        foreach (var c in insCandidats)
+        foreach (var c in s_candidates)
         {
             if (_urlInfo.IsMatch(c))
                 _matches.Add(c);
@@ -126,7 +126,7 @@ class BlazorRouteMatch
             Query=ss.Length==1?"":ss[1];
             Segments=Url.Split(new char[] { '/' },StringSplitOptions.RemoveEmptyEntries);
         }
-        internal bool IsMatch(RouteMatchCandidat c)
+        internal bool IsMatch(RouteMatchCandidate c)
         {
             if(Segments.Length!=c.Binds.Length)
                 return false;
@@ -156,7 +156,7 @@ class BlazorRouteMatch
         }
     }
 
-    List<RouteMatchCandidat> _matches=new List<RouteMatchCandidat>();
+    List<RouteMatchCandidate> _matches=new List<RouteMatchCandidate>();
 
     internal void Render(RenderTreeBuilder builder,int seq,Action<Object> OnCaptureRef)
     {

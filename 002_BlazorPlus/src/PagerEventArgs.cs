@@ -5,11 +5,11 @@ namespace BlazorPlus
 {
     public class PagerEventArgs<T> :EventArgs
     {
-        public PagerEventArgs(int pageIndex, int pageSize, IReadOnlyList<T> existiingItems)
+        public PagerEventArgs(int pageIndex, int pageSize, IReadOnlyList<T> existingItems)
         {
             this.PageIndex = pageIndex;
             this.PageSize = pageSize;
-            this.ExistingItems = existiingItems;
+            this.ExistingItems = existingItems;
         }
         public IReadOnlyList<T> ExistingItems{get;}
         public int PageSize { get; }

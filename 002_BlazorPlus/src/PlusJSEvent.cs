@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using SJ = System.Text.Json;
+using System.Text.Json;
 
 namespace BlazorPlus
 {
@@ -40,8 +40,8 @@ namespace BlazorPlus
 
         public static PlusJSEvent FromJson( Dictionary<string, object> jsonobj)
         {
-                var jsonstring = SJ.JsonSerializer.Serialize(jsonobj);
-                var evntobj = SJ.JsonSerializer.Deserialize<PlusJSEvent>(jsonstring);
+                var jsonstring = JsonSerializer.Serialize(jsonobj);
+                var evntobj = JsonSerializer.Deserialize<PlusJSEvent>(jsonstring);
                 return evntobj;
         }
     }

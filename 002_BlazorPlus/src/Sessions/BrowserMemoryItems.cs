@@ -66,7 +66,7 @@ namespace BlazorPlus
                 if (now - lastbrowsermaintaintimestamp < browsersessionmaintaintimespan) return;
                 browsersessionmaintaintimes++;
                 lastbrowsermaintaintimestamp = now;
-                var bgtaks = new Thread(() =>
+                var maintenanceThread = new Thread(() =>
                 {
                     try
                     {
@@ -77,7 +77,7 @@ namespace BlazorPlus
                         BlazorBrowser.DebugBrowserMaintainException = ex;
                     }
                 });
-                bgtaks.Start();
+                maintenanceThread.Start();
             }
         }
 
@@ -109,7 +109,7 @@ namespace BlazorPlus
                     }
                     
                 }
-                if (one.lastBlazorSessionTimeStamp > one.lastBazorSessionClearTimeStamp)
+                if (one.lastBlazorSessionTimeStamp > one.lastBlazorSessionClearTimeStamp)
                 {
                     if (cnt == 0)
                     {
@@ -155,7 +155,7 @@ namespace BlazorPlus
             get => lastBlazorSessionTimeStamp;
         }
         internal DateTime lastBlazorSessionTimeStamp = DateTime.Now;
-        internal DateTime lastBazorSessionClearTimeStamp = DateTime.Now.AddMinutes(-1);
+        internal DateTime lastBlazorSessionClearTimeStamp = DateTime.Now.AddMinutes(-1);
         private BrowserMemoryItems(string uid)
         {
             browserUnifiedId = uid;
@@ -185,7 +185,7 @@ namespace BlazorPlus
                     browsermemoryitems.blazorsessions.Remove(session.SessionId);
                     if (browsermemoryitems.blazorsessions.Count == 0)
                     {
-                        browsermemoryitems.lastBazorSessionClearTimeStamp = DateTime.Now;
+                        browsermemoryitems.lastBlazorSessionClearTimeStamp = DateTime.Now;
                         if (browsermemoryitems.memoryitems != null)
                         {
                             if (browsermemoryitems.memoryitems.Count > 0) return;

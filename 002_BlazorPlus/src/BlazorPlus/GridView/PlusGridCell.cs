@@ -5,17 +5,17 @@ namespace BlazorPlus
     /// </summary>
     public class PlusGridCell : PlusControl
     {
-        private PlusGridItem _gi;
-        private PlusGridColumn _gc;
+        private PlusGridItem _item;
+        private PlusGridColumn _column;
         private BlazorPlus.Runtime.PlusTemplateRender<PlusGridCell> _template;
 
         internal PlusGridCell(PlusGridItem item, PlusGridColumn column)
                 : base("td")
         {
-            _gi = item;
-            _gc = column;
+            _item = item;
+            _column = column;
             _template = new BlazorPlus.Runtime.PlusTemplateRender<PlusGridCell>(this, this, column.CellTemplate);
-            _template.DataItem = _gi.DataItem;
+            _template.DataItem = _item.DataItem;
         }
         internal void Internal_DataItemChanged(object obj)
         {
@@ -29,11 +29,11 @@ namespace BlazorPlus
         /// <summary>
         /// the item's owner
         /// </summary>
-        public PlusGridItem Item { get { return _gi; } }
+        public PlusGridItem Item { get { return _item; } }
         /// <summary>
         /// the column's owner
         /// </summary>
-        public PlusGridColumn Column { get { return _gc; } }
+        public PlusGridColumn Column { get { return _column; } }
         /// <summary>
         /// the template
         /// </summary>
@@ -46,9 +46,9 @@ namespace BlazorPlus
         /// </summary>
         public void RenderTemplate()
         {
-            if (_gi.GridView.CustomCellRenderer != null)
+            if (_item.GridView.CustomCellRenderer != null)
             {
-                _gi.GridView.CustomCellRenderer(this, _template.Render);
+                _item.GridView.CustomCellRenderer(this, _template.Render);
                 return;
             }
             _template.Render();

@@ -231,15 +231,15 @@ namespace BlazorPlus
             }
             else
             {
-                var nowitem = _items[to + 1];
+                var nextItem = _items[to + 1];
                 var diff = 0;
                 if (to > from)//向下
                 {
                     diff = 1;
                 }
-                _tbody.SetChildIndex(item, _tbody.GetChildIndex(nowitem) - diff);
+                _tbody.SetChildIndex(item, _tbody.GetChildIndex(nextItem) - diff);
                 if (item.DetailCellVisible)
-                    _tbody.SetChildIndex(item.DetailCell.Parent, _tbody.GetChildIndex(nowitem) - diff);
+                    _tbody.SetChildIndex(item.DetailCell.Parent, _tbody.GetChildIndex(nextItem) - diff);
             }
         }
 

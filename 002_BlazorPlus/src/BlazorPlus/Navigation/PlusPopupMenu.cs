@@ -11,7 +11,7 @@ namespace BlazorPlus
     public class PlusPopupMenu : PlusControl
     {
         private PlusMenuItem[]? _items;
-        private bool _aubc;
+        private bool _autoBubbleCommand;
         public PlusPopupMenu()
             : base("bpcpopupmenu")
         {
@@ -59,8 +59,8 @@ namespace BlazorPlus
         /// </summary>
         public bool AutoBubbleComamnd
         {
-            get { return _aubc; }
-            set { _aubc = value; }
+            get { return _autoBubbleCommand; }
+            set { _autoBubbleCommand = value; }
         }
 
         private bool ContainsItem(PlusMenuItem[] items, string name)

@@ -139,45 +139,45 @@ namespace BlazorPlus
 			};
 		}
 
-		UIDialogOptionActionType _OkKeyAct;
+		UIDialogOptionActionType _okType;
 		public UIDialogOptionActionType OKType
 		{
 			get
 			{
-				return _OkKeyAct;
+				return _okType;
 			}
 			set
 			{
-				_OkKeyAct = value;
+				_okType = value;
 			}
 		}
 
-		string yestext;
+		string _okText;
 		public string OKText
 		{
 			get
 			{
-				return yestext;
+				return _okText;
 			}
 			set
 			{
-				yestext = value;
+				_okText = value;
 			}
 		}
-		string notext;
+		string _cancelText;
 		public string CancelText
 		{
 			get
 			{
-				return notext;
+				return _cancelText;
 			}
 			set
 			{
-				notext = value;
+				_cancelText = value;
 			}
 		}
 
-		bool mustBtn;
+		bool _mustClickButton;
 		/// <summary>
 		/// 绑定此弹出窗口必须点击按钮到嵌入的Blazor组件
 		/// </summary>
@@ -185,24 +185,24 @@ namespace BlazorPlus
 		{
 			get
 			{
-				return mustBtn;
+				return _mustClickButton;
 			}
 			set
 			{
-				mustBtn = value;
+				_mustClickButton = value;
 			}
 		}
 
-		object _DefValue;
+		object _defaultValue;
 		public object DefaultValue
 		{
 			get
 			{
-				return _DefValue;
+				return _defaultValue;
 			}
 			set
 			{
-				_DefValue = value;
+				_defaultValue = value;
 			}
 		}
 		Func<object,bool> _ValueValidator;
