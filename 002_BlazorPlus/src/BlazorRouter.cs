@@ -106,8 +106,7 @@ class BlazorRouteMatch
         {
             if (_matches.Count != 1)
                 return null;
-            var mat = _matches[0];
-            return mat.ComponentType;
+            return _matches[0].ComponentType;
         }
     }
 

@@ -103,7 +103,7 @@ namespace BlazorPlus
                 var co = cSearch.GetChildAt(i);
                 if( co is PlusControl && pred( co ))
                 {
-                    resultNodes.Add(co  as PlusControl);
+                    resultNodes.Add(co);
                 }                
                 if (co.GetChildCount() > 0)
                 {
@@ -558,7 +558,7 @@ namespace BlazorPlus
         #region public static TPlusControl RemoveClass
         public static TPlusControl RemoveClass<TPlusControl>(this TPlusControl control, string className) where TPlusControl : PlusControl
         {
-            var css = control.CssClass as string;
+            var css = control.CssClass;
             if (String.IsNullOrEmpty(css))
                 return control;
             if (css == className)

@@ -41,8 +41,7 @@ namespace BlazorPlus
         public static PlusJSEvent FromJson( Dictionary<string, object> jsonobj)
         {
                 var jsonstring = JsonSerializer.Serialize(jsonobj);
-                var evntobj = JsonSerializer.Deserialize<PlusJSEvent>(jsonstring);
-                return evntobj;
+                return JsonSerializer.Deserialize<PlusJSEvent>(jsonstring);
         }
     }
 }

@@ -82,7 +82,7 @@ namespace BlazorPlus
 			public override bool Equals(object obj)
 			{
 				if (!(obj is nodeSeq nodeSeq)) return false;
-				if ((object)nodeSeq == (object)this) return true;
+				if (nodeSeq == this) return true;
 				if (nodeSeq.phase != phase) return false;
 				return Equals(node, nodeSeq.node);
 			}
@@ -314,9 +314,8 @@ namespace BlazorPlus
 		private static object OnNodeClickKey = new object();
 
 
-		internal EventCallback<MouseEventArgs> InternalOnIconClick(BlazorTreeView atv)
+		internal EventCallback<MouseEventArgs> InternalOnIconClick(BlazorTreeView tv)
 		{
-			var tv = atv;
 			if (OnIconClick.HasDelegate == false && tv.OnIconClick.HasDelegate == false) return EventCallback<MouseEventArgs>.Empty;
 			return EventCallback.Factory.Create(this, async (MouseEventArgs me) =>
 			{
@@ -332,9 +331,8 @@ namespace BlazorPlus
 			});
 		}
 
-		internal EventCallback<MouseEventArgs> InternalOnNodeClick(BlazorTreeView atv)
+		internal EventCallback<MouseEventArgs> InternalOnNodeClick(BlazorTreeView tv)
 		{
-			var tv = atv;
 			if (OnNodeClick.HasDelegate == false && tv.OnNodeClick.HasDelegate == false) return EventCallback<MouseEventArgs>.Empty;
 			return EventCallback.Factory.Create(this, async (MouseEventArgs me) =>
 			{

@@ -1137,7 +1137,7 @@ namespace BlazorPlus
 
         void CheckChild(PlusControl control)
         {
-            if (_children == null || (object)control.Parent != this)
+            if (_children == null || control.Parent != this)
             {
                 throw new Exception("Invalid control parent");
             }

@@ -265,10 +265,8 @@ namespace BlazorPlus
             set { this[propertyOnItemClick] = value; }
         }
 
-        internal EventCallback<Microsoft.AspNetCore.Components.Web.MouseEventArgs> FireClickEvent(BlazorListView _listview)
+        internal EventCallback<Microsoft.AspNetCore.Components.Web.MouseEventArgs> FireClickEvent(BlazorListView listview)
         {
-            var listview = _listview;
-
             if (this.OnItemClick.HasDelegate == false && listview.OnItemClick.HasDelegate == false)
             {
                 return EventCallback<Microsoft.AspNetCore.Components.Web.MouseEventArgs>.Empty;

@@ -102,7 +102,7 @@ namespace BlazorPlus
         /// <returns>已导入的脚本文件列表</returns>
         public IReadOnlyList<string> GetImportedScripts()
         {
-            return Session.m_importedScripts == null ? (IReadOnlyList<string>)Array.Empty<string>() : Session.m_importedScripts;
+            return Session.m_importedScripts == null ? Array.Empty<string>() : Session.m_importedScripts;
         }
         /// <summary>
         /// 获取缓存内的JS脚本ID
@@ -110,7 +110,7 @@ namespace BlazorPlus
         /// <returns></returns>
         public IReadOnlyCollection<string> GetCachedScripts()
         {
-            return Session.m_cachedScriptVersions == null ? (IReadOnlyCollection<string>)Array.Empty<string>() : Session.m_cachedScriptVersions.Keys;
+            return Session.m_cachedScriptVersions == null ? Array.Empty<string>() : Session.m_cachedScriptVersions.Keys;
         }
 
         /// <summary>
@@ -199,8 +199,7 @@ namespace BlazorPlus
         public async Task<string> GetStringItemAsync(string key)
         {
             if (key == null) throw new ArgumentNullException("key");
-            var v = await this.Session.GetBrowserStringItemAsync(key);
-            return v;
+            return await this.Session.GetBrowserStringItemAsync(key);
         }
 
         /// <summary>
