@@ -89,11 +89,11 @@ namespace JALRATO.BO.CRM
         private void FetchObject(SafeDataReader dr)
         {
             LoadProperty(CodeProperty, dr.GetString("KEY_FIELDS").TrimEnd());
-            string extixo = dr.GetString("PSM_DATA").TrimEnd();
-            if (!string.IsNullOrEmpty(extixo))
+            string psmData = dr.GetString("PSM_DATA").TrimEnd();
+            if (!string.IsNullOrEmpty(psmData))
                 try
                 {
-                    XElement psm = XElement.Parse(JALRATO.Services.Compressor.Decompress(extixo));
+                    XElement psm = XElement.Parse(JALRATO.Services.Compressor.Decompress(psmData));
                     Name = psm.GetString("Name").TrimEnd();
                     Dag = psm.GetString("Dag").TrimEnd();
                     SeqCode =psm.GetString("SeqCode").TrimEnd();
@@ -141,12 +141,12 @@ namespace JALRATO.BO.CRM
 
         private static CustomerGroupInfoList FilteredList(CustomerGroupInfoList pList, Dictionary<string, string> pFilters)
         {
-            var extixo = Helper.Transform.DataFilter.FilterByDAG("Dag", pList);
+            var filtered = Helper.Transform.DataFilter.FilterByDAG("Dag", pList);
             
             if (pFilters != null && pFilters.Count > 0)
-                extixo = Helper.Transform.DataFilter.FilterInfoList_BySearchingCriteria(extixo, pFilters);
+                filtered = Helper.Transform.DataFilter.FilterInfoList_BySearchingCriteria(filtered, pFilters);
             
-            CustomerGroupInfoList returnList=Helper.Transform.DataFilter.CreateInfoListFrom(extixo) as CustomerGroupInfoList;
+            CustomerGroupInfoList returnList=Helper.Transform.DataFilter.CreateInfoListFrom(filtered) as CustomerGroupInfoList;
             return (returnList!=null)?returnList:DataPortal.Create<CustomerGroupInfoList>();
         }
 
@@ -163,13 +163,13 @@ namespace JALRATO.BO.CRM
         #region call method
         public static CustomerGroupInfo GetCustomerGroupInfo(string pCode, bool EmptyInfo = false)
         {
-            CustomerGroupInfo extixo;
-            if (!GetInfoDic().TryGetValue(pCode, out extixo))
+            CustomerGroupInfo info;
+            if (!GetInfoDic().TryGetValue(pCode, out info))
             {
-                return EmptyInfo ? CustomerGroupInfo.EmptyCustomerGroupInfo(pCode) : (CustomerGroupInfo)null;
+                return EmptyInfo ? CustomerGroupInfo.EmptyCustomerGroupInfo(pCode) : null;
             }
             else
-                return extixo;
+                return info;
         }
         public static bool ContainsCode(string pCode)
         {
@@ -229,16 +229,16 @@ namespace JALRATO.BO.CRM
 
                 this.RaiseListChangedEvents = false;
                 IsReadOnly = false;
-                using (var cm = ConnectionFactory.GetDBConnection(true))
+                using (var cn = ConnectionFactory.GetDBConnection(true))
                 {
-                    using (IDbCommand cn = cm.Get_RFMSC_FetchAllCommand(_DTB, "CUG"))
+                    using (IDbCommand cm = cn.Get_RFMSC_FetchAllCommand(_DTB, "CUG"))
                     {
-                        using (SafeDataReader dr = new SafeDataReader(cn.ExecuteReader()))
+                        using (SafeDataReader dr = new SafeDataReader(cm.ExecuteReader()))
                         {
                             while (dr.Read())
                             {
-                                CustomerGroupInfo H = CustomerGroupInfo.GetCustomerGroupInfo(dr);
-                                this.Add(H);
+                                CustomerGroupInfo info = CustomerGroupInfo.GetCustomerGroupInfo(dr);
+                                this.Add(info);
                             }
                         }
                     }
