@@ -326,12 +326,12 @@ namespace JALRATO.BO.CRM
         protected override void AddBusinessRules()
         {
             base.AddBusinessRules();
-            foreach (var _uField in ClassSchema<CRN>._fieldList.Values)
+            foreach (var field in ClassSchema<CRN>._fieldList.Values)
             {
-                if (_uField.Required)
-                    this.BusinessRules.AddRule(new Csla.Rules.CommonRules.Required(FieldManager.GetRegisteredProperty(_uField.PropertyName)));
-                if (!string.IsNullOrEmpty(_uField.RegexPattern))
-                    this.BusinessRules.AddRule(new Csla.Rules.CommonRules.RegExMatch(FieldManager.GetRegisteredProperty(_uField.PropertyName), _uField.RegexPattern));
+                if (field.Required)
+                    this.BusinessRules.AddRule(new Csla.Rules.CommonRules.Required(FieldManager.GetRegisteredProperty(field.PropertyName)));
+                if (!string.IsNullOrEmpty(field.RegexPattern))
+                    this.BusinessRules.AddRule(new Csla.Rules.CommonRules.RegExMatch(FieldManager.GetRegisteredProperty(field.PropertyName), field.RegexPattern));
             }
             AddSharedCommonRules();
         }
@@ -398,7 +398,7 @@ namespace JALRATO.BO.CRM
             if (!this.IsSavable) { ExceptionThower.BusinessRuleStop(ResStrConst.NotSavable(this)); }
 
             ApplyEdit();
-            var _uCRN = this as CRN;
+            var _uCRN = this;
             if (AppConfig.UseAPIDataPortal(typeof(CRN)))
                 _uCRN = await APIDataPortalPostAsync(this);
             else
@@ -423,7 +423,7 @@ namespace JALRATO.BO.CRM
             var _uRet = Csla.DataPortal.Create<CRN>();
             var _uReader = await API.RESTDataPortal.CreateAsync(APICommand, criteria.GetFilter());
             if (_uReader is not null && _uReader.Data is not null)
-                _uRet = Fetch((Dictionary<string, object>)_uReader.Data);
+                _uRet = Fetch(_uReader.Data);
             _uRet.MarkNew();
             return _uRet;
         }
@@ -433,7 +433,7 @@ namespace JALRATO.BO.CRM
             var _uReader = await API.RESTDataPortal.FetchAsync<API.APIBOReader>(APICommand, criteria.GetFilter());
             if (_uReader is not null && _uReader.Data is not null)
             {
-                var _uRet = Fetch((Dictionary<string, object>)_uReader.Data);
+                var _uRet = Fetch(_uReader.Data);
                 _uRet.MarkOld();
                 return _uRet;
             }
@@ -453,7 +453,7 @@ namespace JALRATO.BO.CRM
             var _uReader = await API.RESTDataPortal.SaveAsync(APICommand, pBO);
             if (_uReader is not null && _uReader.Data is not null)
             {
-                var _uRet = Fetch((Dictionary<string, object>)_uReader.Data);
+                var _uRet = Fetch(_uReader.Data);
                 _uRet.MarkOld();
                 JALRATO.Services.UI.AlertService.Alert(_uReader.Message);
                 return _uRet;

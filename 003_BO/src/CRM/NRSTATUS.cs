@@ -116,10 +116,10 @@ namespace JALRATO.BO.CRM
         protected override void AddBusinessRules()
         {
             base.AddBusinessRules();
-            foreach (Field v in ClassSchema<NRSTATUS>._fieldList.Values)
+            foreach (Field field in ClassSchema<NRSTATUS>._fieldList.Values)
             {
-                if (v.Required) BusinessRules.AddRule(new Csla.Rules.CommonRules.Required(FieldManager.GetRegisteredProperty(v.PropertyName)));
-                if (!string.IsNullOrEmpty(v.RegexPattern)) BusinessRules.AddRule(new Csla.Rules.CommonRules.RegExMatch(FieldManager.GetRegisteredProperty(v.PropertyName), v.RegexPattern));
+                if (field.Required) BusinessRules.AddRule(new Csla.Rules.CommonRules.Required(FieldManager.GetRegisteredProperty(field.PropertyName)));
+                if (!string.IsNullOrEmpty(field.RegexPattern)) BusinessRules.AddRule(new Csla.Rules.CommonRules.RegExMatch(FieldManager.GetRegisteredProperty(field.PropertyName), field.RegexPattern));
             }
             AddSharedCommonRules();
         }
@@ -259,7 +259,7 @@ namespace JALRATO.BO.CRM
             APIBOReader reader = await RESTDataPortal.CreateAsync(APICommand, criteria.GetFilter());
             if (reader != null && reader.Data != null)
             {
-                ret = Fetch((Dictionary<string, object>)reader.Data);
+                ret = Fetch(reader.Data);
             }
             ret.MarkNew();
             return ret;
@@ -270,7 +270,7 @@ namespace JALRATO.BO.CRM
             APIBOReader reader = await RESTDataPortal.FetchAsync<APIBOReader>(APICommand, criteria.GetFilter());
             if (reader != null && reader.Data != null)
             {
-                NRSTATUS obj = Fetch((Dictionary<string, object>)reader.Data);
+                NRSTATUS obj = Fetch(reader.Data);
                 obj.MarkOld();
                 return obj;
             }
@@ -289,7 +289,7 @@ namespace JALRATO.BO.CRM
             APIBOReader reader = await RESTDataPortal.SaveAsync(APICommand, pBO);
             if (reader != null && reader.Data != null)
             {
-                NRSTATUS obj = Fetch((Dictionary<string, object>)reader.Data);
+                NRSTATUS obj = Fetch(reader.Data);
                 obj.MarkOld();
                 AlertService.Alert(reader.Message);
                 return obj;

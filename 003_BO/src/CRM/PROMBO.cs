@@ -478,12 +478,12 @@ namespace JALRATO.BO.CRM
             base.AddBusinessRules();
 
             // Add the Required and RegExMatch rules declared in the class schema.
-            foreach (Field adminField in ClassSchema<PROM>._fieldList.Values) {
-                if (adminField.Required)
-                    BusinessRules.AddRule(new Csla.Rules.CommonRules.Required(FieldManager.GetRegisteredProperty(adminField.PropertyName)));
+            foreach (Field field in ClassSchema<PROM>._fieldList.Values) {
+                if (field.Required)
+                    BusinessRules.AddRule(new Csla.Rules.CommonRules.Required(FieldManager.GetRegisteredProperty(field.PropertyName)));
 
-                if (!string.IsNullOrEmpty(adminField.RegexPattern))
-                    BusinessRules.AddRule(new Csla.Rules.CommonRules.RegExMatch(FieldManager.GetRegisteredProperty(adminField.PropertyName), adminField.RegexPattern));
+                if (!string.IsNullOrEmpty(field.RegexPattern))
+                    BusinessRules.AddRule(new Csla.Rules.CommonRules.RegExMatch(FieldManager.GetRegisteredProperty(field.PropertyName), field.RegexPattern));
             }
 
             AddSharedCommonRules();
@@ -565,17 +565,17 @@ namespace JALRATO.BO.CRM
             }
 
             this.ApplyEdit();
-            PROM cm = this;
+            PROM saved = this;
 
             if (AppConfig.UseAPIDataPortal(typeof(PROM)))
-                cm = await APIDataPortalPostAsync((Csla.Core.BusinessBase)cm);
+                saved = await APIDataPortalPostAsync(saved);
             else
-                cm = await cm.SaveAsync();
+                saved = await saved.SaveAsync();
 
             if (!IsBatchSavingMode)
                 PROMInfoList.InvalidateCache();
 
-            return cm;
+            return saved;
         }
 
         public async Task<PROM> CopyBOAsync(string pPromotionCode)
@@ -585,15 +585,15 @@ namespace JALRATO.BO.CRM
                 ExceptionThower.BusinessRuleStop(string.Format(Voca.Translate("CreateAlreadyExists"), Reflect.PhoebusCommandDesc(this.GetType())));
             }
 
-            PROM cm = this.Clone();
-            cm.DTB = Ctx.EntityInfo.GetMasterEntityCode(typeof(PROM));
-            cm.PromotionCode = pPromotionCode;
-            cm.MarkNew();
+            PROM copy = this.Clone();
+            copy.DTB = Ctx.EntityInfo.GetMasterEntityCode(typeof(PROM));
+            copy.PromotionCode = pPromotionCode;
+            copy.MarkNew();
 
-            cm.BusinessRules.CheckRules();
-            cm.ApplyEdit();
+            copy.BusinessRules.CheckRules();
+            copy.ApplyEdit();
 
-            return cm;
+            return copy;
         }
         #endregion
  
