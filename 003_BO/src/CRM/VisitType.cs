@@ -405,11 +405,11 @@ namespace JALRATO.BO.CRM
         [Serializable()]
         private class Criteria : CRB<Criteria>
         {
-            public static readonly PropertyInfo<string> VisittTypeProperty = RegisterProperty<string>(c => c.Code);
+            public static readonly PropertyInfo<string> VisitTypeProperty = RegisterProperty<string>(c => c.Code);
             public string Code
             {
-                get { return ReadProperty(VisittTypeProperty); }
-                private set { LoadProperty(VisittTypeProperty, value); }
+                get { return ReadProperty(VisitTypeProperty); }
+                private set { LoadProperty(VisitTypeProperty, value); }
             }
             internal Criteria(string pCode)
             {
