@@ -297,10 +297,10 @@ namespace JALRATO.BO.EAM
     private static async Task<WOT> APIDataPortalCreateAsync(Criteria criteria)
     {
       var ret = Csla.DataPortal.Create<WOT>();
-      var dr = await RESTDataPortal.CreateAsync(APICommand, criteria.GetFilter());
-      if (dr != null && dr.Data != null)
+      var reader = await RESTDataPortal.CreateAsync(APICommand, criteria.GetFilter());
+      if (reader != null && reader.Data != null)
       {
-       ret = Fetch((Dictionary<string, object>)dr.Data);
+       ret = Fetch(reader.Data);
       }
       ret.MarkNew();
       return ret;
@@ -311,7 +311,7 @@ namespace JALRATO.BO.EAM
       var wrapper = await RESTDataPortal.FetchAsync<APIBOReader>(APICommand, criteria.GetFilter());
       if (wrapper != null && wrapper.Data != null)
       {
-        var cm = Fetch((Dictionary<string, object>)wrapper.Data);
+        var cm = Fetch(wrapper.Data);
         cm.MarkOld();
         return cm;
       }
@@ -332,9 +332,9 @@ namespace JALRATO.BO.EAM
       var wrapper = await RESTDataPortal.SaveAsync(APICommand, pBO);
       if (wrapper != null && wrapper.Data != null)
       {
-        var cm = Fetch((Dictionary<string, object>)wrapper.Data);
+        var cm = Fetch(wrapper.Data);
         cm.MarkOld();
-        AlertService.Alert(((APIDataReader)wrapper).Message);
+        AlertService.Alert(wrapper.Message);
         return cm;
       }
       return pBO as WOT;
@@ -342,10 +342,10 @@ namespace JALRATO.BO.EAM
 
     private static async Task<string> APIDataPortalDeleteAsync(Criteria criteria)
     {
-      var dr = await RESTDataPortal.DeleteAsync(APICommand, criteria.GetFilter());
-      if (dr != null)
+      var reader = await RESTDataPortal.DeleteAsync(APICommand, criteria.GetFilter());
+      if (reader != null)
       {
-        AlertService.Alert(dr.Message);
+        AlertService.Alert(reader.Message);
         return criteria.GetFilter().ToParametersString(false);
       }
       return string.Empty;

@@ -523,7 +523,7 @@ namespace JALRATO.BO.RE
             }
             else
             {
-                retVal = await base.SaveAsync() as CTR;
+                retVal = await base.SaveAsync();
             }
             // if not batch saving, invalidate the cache.
             if (!Ctx.IsBatchSavingMode)
@@ -566,7 +566,7 @@ namespace JALRATO.BO.RE
             var ApiData = await RESTDataPortal.CreateAsync(APICommand, criteria.GetFilter());
             if (ApiData != null && ApiData.Data != null)
             {
-                ret = Fetch((Dictionary<string, object>)ApiData.Data);
+                ret = Fetch(ApiData.Data);
             }
             ret.MarkNew();
             return ret;
@@ -576,9 +576,9 @@ namespace JALRATO.BO.RE
             APIBOReader? rd = await RESTDataPortal.FetchAsync<APIBOReader>(APICommand, criteria.GetFilter());
             if (rd != null && rd.Data != null)
             {
-                var cm = CTR.Fetch((Dictionary<string, object>)rd.Data);
-                cm.MarkOld();
-                return cm;
+                var obj = CTR.Fetch(rd.Data);
+                obj.MarkOld();
+                return obj;
             }
             return null;
         }
@@ -593,10 +593,10 @@ namespace JALRATO.BO.RE
             var resultdata = await JALRATO.API.RESTDataPortal.SaveAsync(APICommand, pBO);
             if (resultdata != null && resultdata.Data != null)
             {
-                var cm = Fetch((Dictionary<string, object>)resultdata.Data);
-                cm.MarkOld();
+                var obj = Fetch(resultdata.Data);
+                obj.MarkOld();
                 AlertService.Alert(resultdata.Message);
-                return cm;
+                return obj;
             }
             return pBO as CTR;
         }

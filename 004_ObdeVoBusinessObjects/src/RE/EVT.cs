@@ -559,15 +559,15 @@ namespace JALRATO.BO.RE
         {
             base.AddBusinessRules();
 
-            foreach (Field _F in ClassSchema<EVT>._fieldList.Values)
+            foreach (Field field in ClassSchema<EVT>._fieldList.Values)
             {
-                if (_F.Required)
+                if (field.Required)
                 {
-                    BusinessRules.AddRule(new Required(FieldManager.GetRegisteredProperty(_F.PropertyName)));
+                    BusinessRules.AddRule(new Required(FieldManager.GetRegisteredProperty(field.PropertyName)));
                 }
-                if (!String.IsNullOrEmpty(_F.RegexPattern))
+                if (!String.IsNullOrEmpty(field.RegexPattern))
                 {
-                    BusinessRules.AddRule(new RegExMatch(FieldManager.GetRegisteredProperty(_F.PropertyName), _F.RegexPattern));
+                    BusinessRules.AddRule(new RegExMatch(FieldManager.GetRegisteredProperty(field.PropertyName), field.RegexPattern));
                 }
             }
 
@@ -724,15 +724,15 @@ namespace JALRATO.BO.RE
                 ExceptionThower.BusinessRuleStop(String.Format(Voca.Translate("CreateAlreadyExists"), this.GetType().PhoebusCommandDesc()));
             }
 
-            EVT cm = Clone();
-            cm.DTB = Ctx.EntityInfo.GetMasterEntityCode(typeof(EVT));
-            cm.EventType = pEventType;
+            EVT copy = Clone();
+            copy.DTB = Ctx.EntityInfo.GetMasterEntityCode(typeof(EVT));
+            copy.EventType = pEventType;
 
-            cm.MarkNew();
-            cm.BusinessRules.CheckRules();
-            cm.ApplyEdit();
+            copy.MarkNew();
+            copy.BusinessRules.CheckRules();
+            copy.ApplyEdit();
 
-            return cm;
+            return copy;
         }
         #endregion CopyBO
         #region API Data Portal
@@ -746,7 +746,7 @@ namespace JALRATO.BO.RE
             {
                 if (_R.Data != null)
                 {
-                    ret = EVT.Fetch((Dictionary<string, object>)_R.Data);
+                    ret = EVT.Fetch(_R.Data);
                 }
             }
 
@@ -760,9 +760,9 @@ namespace JALRATO.BO.RE
             {
                 if (_R.Data != null)
                 {
-                    EVT cm = EVT.Fetch((Dictionary<string, object>)_R.Data);
-                    cm.MarkOld();
-                    return cm;
+                    EVT obj = EVT.Fetch(_R.Data);
+                    obj.MarkOld();
+                    return obj;
                 }
             }
             return null;
@@ -770,9 +770,9 @@ namespace JALRATO.BO.RE
 
         private static EVT Fetch(Dictionary<string, object> pDic)
         {
-            EVT cm = Csla.DataPortal.Create<EVT>();
-            Csla.Data.DataMapper.Map(pDic, cm, true);
-            return cm;
+            EVT obj = Csla.DataPortal.Create<EVT>();
+            Csla.Data.DataMapper.Map(pDic, obj, true);
+            return obj;
         }
 
         private static async Task<EVT> APIDataPortalPostAsync(Csla.Core.BusinessBase pBO)
@@ -783,10 +783,10 @@ namespace JALRATO.BO.RE
             {
                 if (_R.Data != null)
                 {
-                    EVT cm = EVT.Fetch((Dictionary<string, object>)_R.Data);
-                    cm.MarkOld();
+                    EVT obj = EVT.Fetch(_R.Data);
+                    obj.MarkOld();
                     AlertService.Alert(_R.Message);
-                    return cm;
+                    return obj;
                 }
             }
 
@@ -892,50 +892,50 @@ namespace JALRATO.BO.RE
                 using (BypassPropertyChecks)
                 {
                     LoadProperty(EventTypeProperty, dr.GetString("KEY_FIELDS").TrimEnd());
-                    string _ret = dr.GetString("PSM_DATA").TrimEnd();
-                    if (!string.IsNullOrEmpty(_ret))
+                    string psmData = dr.GetString("PSM_DATA").TrimEnd();
+                    if (!string.IsNullOrEmpty(psmData))
                     {
                         try
                         {
-                            XElement _R = XElement.Parse(Compressor.Decompress(_ret));
-                            Descriptn = _R.GetString("Descriptn".GuessFieldName()).TrimEnd();
-                            Suspend = _R.GetString("Suspend".GuessFieldName()).TrimEnd();
-                            NameEvValue0 = _R.GetString("NameEvValue0".GuessFieldName()).TrimEnd();
-                            NameEvValue1 = _R.GetString("NameEvValue1".GuessFieldName()).TrimEnd();
-                            NameEvValue2 = _R.GetString("NameEvValue2".GuessFieldName()).TrimEnd();
-                            NameEvValue3 = _R.GetString("NameEvValue3".GuessFieldName()).TrimEnd();
-                            NameEvValue4 = _R.GetString("NameEvValue4".GuessFieldName()).TrimEnd();
-                            NameEvValue5 = _R.GetString("NameEvValue5".GuessFieldName()).TrimEnd();
-                            NameEvValue6 = _R.GetString("NameEvValue6".GuessFieldName()).TrimEnd();
-                            NameEvValue7 = _R.GetString("NameEvValue7".GuessFieldName()).TrimEnd();
-                            NameEvValue8 = _R.GetString("NameEvValue8".GuessFieldName()).TrimEnd();
-                            NameEvValue9 = _R.GetString("NameEvValue9".GuessFieldName()).TrimEnd();
-                            NameEvDate1 = _R.GetString("NameEvDate1".GuessFieldName()).TrimEnd();
-                            NameEvDate2 = _R.GetString("NameEvDate2".GuessFieldName()).TrimEnd();
-                            NameEvDate3 = _R.GetString("NameEvDate3".GuessFieldName()).TrimEnd();
-                            NameEvDate4 = _R.GetString("NameEvDate4".GuessFieldName()).TrimEnd();
-                            NameEvDate5 = _R.GetString("NameEvDate5".GuessFieldName()).TrimEnd();
-                            NameEvDesc1 = _R.GetString("NameEvDesc1".GuessFieldName()).TrimEnd();
-                            NameEvDesc2 = _R.GetString("NameEvDesc2".GuessFieldName()).TrimEnd();
-                            NameEvDesc3 = _R.GetString("NameEvDesc3".GuessFieldName()).TrimEnd();
-                            NameEvDesc4 = _R.GetString("NameEvDesc4".GuessFieldName()).TrimEnd();
-                            NameEvDesc5 = _R.GetString("NameEvDesc5".GuessFieldName()).TrimEnd();
-                            AssetEntry = _R.GetString("AssetEntry".GuessFieldName()).ToBoolean();
-                            ContractEntry = _R.GetString("ContractEntry".GuessFieldName()).ToBoolean();
-                            PropertyEntry = _R.GetString("PropertyEntry".GuessFieldName()).ToBoolean();
-                            ClientEntry = _R.GetString("ClientEntry".GuessFieldName()).ToBoolean();
-                            EvAnalysis0 = _R.GetString("EvAnalysis0".GuessFieldName()).TrimEnd();
-                            EvAnalysis1 = _R.GetString("EvAnalysis1".GuessFieldName()).TrimEnd();
-                            EvAnalysis2 = _R.GetString("EvAnalysis2".GuessFieldName()).TrimEnd();
-                            EvAnalysis3 = _R.GetString("EvAnalysis3".GuessFieldName()).TrimEnd();
-                            EvAnalysis4 = _R.GetString("EvAnalysis4".GuessFieldName()).TrimEnd();
-                            EvAnalysis5 = _R.GetString("EvAnalysis5".GuessFieldName()).TrimEnd();
-                            EvAnalysis6 = _R.GetString("EvAnalysis6".GuessFieldName()).TrimEnd();
-                            EvAnalysis7 = _R.GetString("EvAnalysis7".GuessFieldName()).TrimEnd();
-                            EvAnalysis8 = _R.GetString("EvAnalysis8".GuessFieldName()).TrimEnd();
-                            EvAnalysis9 = _R.GetString("EvAnalysis9".GuessFieldName()).TrimEnd();
-                            DataAccessGroup = _R.GetString("DataAccessGroup".GuessFieldName()).TrimEnd();
-                            SubFormFormula = _R.GetString("SubFormFormula".GuessFieldName()).TrimEnd();
+                            XElement psm = XElement.Parse(Compressor.Decompress(psmData));
+                            Descriptn = psm.GetString("Descriptn".GuessFieldName()).TrimEnd();
+                            Suspend = psm.GetString("Suspend".GuessFieldName()).TrimEnd();
+                            NameEvValue0 = psm.GetString("NameEvValue0".GuessFieldName()).TrimEnd();
+                            NameEvValue1 = psm.GetString("NameEvValue1".GuessFieldName()).TrimEnd();
+                            NameEvValue2 = psm.GetString("NameEvValue2".GuessFieldName()).TrimEnd();
+                            NameEvValue3 = psm.GetString("NameEvValue3".GuessFieldName()).TrimEnd();
+                            NameEvValue4 = psm.GetString("NameEvValue4".GuessFieldName()).TrimEnd();
+                            NameEvValue5 = psm.GetString("NameEvValue5".GuessFieldName()).TrimEnd();
+                            NameEvValue6 = psm.GetString("NameEvValue6".GuessFieldName()).TrimEnd();
+                            NameEvValue7 = psm.GetString("NameEvValue7".GuessFieldName()).TrimEnd();
+                            NameEvValue8 = psm.GetString("NameEvValue8".GuessFieldName()).TrimEnd();
+                            NameEvValue9 = psm.GetString("NameEvValue9".GuessFieldName()).TrimEnd();
+                            NameEvDate1 = psm.GetString("NameEvDate1".GuessFieldName()).TrimEnd();
+                            NameEvDate2 = psm.GetString("NameEvDate2".GuessFieldName()).TrimEnd();
+                            NameEvDate3 = psm.GetString("NameEvDate3".GuessFieldName()).TrimEnd();
+                            NameEvDate4 = psm.GetString("NameEvDate4".GuessFieldName()).TrimEnd();
+                            NameEvDate5 = psm.GetString("NameEvDate5".GuessFieldName()).TrimEnd();
+                            NameEvDesc1 = psm.GetString("NameEvDesc1".GuessFieldName()).TrimEnd();
+                            NameEvDesc2 = psm.GetString("NameEvDesc2".GuessFieldName()).TrimEnd();
+                            NameEvDesc3 = psm.GetString("NameEvDesc3".GuessFieldName()).TrimEnd();
+                            NameEvDesc4 = psm.GetString("NameEvDesc4".GuessFieldName()).TrimEnd();
+                            NameEvDesc5 = psm.GetString("NameEvDesc5".GuessFieldName()).TrimEnd();
+                            AssetEntry = psm.GetString("AssetEntry".GuessFieldName()).ToBoolean();
+                            ContractEntry = psm.GetString("ContractEntry".GuessFieldName()).ToBoolean();
+                            PropertyEntry = psm.GetString("PropertyEntry".GuessFieldName()).ToBoolean();
+                            ClientEntry = psm.GetString("ClientEntry".GuessFieldName()).ToBoolean();
+                            EvAnalysis0 = psm.GetString("EvAnalysis0".GuessFieldName()).TrimEnd();
+                            EvAnalysis1 = psm.GetString("EvAnalysis1".GuessFieldName()).TrimEnd();
+                            EvAnalysis2 = psm.GetString("EvAnalysis2".GuessFieldName()).TrimEnd();
+                            EvAnalysis3 = psm.GetString("EvAnalysis3".GuessFieldName()).TrimEnd();
+                            EvAnalysis4 = psm.GetString("EvAnalysis4".GuessFieldName()).TrimEnd();
+                            EvAnalysis5 = psm.GetString("EvAnalysis5".GuessFieldName()).TrimEnd();
+                            EvAnalysis6 = psm.GetString("EvAnalysis6".GuessFieldName()).TrimEnd();
+                            EvAnalysis7 = psm.GetString("EvAnalysis7".GuessFieldName()).TrimEnd();
+                            EvAnalysis8 = psm.GetString("EvAnalysis8".GuessFieldName()).TrimEnd();
+                            EvAnalysis9 = psm.GetString("EvAnalysis9".GuessFieldName()).TrimEnd();
+                            DataAccessGroup = psm.GetString("DataAccessGroup".GuessFieldName()).TrimEnd();
+                            SubFormFormula = psm.GetString("SubFormFormula".GuessFieldName()).TrimEnd();
                         }
                         catch (Exception)
                         {
@@ -967,52 +967,52 @@ namespace JALRATO.BO.RE
 
         private void AddInsertParameters(IDbCommand cm)
         {
-            XElement _PSM_DATA = new XElement("d");
-            _PSM_DATA.AddWithValue("EventType".GuessFieldName(), ReadProperty(EventTypeProperty).TrimEnd());
-            _PSM_DATA.AddWithValue("Descriptn".GuessFieldName(), ReadProperty(DescriptnProperty).TrimEnd());
-            _PSM_DATA.AddWithValue("Suspend".GuessFieldName(), ReadProperty(SuspendProperty).TrimEnd());
-            _PSM_DATA.AddWithValue("NameEvValue0".GuessFieldName(), ReadProperty(NameEvValue0Property).TrimEnd());
-            _PSM_DATA.AddWithValue("NameEvValue1".GuessFieldName(), ReadProperty(NameEvValue1Property).TrimEnd());
-            _PSM_DATA.AddWithValue("NameEvValue2".GuessFieldName(), ReadProperty(NameEvValue2Property).TrimEnd());
-            _PSM_DATA.AddWithValue("NameEvValue3".GuessFieldName(), ReadProperty(NameEvValue3Property).TrimEnd());
-            _PSM_DATA.AddWithValue("NameEvValue4".GuessFieldName(), ReadProperty(NameEvValue4Property).TrimEnd());
-            _PSM_DATA.AddWithValue("NameEvValue5".GuessFieldName(), ReadProperty(NameEvValue5Property).TrimEnd());
-            _PSM_DATA.AddWithValue("NameEvValue6".GuessFieldName(), ReadProperty(NameEvValue6Property).TrimEnd());
-            _PSM_DATA.AddWithValue("NameEvValue7".GuessFieldName(), ReadProperty(NameEvValue7Property).TrimEnd());
-            _PSM_DATA.AddWithValue("NameEvValue8".GuessFieldName(), ReadProperty(NameEvValue8Property).TrimEnd());
-            _PSM_DATA.AddWithValue("NameEvValue9".GuessFieldName(), ReadProperty(NameEvValue9Property).TrimEnd());
-            _PSM_DATA.AddWithValue("NameEvDate1".GuessFieldName(), ReadProperty(NameEvDate1Property).TrimEnd());
-            _PSM_DATA.AddWithValue("NameEvDate2".GuessFieldName(), ReadProperty(NameEvDate2Property).TrimEnd());
-            _PSM_DATA.AddWithValue("NameEvDate3".GuessFieldName(), ReadProperty(NameEvDate3Property).TrimEnd());
-            _PSM_DATA.AddWithValue("NameEvDate4".GuessFieldName(), ReadProperty(NameEvDate4Property).TrimEnd());
-            _PSM_DATA.AddWithValue("NameEvDate5".GuessFieldName(), ReadProperty(NameEvDate5Property).TrimEnd());
-            _PSM_DATA.AddWithValue("NameEvDesc1".GuessFieldName(), ReadProperty(NameEvDesc1Property).TrimEnd());
-            _PSM_DATA.AddWithValue("NameEvDesc2".GuessFieldName(), ReadProperty(NameEvDesc2Property).TrimEnd());
-            _PSM_DATA.AddWithValue("NameEvDesc3".GuessFieldName(), ReadProperty(NameEvDesc3Property).TrimEnd());
-            _PSM_DATA.AddWithValue("NameEvDesc4".GuessFieldName(), ReadProperty(NameEvDesc4Property).TrimEnd());
-            _PSM_DATA.AddWithValue("NameEvDesc5".GuessFieldName(), ReadProperty(NameEvDesc5Property).TrimEnd());
-            _PSM_DATA.AddWithValue("AssetEntry".GuessFieldName(), ReadProperty(AssetEntryProperty).TrimEnd());
-            _PSM_DATA.AddWithValue("ContractEntry".GuessFieldName(), ReadProperty(ContractEntryProperty).TrimEnd());
-            _PSM_DATA.AddWithValue("PropertyEntry".GuessFieldName(), ReadProperty(PropertyEntryProperty).TrimEnd());
-            _PSM_DATA.AddWithValue("ClientEntry".GuessFieldName(), ReadProperty(ClientEntryProperty).TrimEnd());
-            _PSM_DATA.AddWithValue("EvAnalysis0".GuessFieldName(), ReadProperty(EvAnalysis0Property).TrimEnd());
-            _PSM_DATA.AddWithValue("EvAnalysis1".GuessFieldName(), ReadProperty(EvAnalysis1Property).TrimEnd());
-            _PSM_DATA.AddWithValue("EvAnalysis2".GuessFieldName(), ReadProperty(EvAnalysis2Property).TrimEnd());
-            _PSM_DATA.AddWithValue("EvAnalysis3".GuessFieldName(), ReadProperty(EvAnalysis3Property).TrimEnd());
-            _PSM_DATA.AddWithValue("EvAnalysis4".GuessFieldName(), ReadProperty(EvAnalysis4Property).TrimEnd());
-            _PSM_DATA.AddWithValue("EvAnalysis5".GuessFieldName(), ReadProperty(EvAnalysis5Property).TrimEnd());
-            _PSM_DATA.AddWithValue("EvAnalysis6".GuessFieldName(), ReadProperty(EvAnalysis6Property).TrimEnd());
-            _PSM_DATA.AddWithValue("EvAnalysis7".GuessFieldName(), ReadProperty(EvAnalysis7Property).TrimEnd());
-            _PSM_DATA.AddWithValue("EvAnalysis8".GuessFieldName(), ReadProperty(EvAnalysis8Property).TrimEnd());
-            _PSM_DATA.AddWithValue("EvAnalysis9".GuessFieldName(), ReadProperty(EvAnalysis9Property).TrimEnd());
-            _PSM_DATA.AddWithValue("DataAccessGroup".GuessFieldName(), ReadProperty(DataAccessGroupProperty).TrimEnd());
-            _PSM_DATA.AddWithValue("SubFormFormula".GuessFieldName(), ReadProperty(SubFormFormulaProperty).TrimEnd());
+            XElement psm = new XElement("d");
+            psm.AddWithValue("EventType".GuessFieldName(), ReadProperty(EventTypeProperty).TrimEnd());
+            psm.AddWithValue("Descriptn".GuessFieldName(), ReadProperty(DescriptnProperty).TrimEnd());
+            psm.AddWithValue("Suspend".GuessFieldName(), ReadProperty(SuspendProperty).TrimEnd());
+            psm.AddWithValue("NameEvValue0".GuessFieldName(), ReadProperty(NameEvValue0Property).TrimEnd());
+            psm.AddWithValue("NameEvValue1".GuessFieldName(), ReadProperty(NameEvValue1Property).TrimEnd());
+            psm.AddWithValue("NameEvValue2".GuessFieldName(), ReadProperty(NameEvValue2Property).TrimEnd());
+            psm.AddWithValue("NameEvValue3".GuessFieldName(), ReadProperty(NameEvValue3Property).TrimEnd());
+            psm.AddWithValue("NameEvValue4".GuessFieldName(), ReadProperty(NameEvValue4Property).TrimEnd());
+            psm.AddWithValue("NameEvValue5".GuessFieldName(), ReadProperty(NameEvValue5Property).TrimEnd());
+            psm.AddWithValue("NameEvValue6".GuessFieldName(), ReadProperty(NameEvValue6Property).TrimEnd());
+            psm.AddWithValue("NameEvValue7".GuessFieldName(), ReadProperty(NameEvValue7Property).TrimEnd());
+            psm.AddWithValue("NameEvValue8".GuessFieldName(), ReadProperty(NameEvValue8Property).TrimEnd());
+            psm.AddWithValue("NameEvValue9".GuessFieldName(), ReadProperty(NameEvValue9Property).TrimEnd());
+            psm.AddWithValue("NameEvDate1".GuessFieldName(), ReadProperty(NameEvDate1Property).TrimEnd());
+            psm.AddWithValue("NameEvDate2".GuessFieldName(), ReadProperty(NameEvDate2Property).TrimEnd());
+            psm.AddWithValue("NameEvDate3".GuessFieldName(), ReadProperty(NameEvDate3Property).TrimEnd());
+            psm.AddWithValue("NameEvDate4".GuessFieldName(), ReadProperty(NameEvDate4Property).TrimEnd());
+            psm.AddWithValue("NameEvDate5".GuessFieldName(), ReadProperty(NameEvDate5Property).TrimEnd());
+            psm.AddWithValue("NameEvDesc1".GuessFieldName(), ReadProperty(NameEvDesc1Property).TrimEnd());
+            psm.AddWithValue("NameEvDesc2".GuessFieldName(), ReadProperty(NameEvDesc2Property).TrimEnd());
+            psm.AddWithValue("NameEvDesc3".GuessFieldName(), ReadProperty(NameEvDesc3Property).TrimEnd());
+            psm.AddWithValue("NameEvDesc4".GuessFieldName(), ReadProperty(NameEvDesc4Property).TrimEnd());
+            psm.AddWithValue("NameEvDesc5".GuessFieldName(), ReadProperty(NameEvDesc5Property).TrimEnd());
+            psm.AddWithValue("AssetEntry".GuessFieldName(), ReadProperty(AssetEntryProperty).TrimEnd());
+            psm.AddWithValue("ContractEntry".GuessFieldName(), ReadProperty(ContractEntryProperty).TrimEnd());
+            psm.AddWithValue("PropertyEntry".GuessFieldName(), ReadProperty(PropertyEntryProperty).TrimEnd());
+            psm.AddWithValue("ClientEntry".GuessFieldName(), ReadProperty(ClientEntryProperty).TrimEnd());
+            psm.AddWithValue("EvAnalysis0".GuessFieldName(), ReadProperty(EvAnalysis0Property).TrimEnd());
+            psm.AddWithValue("EvAnalysis1".GuessFieldName(), ReadProperty(EvAnalysis1Property).TrimEnd());
+            psm.AddWithValue("EvAnalysis2".GuessFieldName(), ReadProperty(EvAnalysis2Property).TrimEnd());
+            psm.AddWithValue("EvAnalysis3".GuessFieldName(), ReadProperty(EvAnalysis3Property).TrimEnd());
+            psm.AddWithValue("EvAnalysis4".GuessFieldName(), ReadProperty(EvAnalysis4Property).TrimEnd());
+            psm.AddWithValue("EvAnalysis5".GuessFieldName(), ReadProperty(EvAnalysis5Property).TrimEnd());
+            psm.AddWithValue("EvAnalysis6".GuessFieldName(), ReadProperty(EvAnalysis6Property).TrimEnd());
+            psm.AddWithValue("EvAnalysis7".GuessFieldName(), ReadProperty(EvAnalysis7Property).TrimEnd());
+            psm.AddWithValue("EvAnalysis8".GuessFieldName(), ReadProperty(EvAnalysis8Property).TrimEnd());
+            psm.AddWithValue("EvAnalysis9".GuessFieldName(), ReadProperty(EvAnalysis9Property).TrimEnd());
+            psm.AddWithValue("DataAccessGroup".GuessFieldName(), ReadProperty(DataAccessGroupProperty).TrimEnd());
+            psm.AddWithValue("SubFormFormula".GuessFieldName(), ReadProperty(SubFormFormulaProperty).TrimEnd());
             cm.Parameters.AddWithValue("@PBS_DB", DTB);
             cm.Parameters.AddWithValue("@PBS_TB", PBS_TB);
             cm.Parameters.AddWithValue("@KEY_FIELDS", ToString());
             cm.Parameters.AddWithValue("@LOOKUP", String.Empty);
             cm.Parameters.AddWithValue("@UPDATED", System.DateTime.Today.ToSunDate());
-            cm.Parameters.AddWithValue("@PSM_DATA", _PSM_DATA.ToString());
+            cm.Parameters.AddWithValue("@PSM_DATA", psm.ToString());
         }
         #endregion
         #region Save_Update

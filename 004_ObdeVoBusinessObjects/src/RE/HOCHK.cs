@@ -372,7 +372,7 @@ namespace JALRATO.BO.RE
 
         public Task<HOCHK> CopyBOAsync(string pLineNo)
         {
-            var dest = (HOCHK)this.Clone();
+            var dest = this.Clone();
             dest.DTB = EntityInfo.GetMasterEntityCode(typeof(HOCHK));
             dest.LineNo = pLineNo;
             dest.MarkNew();
@@ -403,9 +403,9 @@ namespace JALRATO.BO.RE
             var reader = await RESTDataPortal.FetchAsync<APIBOReader>(HOCHK.APICommand, criteria.GetFilter());
             if (reader != null && reader.Data != null)
             {
-                var cm = Fetch(reader.Data);
-                cm.MarkOld();
-                return cm;
+                var obj = Fetch(reader.Data);
+                obj.MarkOld();
+                return obj;
             }
             else
                 return null;
@@ -423,10 +423,10 @@ namespace JALRATO.BO.RE
             var reader = await RESTDataPortal.SaveAsync(HOCHK.APICommand, pBO);
             if (reader != null && reader.Data != null)
             {
-                var cm = Fetch(reader.Data);
-                cm.MarkOld();
+                var obj = Fetch(reader.Data);
+                obj.MarkOld();
                 AlertService.Alert(reader.Message);
-                return cm;
+                return obj;
             }
             return pBO as HOCHK;
         }
@@ -848,8 +848,7 @@ namespace JALRATO.BO.RE
 
         public static async Task<HOCHK> GetHOCHKFromLocalStorageAsync(string pObjectId)
         {
-            var crmrg = await (DataPortal.Create<HOCHK>() as ISupportLocalStorage).FetchFromLocalStorageAsync(pObjectId);
-            return crmrg as HOCHK;
+            return await (DataPortal.Create<HOCHK>() as ISupportLocalStorage).FetchFromLocalStorageAsync(pObjectId) as HOCHK;
         }
         #endregion
 

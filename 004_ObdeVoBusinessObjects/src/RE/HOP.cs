@@ -328,7 +328,7 @@ namespace JALRATO.BO.RE
         {
             if (await ExistsAsync(pCode))
             {
-                Helper.Exceptions.ExceptionThower.BusinessRuleStop(string.Format(Helper.Voca.Translate("CreateAlreadyExists", ""), ((object)this).GetType().PhoebusCommandDesc()));
+                Helper.Exceptions.ExceptionThower.BusinessRuleStop(string.Format(Helper.Voca.Translate("CreateAlreadyExists", ""), this.GetType().PhoebusCommandDesc()));
             }
             HOP obj = this.Clone();
             obj.DTB = EntityInfo.GetMasterEntityCode(typeof(HOP));
@@ -346,20 +346,20 @@ namespace JALRATO.BO.RE
         {
 
             HOP ret = DataPortal.Create<HOP>();
-            API.APIBOReader productAPists = await API.RESTDataPortal.CreateAsync(APICommand, criteria.GetFilter());
-            if (productAPists != null && productAPists.Data != null) ret = Fetch(productAPists.Data);
+            API.APIBOReader reader = await API.RESTDataPortal.CreateAsync(APICommand, criteria.GetFilter());
+            if (reader != null && reader.Data != null) ret = Fetch(reader.Data);
             ret.MarkNew();
             return ret;
 		}
 
 		private static async System.Threading.Tasks.Task<HOP> APIDataPortalFetchAsync(Criteria criteria)
         {
-            API.APIBOReader productAPists = await API.RESTDataPortal.FetchAsync<API.APIBOReader>(APICommand, criteria.GetFilter());
-            if (productAPists != null && productAPists.Data != null)
+            API.APIBOReader reader = await API.RESTDataPortal.FetchAsync<API.APIBOReader>(APICommand, criteria.GetFilter());
+            if (reader != null && reader.Data != null)
             {
-                HOP cm = Fetch(productAPists.Data);
-                cm.MarkOld();
-                return cm;
+                HOP obj = Fetch(reader.Data);
+                obj.MarkOld();
+                return obj;
             }
             else return null;
         }
@@ -373,23 +373,23 @@ namespace JALRATO.BO.RE
 
         private static async System.Threading.Tasks.Task<HOP> APIDataPortalPostAsync(BusinessBase pBO)
         {
-            API.APIBOReader productAPists = await API.RESTDataPortal.SaveAsync(APICommand,pBO);
-            if (productAPists != null && productAPists.Data != null)
+            API.APIBOReader reader = await API.RESTDataPortal.SaveAsync(APICommand,pBO);
+            if (reader != null && reader.Data != null)
             {
-                HOP cm =  Fetch(productAPists.Data);
-                cm.MarkOld();
-                Services.UI.AlertService.Alert(productAPists.Message);
-                return cm;
+                HOP obj =  Fetch(reader.Data);
+                obj.MarkOld();
+                Services.UI.AlertService.Alert(reader.Message);
+                return obj;
             }
             else return pBO as HOP;
         }
 
 		private static async System.Threading.Tasks.Task<string> APIDataPortalDeleteAsync(Criteria criteria)
         {
-            API.APIDataReader productAPists = await API.RESTDataPortal.DeleteAsync(APICommand, criteria.GetFilter());
-            if (productAPists != null)
+            API.APIDataReader reader = await API.RESTDataPortal.DeleteAsync(APICommand, criteria.GetFilter());
+            if (reader != null)
             {
-                Services.UI.AlertService.Alert(productAPists.Message);
+                Services.UI.AlertService.Alert(reader.Message);
                 return criteria.GetFilter().ToParametersString(false);
             }
             else return string.Empty;

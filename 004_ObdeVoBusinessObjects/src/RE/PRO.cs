@@ -842,16 +842,16 @@ namespace JALRATO.BO.RE
 
         private static async Task<PRO> APIDataPortalCreateAsync(Criteria criteria)
         {
-            var cm = DataPortal.Create<PRO>();
+            var obj = DataPortal.Create<PRO>();
             APIBOReader read = await RESTDataPortal.CreateAsync(APICommand: APICommand, pFilter: criteria.GetFilter());
 
             if ((read != null) && (read.Data != null))
             {
-                cm = Fetch(read.Data);
+                obj = Fetch(read.Data);
             }
 
-            cm.MarkNew();
-            return cm;
+            obj.MarkNew();
+            return obj;
         }
 
         private static async Task<PRO> APIDataPortalFetchAsync(Criteria criteria)
@@ -859,18 +859,18 @@ namespace JALRATO.BO.RE
             APIBOReader read = (await RESTDataPortal.FetchAsync<APIBOReader>(APICommand: APICommand, pFilter: criteria.GetFilter()));
             if ((read != null) && (read.Data != null))
             {
-                PRO cm = Fetch(read.Data);
-                cm.MarkOld();
-                return cm;
+                PRO obj = Fetch(read.Data);
+                obj.MarkOld();
+                return obj;
             }
             return null;
         }
 
         private static PRO Fetch(Dictionary<String, Object> pDic)
         {
-            PRO BO = DataPortal.Create<PRO>();
-            Csla.Data.DataMapper.Map(pDic, BO, true);
-            return BO;
+            PRO obj = DataPortal.Create<PRO>();
+            Csla.Data.DataMapper.Map(pDic, obj, true);
+            return obj;
         }
 
         static async Task<PRO> APIDataPortalPostAsync(Csla.Core.BusinessBase pBO)

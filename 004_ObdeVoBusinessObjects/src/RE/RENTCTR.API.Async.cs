@@ -41,9 +41,9 @@ namespace JALRATO.BO.RE
             var rd = await RESTDataPortal.FetchAsync<APIBOReader>(APICommand, criteria.GetFilter());
             if (rd != null && rd.Data != null)
             {
-                var cm = Fetch(rd.Data);
-                cm.MarkOld();
-                return cm;
+                var obj = Fetch(rd.Data);
+                obj.MarkOld();
+                return obj;
             }
 
             return null;
@@ -51,9 +51,9 @@ namespace JALRATO.BO.RE
 
         private static RENTCTR Fetch(Dictionary<string, object> pDic)
         {
-            var cm = DataPortal.Create<RENTCTR>();
-            Csla.Data.DataMapper.Map(pDic, cm);
-            return cm;
+            var obj = DataPortal.Create<RENTCTR>();
+            Csla.Data.DataMapper.Map(pDic, obj);
+            return obj;
         }
 
         private static async Task<RENTCTR> APIDataPortalPostAsync(Csla.Core.BusinessBase pBO)
@@ -61,10 +61,10 @@ namespace JALRATO.BO.RE
             var rd = await RESTDataPortal.SaveAsync(APICommand, pBO);
             if (rd != null && rd.Data != null)
             {
-                var cm = Fetch(rd.Data);
-                cm.MarkOld();
+                var obj = Fetch(rd.Data);
+                obj.MarkOld();
                 Services.UI.AlertService.Alert(rd.Message);
-                return cm;
+                return obj;
             }
 
             return pBO as RENTCTR;

@@ -70,15 +70,15 @@ namespace JALRATO.BO.RE
             base.AddBusinessRules();
 
             // Rules declared by RuleAttribute on the properties
-            foreach (var s in ClassSchema<TIMETBL>._fieldList.Values)
+            foreach (var field in ClassSchema<TIMETBL>._fieldList.Values)
             {
-                if (s.Required)
+                if (field.Required)
                 {
-                    BusinessRules.AddRule(new Required(FieldManager.GetRegisteredProperty(s.PropertyName)));
+                    BusinessRules.AddRule(new Required(FieldManager.GetRegisteredProperty(field.PropertyName)));
                 }
-                if (!string.IsNullOrEmpty(s.RegexPattern))
+                if (!string.IsNullOrEmpty(field.RegexPattern))
                 {
-                    BusinessRules.AddRule(new RegExMatch(FieldManager.GetRegisteredProperty(s.PropertyName), s.RegexPattern));
+                    BusinessRules.AddRule(new RegExMatch(FieldManager.GetRegisteredProperty(field.PropertyName), field.RegexPattern));
                 }
             }
             AddSharedCommonRules();
@@ -208,8 +208,8 @@ namespace JALRATO.BO.RE
 
         private static async Task<TIMETBL> APIDataPortalCreateAsync(Criteria criteria)
         {
-            var oBO = await RESTDataPortal.CreateAsync(APICommand, criteria.GetFilter());
-            var instance = oBO != null && oBO.Data != null ? Fetch((Dictionary<string, object>)oBO.Data) : DataPortal.Create<TIMETBL>();
+            var reader = await RESTDataPortal.CreateAsync(APICommand, criteria.GetFilter());
+            var instance = reader != null && reader.Data != null ? Fetch(reader.Data) : DataPortal.Create<TIMETBL>();
             instance.MarkNew();
             return instance;
         }
@@ -219,7 +219,7 @@ namespace JALRATO.BO.RE
             var oReader = await RESTDataPortal.FetchAsync<APIBOReader>(APICommand, criteria.GetFilter());
             if (oReader != null && oReader.Data != null)
             {
-                var pRoot = Fetch((Dictionary<string, object>)oReader.Data);
+                var pRoot = Fetch(oReader.Data);
                 pRoot.MarkOld();
                 return pRoot;
             }
@@ -238,7 +238,7 @@ namespace JALRATO.BO.RE
             APIBOReader oReader = await RESTDataPortal.SaveAsync(APICommand, pBO);
             if (oReader != null && oReader.Data != null)
             {
-                var pRoot = Fetch((Dictionary<string, object>)oReader.Data);
+                var pRoot = Fetch(oReader.Data);
                 pRoot.MarkOld();
                 AlertService.Alert(oReader.Message);
                 return pRoot;
