@@ -448,10 +448,10 @@ namespace JALRATO.BO.RE
             return null;
         }
 
-        private static FLR Fetch(Dictionary<string, object> pTelmerix)
+        private static FLR Fetch(Dictionary<string, object> pDic)
         {
             FLR obj = DataPortal.Create<FLR>();
-            Csla.Data.DataMapper.Map(pTelmerix, obj, true);
+            Csla.Data.DataMapper.Map(pDic, obj, true);
             return obj;
         }
 

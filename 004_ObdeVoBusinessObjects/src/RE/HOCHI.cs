@@ -513,11 +513,11 @@ namespace JALRATO.BO.RE
             return item;
         }
 
-        internal static HOCHI NewChildHOCHI(string pPartentLineNo)
+        internal static HOCHI NewChildHOCHI(string pParentLineNo)
         {
 
             var item = DataPortal.Create<HOCHI>();
-            item.HeaderNo = pPartentLineNo;
+            item.HeaderNo = pParentLineNo;
             item.MarkAsChild();
             return item;
         }
@@ -569,7 +569,7 @@ namespace JALRATO.BO.RE
                 ExceptionThower.BusinessRuleStop(ResStrConst.NotSavable(this));
             ApplyEdit();
 
-            var item = this as HOCHI;
+            var item = this;
 			if (Ctx.AppConfig.UseAPIDataPortal(typeof(HOCHI)))
                 item = await APIDataPortalPostAsync(this);
             else

@@ -448,14 +448,14 @@ namespace JALRATO.BO.RE
     {
       base.AddBusinessRules();
 
-      foreach (Field ss in ClassSchema<PEV>._fieldList.Values)
+      foreach (Field field in ClassSchema<PEV>._fieldList.Values)
       {
-        if (ss.Required == true) {
-          BusinessRules.AddRule(new Csla.Rules.CommonRules.Required(FieldManager.GetRegisteredProperty(ss.PropertyName)));          
+        if (field.Required == true) {
+          BusinessRules.AddRule(new Csla.Rules.CommonRules.Required(FieldManager.GetRegisteredProperty(field.PropertyName)));          
         }
-        if(!string.IsNullOrEmpty(ss.RegexPattern))
+        if(!string.IsNullOrEmpty(field.RegexPattern))
         {
-          BusinessRules.AddRule(new Csla.Rules.CommonRules.RegExMatch(FieldManager.GetRegisteredProperty(ss.PropertyName), ss.RegexPattern));          
+          BusinessRules.AddRule(new Csla.Rules.CommonRules.RegExMatch(FieldManager.GetRegisteredProperty(field.PropertyName), field.RegexPattern));          
         }
       }
 
@@ -624,7 +624,7 @@ namespace JALRATO.BO.RE
 
       if(rd != null && rd.Data != null) 
       {
-        PEV dbo =  PEV.Fetch(rd.Data as Dictionary<string, object>);
+        PEV dbo =  PEV.Fetch(rd.Data);
         dbo.MarkOld();
         AlertService.Alert(rd.Message);
         return dbo;

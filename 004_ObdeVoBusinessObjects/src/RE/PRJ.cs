@@ -293,12 +293,12 @@ namespace JALRATO.BO.RE
         protected override void AddBusinessRules()
         {
             base.AddBusinessRules();
-            foreach (Field lData in ClassSchema<PRJ>._fieldList.Values)
+            foreach (Field field in ClassSchema<PRJ>._fieldList.Values)
             {
-                if (lData.Required)
-                    BusinessRules.AddRule(new Csla.Rules.CommonRules.Required(FieldManager.GetRegisteredProperty(lData.PropertyName)));
-                if (!string.IsNullOrEmpty(lData.RegexPattern))
-                    BusinessRules.AddRule(new Csla.Rules.CommonRules.RegExMatch(FieldManager.GetRegisteredProperty(lData.PropertyName), lData.RegexPattern));
+                if (field.Required)
+                    BusinessRules.AddRule(new Csla.Rules.CommonRules.Required(FieldManager.GetRegisteredProperty(field.PropertyName)));
+                if (!string.IsNullOrEmpty(field.RegexPattern))
+                    BusinessRules.AddRule(new Csla.Rules.CommonRules.RegExMatch(FieldManager.GetRegisteredProperty(field.PropertyName), field.RegexPattern));
             }
             AddSharedCommonRules();
         }

@@ -27,9 +27,9 @@ namespace JALRATO.BO.RE
         {
             base.MarkNew();
 
-            foreach (RentingPrice cm in Prices)
+            foreach (RentingPrice price in Prices)
             {
-                cm.MarkAsNew();
+                price.MarkAsNew();
             }
         }
 
