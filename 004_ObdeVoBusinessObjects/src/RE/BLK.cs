@@ -374,7 +374,7 @@ namespace JALRATO.BO.RE
             if (await ExistsAsync(pBlockCode))
                 ExceptionThower.BusinessRuleStop(String.Format(Voca.Translate("CreateAlreadyExists"), this.GetType().PhoebusCommandDesc()));
 
-            BLK cloned = this.Clone() as BLK;
+            BLK cloned = this.Clone();
             cloned.DTB = EntityInfo.GetMasterEntityCode(typeof(BLK));
             cloned.BlockCode = pBlockCode;
 

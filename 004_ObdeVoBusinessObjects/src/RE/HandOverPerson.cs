@@ -320,8 +320,7 @@ namespace JALRATO.BO.RE
 
         async Task<ISupportLocalStorage> ISupportLocalStorage.FetchFromLocalStorageAsync(string pObjectId)
         {
-            HandOverPerson reval = await GetHandOverPersonAsync(pObjectId);
-            return reval;
+            return await GetHandOverPersonAsync(pObjectId);
         }
 
         Task ISupportLocalStorage.DeleteInLocalStorageAsync(string pObjectId)

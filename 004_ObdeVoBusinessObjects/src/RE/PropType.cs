@@ -197,7 +197,7 @@ namespace JALRATO.BO.RE
             {
                 ExceptionThower.BusinessRuleStop(string.Format(Voca.Translate("CreateAlreadyExists"), Reflect.PhoebusCommandDesc(this.GetType())));
             }
-            var retBO = this.Clone() as PropType;
+            var retBO = this.Clone();
             retBO.DTB = EntityInfo.GetMasterEntityCode(typeof(PropType));
             retBO.Code = pPropType;
             retBO.MarkNew();
