@@ -203,10 +203,10 @@ namespace AppointmentBooking
             filters_App.Add("LocationId", unitid);
             filters_App.Add("VisitorId", buyerid);
             filters_App.Add("Status", "<>Cancel");
-            JALRATO.BO.RE.APTMInfoList theAptm = await JALRATO.BO.RE.APTMInfoList.GetInfoListAsync(filters_App);
-            if (theAptm.Count != 0)
+            JALRATO.BO.RE.APTMInfoList appointments = await JALRATO.BO.RE.APTMInfoList.GetInfoListAsync(filters_App);
+            if (appointments.Count != 0)
             {
-                JALRATO.BO.RE.APTMInfo _aptm = theAptm.LastOrDefault();
+                JALRATO.BO.RE.APTMInfo _aptm = appointments.LastOrDefault();
                 if ((_aptm.ResourceId != "") && (_aptm.Assistant == "") && (_aptm.Status != "Done"))
                 {
                     toastService.ShowWarning("Appointment cannot be changed, because there is already a reception staff./ (Không thể thay đổi lịch hẹn, vì đã có nhân viên tiếp nhận.)");
@@ -274,7 +274,7 @@ namespace AppointmentBooking
                     CheckValidation(this.unitid, this.buyerid);
 
                     #region kiểm tra TRÙNG Ạ
-                    JALRATO.BO.RE.HandOverPersonInfoList SumSlot = JALRATO.BO.RE.HandOverPersonInfoList.GetInfoList();
+                    JALRATO.BO.RE.HandOverPersonInfoList staff = JALRATO.BO.RE.HandOverPersonInfoList.GetInfoList();
 
                     System.Collections.Generic.Dictionary<string, string> filters = new System.Collections.Generic.Dictionary<string, string>();
                     filters.Add("ApDate", BookedDate.ToString("yyyy-MM-dd"));
@@ -298,7 +298,7 @@ namespace AppointmentBooking
                     #endregion
 
                     #region Chặn cập nhật nếu số lượng App bằng số lượng nhân viên tiếp nhận
-                    if (theAptm_Slot.Count < SumSlot.Count)
+                    if (theAptm_Slot.Count < staff.Count)
                     {
                         vm.Waiting($"Đang đặt lịch hẹn vào ngày {BookedDate} {BookedSlot.BookedTime}.");
                         await Task.Delay(50);
@@ -330,29 +330,29 @@ namespace AppointmentBooking
 
         void OnCustomDisabledDate(DevExpress.Blazor.CalendarCustomDisabledDateEventArgs args)
         {
-            DateTime maxDate = DateTime.Today.AddDays(8);
-            int monthExpand = maxDate.Month + 1;
+            DateTime firstBookableDate = DateTime.Today.AddDays(8);
+            int monthExpand = firstBookableDate.Month + 1;
             int yearExpand = 0;
             if (monthExpand == 13)
             {
                 monthExpand = 1;
-                yearExpand = maxDate.Year + 1;
+                yearExpand = firstBookableDate.Year + 1;
             }
             else
             {
-                yearExpand = maxDate.Year;
+                yearExpand = firstBookableDate.Year;
             }
-            DateTime dateExpand = new DateTime();
-            if (maxDate.Day > DateTime.DaysInMonth(yearExpand, monthExpand))
+            DateTime lastBookableDate = new DateTime();
+            if (firstBookableDate.Day > DateTime.DaysInMonth(yearExpand, monthExpand))
             {
-                dateExpand = new DateTime(yearExpand, monthExpand, DateTime.DaysInMonth(yearExpand, monthExpand));
+                lastBookableDate = new DateTime(yearExpand, monthExpand, DateTime.DaysInMonth(yearExpand, monthExpand));
             }
             else
             {
-                dateExpand = new DateTime(yearExpand, monthExpand, maxDate.Day);
+                lastBookableDate = new DateTime(yearExpand, monthExpand, firstBookableDate.Day);
             }
 
-            TimeSpan toRange = dateExpand - DateTime.Today;
+            TimeSpan toRange = lastBookableDate - DateTime.Today;
             // Min Max date
             if (args.Date < DateTime.Today.AddDays(8) || args.Date > DateTime.Today.AddDays(toRange.Days) || GetDisabledDates(toRange).Exists(d => DaysEqual(d, args.Date)))
             {
