@@ -115,7 +115,7 @@ namespace JALRATO.BO.EAM
             if (_list != null && _DTB == dtb) return _list;
             var list = new WOTInfoList { IsReadOnly = false };
             using (var cn = ConnectionFactory.GetDBConnection(true))
-            using (var cm = cn.Get_RFMSC_FetchAllCommand(dtb, "EWT"))
+            using (var cm = cn.Get_RFMSC_FetchAllCommand(dtb, WOT.PBS_TB))
             using (var dr = cm.ExecuteReader())
             {
                 while (dr.Read()) list.Add(new RowInfo(dr));

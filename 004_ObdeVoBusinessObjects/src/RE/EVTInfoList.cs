@@ -78,7 +78,7 @@ namespace JALRATO.BO.RE
             {
                 var list = new EVTInfoList { IsReadOnly = false };
                 using (var cn = ConnectionFactory.GetDBConnection(true))
-                using (var cm = cn.Get_RFMSC_FetchAllCommand(dtb, "PEV"))
+                using (var cm = cn.Get_RFMSC_FetchAllCommand(dtb, EVT.PBS_TB))
                 using (var dr = new SafeDataReader(cm.ExecuteReader()))
                 {
                     while (dr.Read()) list.Add(EVTInfo.GetEVTInfo(dr.GetString("KEY_FIELDS").TrimEnd(), dr.GetString("PSM_DATA")));

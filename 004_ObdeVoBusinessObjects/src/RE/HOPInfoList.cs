@@ -75,7 +75,7 @@ namespace JALRATO.BO.RE
             if (_dic != null && _DTB == dtb) return _dic;
             var dic = new Dictionary<string, HOPInfo>(StringComparer.OrdinalIgnoreCase);
             using (var cn = ConnectionFactory.GetDBConnection(true))
-            using (var cm = cn.Get_RFMSC_FetchAllCommand(dtb, "HOP"))
+            using (var cm = cn.Get_RFMSC_FetchAllCommand(dtb, HOP.PBS_TB))
             using (var dr = new SafeDataReader(cm.ExecuteReader()))
             {
                 while (dr.Read())
