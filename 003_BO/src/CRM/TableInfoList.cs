@@ -14,7 +14,7 @@ namespace JALRATO.BO.CRM
     {
         [NonSerialized] private static TList _list;
         private static string _DTB = string.Empty;
-        private static readonly object _sync = new object();
+        private static readonly object _cacheLock = new object();
 
         /// <summary>The table name without the company code, e.g. "pbs_CRM_MEDIA_".</summary>
         protected abstract string Table { get; }
@@ -24,7 +24,7 @@ namespace JALRATO.BO.CRM
         public static TList GetInfoList()
         {
             var dtb = Ctx.EntityInfo.GetMasterEntityCode(typeof(TItem));
-            lock (_sync)
+            lock (_cacheLock)
             {
                 if (_list == null || _DTB != dtb)
                 {
@@ -37,7 +37,7 @@ namespace JALRATO.BO.CRM
 
         internal static void InvalidateCache()
         {
-            lock (_sync)
+            lock (_cacheLock)
                 _list = null;
         }
 
