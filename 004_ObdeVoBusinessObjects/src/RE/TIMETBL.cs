@@ -329,9 +329,10 @@ namespace JALRATO.BO.RE
                         TimeSlots.Add(slot);
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-                    // Unreadable slot data is ignored
+                    // Unreadable slot data is not loaded as no slots, which a save would store over it
+                    throw new InvalidOperationException("The time slots of time table " + LineNo + " cannot be read.", ex);
                 }
             }
         }

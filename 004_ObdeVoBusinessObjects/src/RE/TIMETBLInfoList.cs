@@ -114,7 +114,7 @@ namespace JALRATO.BO.RE
             }
             catch (Exception)
             {
-                // Unreadable slot data gives no slots, as in TIMETBL
+                // Unreadable slot data gives no slots here; TIMETBL refuses to load it
             }
             return slots;
         }
