@@ -9,7 +9,6 @@ using JALRATO.BO;
 using JALRATO.BO.CRM;
 using JALRATO.BO.CRM.TimeTable;
 using JALRATO.BO.RE;
-using JALRATO.Helper.Extension;
 using JALRATO.Interfaces;
 using JALRATO.Services;
 using Xunit;
@@ -113,12 +112,7 @@ namespace Enterprise.Tests.Bo004
             Assert.Equal("9:00 - 10:00", Slots(res.GetTimeTableAt("2026-12-19")));
             Assert.Empty(res.GetTimeTableAt("2025-12-16").TimeSlots);
 
-            using (var cn = JALRATO.Database.ConnectionFactory.GetDBConnection())
-            using (var cm = cn.CreateSQLCommand())
-            {
-                cm.CommandText = "UPDATE velvatix_CRM_TIMETABLE_DEMO SET TIME_SLOTS = 'not slots' WHERE LINE_NO = " + weekday.LineNo;
-                cm.ExecuteNonQuery();
-            }
+            await JALRATO.Database.SQLCommander.RunInsertUpdateAsync("UPDATE velvatix_CRM_TIMETABLE_DEMO SET TIME_SLOTS = 'not slots' WHERE LINE_NO = " + weekday.LineNo, "");
             await Assert.ThrowsAnyAsync<Exception>(() => TIMETBL.GetTIMETBLAsync(weekday.LineNo));
 
             await TIMETBL.DeleteTIMETBLAsync(weekday.LineNo);
